@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace BRITENEX.DataModel
+{
+    /// <summary>
+    /// Only fields are serialized by Unity, so these auto-properties are not saved by its
+    /// serializer.
+    /// </summary>
+    [System.Serializable]
+    public class Genre
+    {
+        /// <summary>
+        /// Plain genre record; Movie.GenresAsString reads only Name.
+        /// </summary>
+        public long ID { get; set; }
+        public string Name { get; set; }
+
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using BRITENEX.DataModel;
+using BRITENEX.App.UI;
+using BRITENEX.App.Networking;
+using BRITENEX.App.ImageManagement;
+using BRITENEX.StateManager;
+using BRITENEX.App.Profile;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+using BRITENEX.App.Managers;
+
+namespace BRITENEX.App.States {
+	public class InviteAnswerState : UIState<UIInviteAnswerManager>
+	{
+		public Invitation Invitation;
+
+		public override void OnActivate() 
+		{
+			BRITENEX.Controls.VRInputManager.CurrentInputModule.UpdateAllRaycasters(gameObject);
+			base.OnActivate();
+			
+			
+			// These listeners are added on every activation and are not removed in this class.
+			_uiManager.OnAccept.AddListener(OnAccept);
+			_uiManager.OnDecline.AddListener(OnDecline);
+			_uiManager.Invitation = Invitation;
+		}
+		
+		public void OnAccept(Invitation invitation)
+		{
+			Utils.Singleton<NetworkManager>.Instance.SendAcceptInvitation(invitation);
+			// Accepting clears the whole state stack and releases the movie player, unlike
+			// declining, which only returns to the previous state.
+			StateManager.StateManager.Instance.ClearStates();
+			Utils.Singleton<MoviePlayerManager>.Instance.ReleasePlayer();
+		}
+
+		public void OnDecline(Invitation invitation)
+		{
+			Utils.Singleton<NetworkManager>.Instance.SendDeclineInvitation(invitation);
+			StateManager.StateManager.Instance.PopState();
+		}
+	}
+}
