@@ -241,7 +241,7 @@ namespace BRITENEX.Controls {
       }
 
       // Begin dragging if the reticle supports it
-      if (_reticle && _reticle.Type == UIReticle.ReticleType.Util) {
+      if (_reticle && _reticle.Type == UIReticle.ReticleType.FILLED) {
         pointerData.pointerDrag = ExecuteEvents.ExecuteHierarchy(go, pointerData, ExecuteEvents.initializePotentialDrag);
         pointerData.clickTime = Time.unscaledTime;
       }

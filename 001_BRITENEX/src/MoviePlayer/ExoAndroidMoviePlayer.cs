@@ -479,7 +479,7 @@ namespace BRITENEX.MoviePlayer
 					// Dimensions are read on the main thread when the queued action runs, not when
 					// the event is raised.
 					Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(
-						ThreadActionDispatcher.QueueType.MAIN,
+						ThreadActionDispatcher.QueueType.MainThread,
 						() =>
 						{
 							var dimensions = GetDimensions();
@@ -548,14 +548,14 @@ namespace BRITENEX.MoviePlayer
 							CustomDebug.Trace("[OnPlayerListener] VIDEO_ENDED");
 							if (_isChangingLanguage == false)
 							{
-								Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieEnded?.Invoke());
+								Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieEnded?.Invoke());
 							}
 							break;
 						}
 					case PlayBackEvents.VIDEO_BUFFERING:
 						{
 							CustomDebug.Trace("[OnPlayerListener] VIDEO_BUFFERING");
-							Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieBuffering?.Invoke());
+							Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieBuffering?.Invoke());
 							break;
 						}
 
@@ -564,10 +564,10 @@ namespace BRITENEX.MoviePlayer
 							CustomDebug.Trace("[OnPlayerListener] VIDEO_READY");
 							if (_isWaitingForFirstReady)
 							{
-								Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieLoaded?.Invoke());
+								Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieLoaded?.Invoke());
 								_isWaitingForFirstReady = false;
 							}
-							Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieReady?.Invoke());
+							Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieReady?.Invoke());
 						}
 						break;
 
@@ -587,7 +587,7 @@ namespace BRITENEX.MoviePlayer
 			private void onClearCues()
 			{
 				CustomDebug.Trace("[OnPlayerListener] onClearCues");
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => SubCleared?.Invoke());
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => SubCleared?.Invoke());
 			}
 
 			private void onPlayerReady(bool isReady)
@@ -605,12 +605,12 @@ namespace BRITENEX.MoviePlayer
 			private void onSeekEnd()
 			{
 				CustomDebug.Trace("[OnPlayerListener] onSeekdEnd");
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieSeekEnded?.Invoke());
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieSeekEnded?.Invoke());
 			}
 
 			private void onDrawCues(string text, string textAlignment, float line, int lineType, int lineAnchor, float position, int positionAnchor, float size)
 			{
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => SubArrived?.Invoke(text));
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => SubArrived?.Invoke(text));
 			}
 
 			private void onVideoSizeChanged(int width, int height, int unappliedRotationDegrees, float pixelRatio)
@@ -619,7 +619,7 @@ namespace BRITENEX.MoviePlayer
 				// The size goes to the plugin straight away. The Resize render event is queued to
 				// the main thread, where GL.IssuePluginEvent is called.
 				BRITENEX_AndroidNative_SetSize(width, height);
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () =>
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
 				{
 					GL.IssuePluginEvent(ExoAndroidMoviePlayer._renderFunc, (int)ExoAndroidMoviePlayer.GLEventType.Resize);
 				});
@@ -627,14 +627,14 @@ namespace BRITENEX.MoviePlayer
 
 			private void onDrmError(string code, string message)
 			{
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieError?.Invoke(new Error(code, message)));
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieError?.Invoke(new Error(code, message)));
 			}
 
 			private void onError(string message)
 			{
 				// Errors from the generic path carry code "0". DRM errors carry the player's own
 				// code.
-				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN, () => MovieError?.Invoke(new Error("0", message)));
+				Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () => MovieError?.Invoke(new Error("0", message)));
 			}
 
 			private void onPluginLog(int logType, string msg)

@@ -547,13 +547,13 @@ namespace BRITENEX.MoviePlayer {
 		public void SetTrack(int id) {
 
 			Movie movie = GetCurrentMovie();
-			// A missing movie or the already active track is ignored. No change event is raised
-			// for tracks.
+			// A missing movie or the already active track is ignored.
 			if (movie == null || id == movie.CurrentTrackID) {
 				return;
 			}
 			
 			_movieplayerImpl?.SetTrack(id);
+			OnLanguageChangedEvent?.Invoke(id);
 		}
 
 		public Movie GetCurrentMovie() {

@@ -610,7 +610,7 @@ namespace BRITENEX.UI {
             }
         }
 
-        public void OnEndTouchPad (TouchPadArgs args) { /*not used*/ }
+        public void OnEndTouchPad (TouchPadArgs args) { OnEndPanTouchPad(args); }
         public void OnTapTouch (TouchPadArgs args) { /*not used*/ }
         public void OnLongTapTouchPad (TouchPadArgs args) { /*not used*/ }
 

@@ -110,7 +110,9 @@ namespace BRITENEX.UI
 		public enum ReticleType
 		{
 			FILLED,
-			FADE
+			FADE,
+			Dot,
+			Stationary
 		}
 
 		#endregion

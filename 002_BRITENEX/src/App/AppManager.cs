@@ -10,7 +10,6 @@ using BRITENEX.UI;
 
 using System.Runtime.InteropServices;
 using BRITENEX.App.SceneryManagement;
-using BRITENEX.Download;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Assertions;
@@ -389,15 +388,15 @@ namespace BRITENEX.App
         private void OnFinishedChangingScenery()
         {
             MoviePlayerManager moviePlayerManager = MoviePlayerManager.Instance;
-            VideoFormat videoFormat = VideoFormat.UNKNOWN;
+            VideoFormat videoFormat = VideoFormat.NONE;
             if (moviePlayerManager != null && moviePlayerManager.GetCurrentMovie() != null)
             {
                 videoFormat = moviePlayerManager.GetCurrentMovie().CurrentVideo.VideoFormat;
             }
 
             if (SceneryManager.Instance.CurrentSceneryType == SceneryType.SCENERY_STEREO
-                || Video.VideoHasFlag(videoFormat, VideoFormat.PROJECTION_OVERUNDER)
-                || Video.VideoHasFlag(videoFormat, VideoFormat.MODE_STEREO))
+                || Video.VideoHasFlag(videoFormat, VideoFormat.FRR_SPHERICAL_TOP_DOWN)
+                || Video.VideoHasFlag(videoFormat, VideoFormat.FRR_SPHERICAL_SBS))
                 CameraManager.Instance.State = RenderState.Stereo;
             else
                 CameraManager.Instance.State = RenderState.OneEye;

@@ -83,12 +83,12 @@ namespace BRITENEX.UI
             {
                 // These devices get no engine, so _webViewImpl stays null and IsReady stays false
                 // even after _isReady is set.
-                if (AppManager.VrPlatform == VRPlatform.Pico || AppManager.VrPlatform == VRPlatform.Vive || AppManager.VrPlatform == VRPlatform.Daydream)
+                if (AppManager.VrPlatform == VRPlatform.PICO || AppManager.VrPlatform == VRPlatform.HTC_VIVE || AppManager.VrPlatform == VRPlatform.DAYDREAM)
                 {
                     // For now, login from the computer in these platforms
                     PopupManager.Instance.ShowPopup(string.Empty, "Please remove your headset and login to Facebook from your computer screen.", null, "OK", null, string.Empty);
                 }
-                else if (AppManager.VrPlatform == VRPlatform.Oculus || AppManager.VrPlatform == VRPlatform.GearVR)
+                else if (AppManager.VrPlatform == VRPlatform.OCULUS_RIFT || AppManager.VrPlatform == VRPlatform.GEAR_VR)
                 {
                     // Unity creates this texture and the engine draws into it by pointer. The last
                     // Texture2D argument marks it linear.

@@ -274,7 +274,7 @@ namespace BRITENEX.UI
                     // The state pop is sent to the UI queue. It only happens if the browser state
                     // is still on top, so a close that arrives after the user has already left
                     // does nothing.
-                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.UI, () =>
+                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if(StateManager.StateManager.Instance.CurrentState is WebViewState)
                         {

@@ -43,8 +43,8 @@ public class HandsAnimator : MonoBehaviour
         // A local avatar without Vive or Oculus has no hand input, so this component removes
         // itself.
         if (_isMine
-        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.VIVE
-        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.OCULUS)
+        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.HTC_VIVE
+        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.OCULUS_RIFT)
         {
             Destroy(this);
             return;
@@ -54,9 +54,9 @@ public class HandsAnimator : MonoBehaviour
         _animator = GetComponent<Animator>();
 
         if ((runningPlatform == RuntimePlatform.WindowsEditor || runningPlatform == RuntimePlatform.WindowsPlayer)
-        && (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS || AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE))
+        && (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS_RIFT || AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE))
         {
-            if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE)
+            if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE)
             {
                 // Vive needs the controller manager for the tracked objects; without it the
                 // component removes itself.
@@ -94,8 +94,8 @@ public class HandsAnimator : MonoBehaviour
     void Update()
     {
         if (_isMine 
-        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.VIVE 
-        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.OCULUS)
+        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.HTC_VIVE 
+        && AppManager.VrPlatform != BRITENEX.Controls.VRPlatform.OCULUS_RIFT)
         {
             Destroy(this);
             return;
@@ -108,11 +108,11 @@ public class HandsAnimator : MonoBehaviour
         bool leftFist = false;
         bool rightFist = false;
 
-        if (_isMine && (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE || AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS))
+        if (_isMine && (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE || AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS_RIFT))
         {
             // Rebuilt from scratch each frame so released buttons clear their bits.
             _animationMask = 0;
-            if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE)
+            if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE)
             {
                 SteamVR_Controller.Device device = SteamVR_Controller.Input((int)_leftViveObject.index);
                 // Up flags are inverted: a finger counts as raised when its button is not pressed
@@ -178,13 +178,13 @@ public class HandsAnimator : MonoBehaviour
         // Only the local player's controllers vibrate.
         if (!_isMine) return;
 
-        if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE)
+        if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE)
         {
             var controller = SteamVR_Controller.Input((int)_leftViveObject.index);
             // About 0.02 s of pulses at strength 3999.
             StartCoroutine(LongVibration(.02f, 3999, controller));
         }
-        else if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS)
+        else if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS_RIFT)
         {
             var hapticChannel = OVRHaptics.LeftChannel;
             // Preempt replaces any clip already playing on the channel.
@@ -196,12 +196,12 @@ public class HandsAnimator : MonoBehaviour
     {
         if (!_isMine) return;
 
-        if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.VIVE)
+        if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.HTC_VIVE)
         {
             SteamVR_Controller.Device device = SteamVR_Controller.Input((int)_rightViveObject.index);
             StartCoroutine(LongVibration(.02f, 3999, device));
         }
-        else if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS)
+        else if (AppManager.VrPlatform == BRITENEX.Controls.VRPlatform.OCULUS_RIFT)
         {
             var hapticChannel = OVRHaptics.RightChannel;
             hapticChannel.Preempt(_hapticClip);

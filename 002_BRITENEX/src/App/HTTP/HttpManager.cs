@@ -27,7 +27,7 @@ namespace BRITENEX.App.HTTP
         }
 
         /// <summary>
-        /// Builds and sends the request on the EditMode dispatcher queue, not on the calling
+        /// Builds and sends the request on the MainThread dispatcher queue, not on the calling
         /// thread, so this returns before the request exists. Callbacks always arrive on the main
         /// thread. T picks how the reply is read: JSONNode, JSONArray, byte[], Texture2D or Uri.
         /// Any other type gets the error callback.
@@ -37,7 +37,7 @@ namespace BRITENEX.App.HTTP
             Dictionary<string, string> headers = null,
             Action<T> successCallback = null, Action<string> errorCallback = null)
         {
-            Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.EditMode, () =>
+            Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
             {
                 var request = new HTTPRequest(new Uri(url), method, (req, res) =>
                 {
@@ -110,7 +110,7 @@ namespace BRITENEX.App.HTTP
         {
             // Parsing happens on the EditMode queue, and every result is posted back to the main
             // thread.
-            Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.EditMode, () =>
+            Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
             {
                 // Types are matched exactly with typeof, so a subclass such as JSONObject falls
                 // through to the unsupported-type branch.

@@ -722,7 +722,7 @@ namespace BRITENEX.App.Managers
             try
             {
                 // Load movie with a scenery switch.
-                if (movie.CurrentVideo != null && movie.CurrentVideo.HasFlag(VideoFormat.SPHERICAL))
+                if (movie.CurrentVideo != null && movie.CurrentVideo.HasFlag(VideoFormat.FRR_SPHERICAL_360))
                 {
                     SwtichTo360Playback(() =>
                     {
@@ -731,7 +731,7 @@ namespace BRITENEX.App.Managers
                         _moviePlayerBhv.LoadMovie(movie, startPosition);
                     });
                 }
-                else if (movie.CurrentVideo != null && movie.CurrentVideo.HasFlag(VideoFormat.DOME))
+                else if (movie.CurrentVideo != null && movie.CurrentVideo.HasFlag(VideoFormat.FRR_SPHERICAL_180))
                 {
                     SwitchTo180Playback(() =>
                     {

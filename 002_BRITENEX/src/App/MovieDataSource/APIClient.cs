@@ -3,7 +3,6 @@ using System.Text;
 using System.Collections.Generic;
 using Google.ProtocolBuffers;
 using System.Security.Cryptography;
-using BRITENEX.MagicPlayer;
 
 namespace BRITENEX.App.MovieDataSource
 {

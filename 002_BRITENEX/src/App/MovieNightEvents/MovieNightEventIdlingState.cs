@@ -234,7 +234,7 @@ namespace BRITENEX.App.MovieNightEvents
                     {
                         // Work is queued onto the Update loop because Unity objects and state
                         // changes must be touched on the main thread.
-                        ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Update, () =>
+                        ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                         {
                             // Stores the currentTime captured when the request was sent, not the
                             // time the response arrived.

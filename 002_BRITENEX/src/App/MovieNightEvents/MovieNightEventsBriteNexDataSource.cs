@@ -135,7 +135,7 @@ namespace BRITENEX.App.MovieNightEvents
 
                     // Only the list callback is queued onto the main thread; the image callbacks
                     // set sprites directly wherever the HTTP layer runs them.
-                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.Update, () =>
+                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (successCallback != null)
                         {
@@ -169,7 +169,7 @@ namespace BRITENEX.App.MovieNightEvents
                 GetHeaders(),
                 node =>
                 {
-                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.Update, () =>
+                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (callback != null)
                         {
@@ -181,7 +181,7 @@ namespace BRITENEX.App.MovieNightEvents
                     });
                 }, 
                 (msg) => {
-                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.Update, () =>
+                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (callback != null)
                         {
@@ -219,7 +219,7 @@ namespace BRITENEX.App.MovieNightEvents
                     // objects.
                     Movie movie = DeserializeMovie(node);
 
-                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.Update, () =>
+                    Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (callback != null)
                         {
@@ -348,19 +348,19 @@ namespace BRITENEX.App.MovieNightEvents
             switch (format)
             {
                 case "2d":
-                    return VideoFormat.FLAT;
+                    return VideoFormat.NONE;
                 case "3d_sbs":
-                    return VideoFormat.STEREOSCOPIC_SBS;
+                    return VideoFormat.FRR_SPHERICAL_SBS;
                 case "3d_tb":
-                    return VideoFormat.STEREOSCOPIC_TBSQUISHED;
+                    return VideoFormat.FRR_SPHERICAL_TOP_DOWN;
                 case "360":
-                    return VideoFormat.ALLAROUND;
+                    return VideoFormat.FRR_SPHERICAL_360;
                 case "360_sbs":
-                    return VideoFormat.ALLAROUND_STEREOSCOPIC_SBS;
+                    return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_SBS;
                 case "360_tb":
-                    return VideoFormat.ALLAROUND_STEREOSCOPIC_TBSQUISHED;
+                    return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_TOP_DOWN;
             }
-            return VideoFormat.FLAT;
+            return VideoFormat.NONE;
         }
 
         /// <summary>

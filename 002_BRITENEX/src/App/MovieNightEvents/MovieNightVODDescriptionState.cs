@@ -88,7 +88,7 @@ namespace BRITENEX.App.MovieNightEvents
                 {
                     // The video callback may arrive off the main thread, so the state change is
                     // queued for Update.
-                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Update, () =>
+                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         MovieNightEvent.ExpiresAt = expiresAt;
                         var state = UISceneManager.Instance.PlayerState;

@@ -39,7 +39,7 @@ namespace BRITENEX.App.SceneryManagement
             InputTracking.disablePositionalTracking = true;
 
             // Oculus-based platforms also need position tracking switched off on the OVRManager.
-            if (AppManager.VrPlatform == VRPlatform.GEAR || AppManager.VrPlatform == VRPlatform.EDITORGEAR || AppManager.VrPlatform == VRPlatform.OCULUS)
+            if (AppManager.VrPlatform == VRPlatform.GEAR_VR || AppManager.VrPlatform == VRPlatform.OCULUS_RIFT)
             {
                 FindObjectOfType<OVRManager>().usePositionTracking = false;
             }
@@ -58,7 +58,7 @@ namespace BRITENEX.App.SceneryManagement
         {
             InputTracking.disablePositionalTracking = false;
 
-            if (AppManager.VrPlatform == VRPlatform.GEAR || AppManager.VrPlatform == VRPlatform.EDITORGEAR || AppManager.VrPlatform == VRPlatform.OCULUS)
+            if (AppManager.VrPlatform == VRPlatform.GEAR_VR || AppManager.VrPlatform == VRPlatform.OCULUS_RIFT)
             {
                 FindObjectOfType<OVRManager>().usePositionTracking = true;
             }

@@ -4,7 +4,6 @@ using BRITENEX.App.UI;
 using BRITENEX.App.Networking;
 using BRITENEX.App.ImageManagement;
 using BRITENEX.StateManager;
-using BRITENEX.App.Profile;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -7,7 +7,6 @@ using BRITENEX.App.Networking;
 using BRITENEX.App.ImageManagement;
 using BRITENEX.App.Model;
 using BRITENEX.StateManager;
-using BRITENEX.App.Profile;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -70,7 +70,7 @@ namespace BRITENEX.App.States {
 		{
 			// The details callback may arrive on another thread, so the UI work is queued onto the
 			// dispatcher; the base activation is also deferred until then.
-			Utils.Singleton<Utils.ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.Flush, delegate() 
+			Utils.Singleton<Utils.ThreadActionDispatcher>.Instance.EnqueueAction(Utils.ThreadActionDispatcher.QueueType.MainThread, delegate() 
 			{
 				base.OnActivate();
 				PopulateData();

@@ -482,7 +482,7 @@ namespace BRITENEX.App.States
 		public void OnGotMovies(List<Movie> movies)
 		{
 			// do not change UI in a non-main thread (e.g. not in this delegate)
-			Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN_THREAD_ACTIONS,
+			Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread,
 			 () =>
 			 {
 				 FadeIn();
@@ -495,7 +495,7 @@ namespace BRITENEX.App.States
 		public void OnGotErrors(string message)
 		{
 			// do not change UI in a non-main thread (e.g. not in this delegate)
-			Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MAIN_THREAD_ACTIONS,
+			Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread,
 			 () =>
 			 {
 				 HideSpinner();

@@ -11,7 +11,7 @@ using BRITENEX.App.SceneryManagement;
 using BRITENEX.App.SeatManagement;
 using BRITENEX.App.States;
 using BRITENEX.App.VR;
-using BRITENEX.DataModel.User;
+using BRITENEX.DataModel;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -480,7 +480,7 @@ namespace BRITENEX.App.UI
 			VRPlatform platform = AppManager.VrPlatform;
 			// The VR toggle is only shown on Gear VR, Cardboard or when there is no VR platform.
 			// Other headsets are always in VR and hide it.
-			if(platform != VRPlatform.Gearvr && platform != VRPlatform.Cardboard && platform != VRPlatform.None)
+			if(platform != VRPlatform.GEAR_VR && platform != VRPlatform.ANDROID_CARDBOARD && platform != VRPlatform.NONE)
             {
 				_cardboardToggle.gameObject.SetActive(false);
 				return;
@@ -748,7 +748,7 @@ namespace BRITENEX.App.UI
             // The seat mode object only exists in the mini cinema scenery. Elsewhere the reference
             // is cleared and the seat button searches again on click.
             _seatPositionMode = SceneryManager.Instance.CurrentScenery ==
-                        Scenery.MiniCinema ? FindObjectOfType<SeatPositionMode>() : null;
+                        Scenery.THEATER ? FindObjectOfType<SeatPositionMode>() : null;
 
             HideOpenedPanel();
         }
@@ -795,9 +795,9 @@ namespace BRITENEX.App.UI
 		public void OnPointerEnterInvite()
 		{
 			// With any other auth type the tooltip keeps its previous text.
-			if(NetworkManager.Instance.LastAuthType == AuthenticationType.FACEBOOK && NetworkManager.Instance.IsFBAuthenticated)
+			if(NetworkManager.Instance.LastAuthType == User.AuthenticationType.Facebook && NetworkManager.Instance.IsFBAuthenticated)
 				_toolText.text = TOOL_TEXT_INVITE;
-			else if (NetworkManager.Instance.LastAuthType == AuthenticationType.DEVICE_ID)
+			else if (NetworkManager.Instance.LastAuthType == User.AuthenticationType.Anonymous)
 				_toolText.text = TOOL_TEXT_INVITE_FB;
 		}
 
@@ -815,7 +815,7 @@ namespace BRITENEX.App.UI
             if (NetworkManager.Instance.IsFBAuthenticated)
                 StateManager.StateManager.Instance.PushState(UISceneManager.Instance.InviteState);
             else
-                NetworkManager.Instance.Authenticate(AuthenticationType.FACEBOOK);
+                NetworkManager.Instance.Authenticate(User.AuthenticationType.Facebook);
         }
 
         #endregion

@@ -123,7 +123,7 @@ namespace BRITENEX.App.UI
 
         private void Awake()
         {
-            _scrollRect.Type = _scrollDirection == UIListScrollDirection.VERTICAL ? ScrollRect.ScrollType.VERTICAL : ScrollRect.ScrollType.HORIZONTAL;
+            _scrollRect.Type = _scrollDirection == UIListScrollDirection.VERTICAL ? ScrollRect.ScrollType.Vertical : ScrollRect.ScrollType.Horizontal;
 
             ElementsWidth = _itemPrefab.gameObject.GetComponent<RectTransform>().rect.size.x;
             ElementsHeight = _itemPrefab.gameObject.GetComponent<RectTransform>().rect.size.y;

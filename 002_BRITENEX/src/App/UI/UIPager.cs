@@ -96,7 +96,7 @@ namespace BRITENEX.App.UI
             else
             {
                 double y = this.UIList.ScrollRect.ViewportRect.rect.height * (_currentPage - 1);
-                this.UIList.ScrollRect.ScrollTo((float)y, BRITENEX.UI.ScrollRect.Direction.Bottom);
+                this.UIList.ScrollRect.ScrollTo((float)y, BRITENEX.UI.ScrollRect.Direction.Down);
             }
         }
 
@@ -122,7 +122,7 @@ namespace BRITENEX.App.UI
                 // Vertical offsets grow positive, so Min keeps the target within BoundaryRect.w.
                 y = Mathf.Min((float)y, this.UIList.ScrollRect.BoundaryRect.w);
 
-                this.UIList.ScrollRect.ScrollTo((float)y, BRITENEX.UI.ScrollRect.Direction.Top);
+                this.UIList.ScrollRect.ScrollTo((float)y, BRITENEX.UI.ScrollRect.Direction.Up);
             }
         }
 

@@ -1,10 +1,5 @@
 using System.Collections;
-using BRITENEX.App.Audio;
 using BRITENEX.App.Controls;
-using BRITENEX.App.Controls.Inputs;
-using BRITENEX.App.Input;
-using BRITENEX.App.Localization;
-using BRITENEX.App.Load;
 using BRITENEX.App.Managers;
 using BRITENEX.App.Networking;
 using BRITENEX.App.SceneryManagement;

@@ -176,7 +176,7 @@ namespace BRITENEX.App.UI {
 			if (Singleton<NetworkManager>.Instance.IsFBAuthenticated) {
 				Singleton<NetworkManager>.Instance.LogOut();
 			} else {
-				Singleton<NetworkManager>.Instance.Authenticate(User.AuthenticationType.FB);
+				Singleton<NetworkManager>.Instance.Authenticate(User.AuthenticationType.Facebook);
 			}
 
 			TogglePanel(false);

@@ -119,7 +119,7 @@ namespace BRITENEX.App.UserDataSource {
 
                         // The HTTP callback may run off the main thread, so the user callback is
                         // queued to the main thread for Unity calls.
-                        Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main,
+                        Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread,
                         () =>
                         {
                             if (callBack != null)
@@ -182,17 +182,17 @@ namespace BRITENEX.App.UserDataSource {
             switch (atypeStr)
             {
                 case "received":
-                    return Invitation.Action_type.Received;
+                    return Invitation.Action_type.RECEIVED;
                 case "accepted":
-                    return Invitation.Action_type.Accepted;
+                    return Invitation.Action_type.ACCEPTED;
                 case "refused":
-                    return Invitation.Action_type.Refused;
+                    return Invitation.Action_type.DECLINED;
                 case "processed":
-                    return Invitation.Action_type.Processed;
+                    return Invitation.Action_type.PROCESSED;
                 case "sent":
                 // Any unknown or missing action type is treated as Sent.
                 default:
-                    return Invitation.Action_type.Sent;
+                    return Invitation.Action_type.SENT;
             }
         }
 

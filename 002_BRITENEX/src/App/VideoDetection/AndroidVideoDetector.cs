@@ -24,7 +24,7 @@ namespace BRITENEX.App.VideoDetection
                 // renamed on the C# side.
                 Debug.LogFormat("[AndroidVideoDetector] Detected format {0}", (AndroidVideoType)type);
 
-                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                 {
                     if (_videoDetectedCallback != null)
                         _videoDetectedCallback(ConvertAndroidVideoTypeToVideoFormat((AndroidVideoType) type));
@@ -83,17 +83,17 @@ namespace BRITENEX.App.VideoDetection
             switch (androidVideoType)
             {
                 case AndroidVideoType.VIDEO_TYPE_PLAIN:
-                    return VideoFormat.PLANE_MONO_180;
+                    return VideoFormat.NONE;
                 case AndroidVideoType.VIDEO_TYPE_SBS:
-                    return VideoFormat.PLANE_SIDE_BY_SIDE_180;
+                    return VideoFormat.FRR_SPHERICAL_SBS;
                 case AndroidVideoType.VIDEO_TYPE_OVER_UNDER:
-                    return VideoFormat.PLANE_TOP_BOTTOM_180;
+                    return VideoFormat.FRR_SPHERICAL_TOP_DOWN;
                 case AndroidVideoType.VIDEO_TYPE_PLAIN_360:
-                    return VideoFormat.SPHERE_MONO_360;
+                    return VideoFormat.FRR_SPHERICAL_360;
                 case AndroidVideoType.VIDEO_TYPE_SBS_360:
-                    return VideoFormat.SPHERE_SIDE_BY_SIDE_360;
+                    return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_SBS;
                 case AndroidVideoType.VIDEO_TYPE_OVER_UNDER_360:
-                    return VideoFormat.SPHERE_TOP_BOTTOM_360;
+                    return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_TOP_DOWN;
                 default:
                     // Any code the Java side sends outside 0 to 5 throws here, inside the
                     // main-thread action.

@@ -31,7 +31,7 @@ namespace BRITENEX.App.VideoDetection
             if (_videoDetectorImpl == null)
             {
                 if (callback != null)
-                    callback(VideoFormat.UNFORMATED);
+                    callback(VideoFormat.NONE);
 
                 return;
             }

@@ -43,7 +43,7 @@ namespace BRITENEX.App.Controls.Modules
             Vector3 vector = Vector3.zero;
             // A new Panning argument is built every frame. Even with no d-pad held it stays
             // non-null with zero values, and Process passes it on.
-            touchpadArgs = new TouchPadArgs(TouchPadGestureType.Panning, vector);
+            touchpadArgs = new TouchPadArgs(TouchPadGestureType.PAN, vector);
             // pressedButton keeps the held direction repeating every frame after the first press
             // until some button is released. Earlier branches win if two are held.
             if (OVRInput.GetDown(OVRInput.Button.DpadLeft, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadLeft)

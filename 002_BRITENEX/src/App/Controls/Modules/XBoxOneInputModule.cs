@@ -196,8 +196,8 @@ namespace BRITENEX.App.Controls.Modules
                 if ((Mathf.Abs(x) >= 0.05f && Mathf.Abs(x) < 0.06f) || (Mathf.Abs(y) >= 0.05f && Mathf.Abs(y) < 0.06f))
                 {
                     ExecuteEvents.Execute<ITouchPadHandler>(touchpadObjectHandler, _pointerData,
-                        (handler, eventData) => handler.OnBeginTouchPad(new TouchPadArgs(TouchPadGestureType.Pan, Vector3.zero)
-                        { gestureType = TouchPadGestureType.Pan })
+                        (handler, eventData) => handler.OnBeginTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, Vector3.zero)
+                        { gestureType = TouchPadGestureType.PAN })
                     );
                 }
 
@@ -212,8 +212,8 @@ namespace BRITENEX.App.Controls.Modules
                 if (x.AlmostEquals(0f, 0.05f) && y.AlmostEquals(0f, 0.05f))
                 {
                     ExecuteEvents.Execute<ITouchPadHandler>(touchpadObjectHandler, _pointerData,
-                         (handler, eventData) => handler.OnEndTouchPad(new TouchPadArgs(TouchPadGestureType.Pan, Vector3.zero)
-                         { gestureType = TouchPadGestureType.Pan })
+                         (handler, eventData) => handler.OnEndTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, Vector3.zero)
+                         { gestureType = TouchPadGestureType.PAN })
                     );
                 }
             }

@@ -142,7 +142,7 @@ namespace BRITENEX.App.MovieDataSource.BriteNex
             if (MovieListEndpoint.Equals(EndPoints.VIDEO360_ENDPOINT))
             {
                 // This value is overwritten a few lines later by "display_type".
-                video.VideoFormat = VideoFormat._360;
+                video.VideoFormat = VideoFormat.FRR_SPHERICAL_360;
                 video.URL = movieData["video"].ToString().Replace("\"", string.Empty).Replace("\\", string.Empty);
                 movie.PosterURL = movieData["image"].ToString().Replace("\"", string.Empty).Replace("\\", string.Empty);
                 // The timestamp is read as .NET ticks, not Unix seconds. A value that is not
@@ -168,13 +168,13 @@ namespace BRITENEX.App.MovieDataSource.BriteNex
         {
             switch (format)
             {
-                case "2d": return VideoFormat._2D;
-                case "3d_sbs": return VideoFormat._3D_SBS;
-                case "3d_tb": return VideoFormat._3D_TB;
-                case "360": return VideoFormat._360;
-                case "360_sbs": return VideoFormat._360SBS;
-                case "360_tb": return VideoFormat._360TB;
-                default: return VideoFormat._2D;
+                case "2d": return VideoFormat.NONE;
+                case "3d_sbs": return VideoFormat.FRR_SPHERICAL_SBS;
+                case "3d_tb": return VideoFormat.FRR_SPHERICAL_TOP_DOWN;
+                case "360": return VideoFormat.FRR_SPHERICAL_360;
+                case "360_sbs": return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_SBS;
+                case "360_tb": return VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_TOP_DOWN;
+                default: return VideoFormat.NONE;
             }
         }
 

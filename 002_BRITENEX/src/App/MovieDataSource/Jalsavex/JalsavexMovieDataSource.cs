@@ -61,7 +61,7 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
             _appID = appID;
             _secretKey = secretKey;
 
-            if (apiEnv == APIClient.APIEnvironment.Beta)
+            if (apiEnv == APIClient.APIEnvironment.Development)
             {
                 this.URL = API_HOST_DEV;
             }
@@ -262,15 +262,15 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
                     // added.
                     switch (videoData["format"].AsInt)
                     {
-                        case (int)VideoFormat.NORMAL:
+                        case (int)LanguageVersion.NORMAL:
                             video.Text = "VF";
                             video.LanguageCode = "VF";
                             break;
-                        case (int)VideoFormat.VOST:
+                        case (int)LanguageVersion.VOST:
                             video.Text = "VOST";
                             video.LanguageCode = "VOST";
                             break;
-                        case (int)VideoFormat.VO:
+                        case (int)LanguageVersion.VO:
                             video.Text = "VO";
                             video.LanguageCode = "VO";
                             break;

@@ -191,13 +191,13 @@ namespace BRITENEX.App.UI.Settings
 
 				// Sbs is checked first, so a video with both Sbs and TopDown flags shows as
 				// side-by-side.
-				if (video.HasFlag(VideoFormat.Sbs))
+				if (video.HasFlag(VideoFormat.FRR_SPHERICAL_SBS))
 				{
 					_isSbs = true;
 					_sbsToggle.isOn = true;
 					IsInvertedToggleVisible = true;
 				}
-				else if (video.HasFlag(VideoFormat.TopDown))
+				else if (video.HasFlag(VideoFormat.FRR_SPHERICAL_TOP_DOWN))
 				{
 					_isTopDown = true;
 					_topDownToggle.isOn = true;
@@ -229,16 +229,16 @@ namespace BRITENEX.App.UI.Settings
 
 			// Both stereo bits are cleared first so that only the selected layout stays set; with
 			// neither selected, the result is flat.
-			videoFormat &= ~VideoFormat.Sbs;
-			videoFormat &= ~VideoFormat.TopDown;
+			videoFormat &= ~VideoFormat.FRR_SPHERICAL_SBS;
+			videoFormat &= ~VideoFormat.FRR_SPHERICAL_TOP_DOWN;
 
 			if (IsSbs)
 			{
-				videoFormat |= VideoFormat.Sbs;
+				videoFormat |= VideoFormat.FRR_SPHERICAL_SBS;
 			}
 			else if (IsTopDown)
 			{
-				videoFormat |= VideoFormat.TopDown;
+				videoFormat |= VideoFormat.FRR_SPHERICAL_TOP_DOWN;
 			}
 
 			var screenManager = FindObjectOfType<ScreenManager>();

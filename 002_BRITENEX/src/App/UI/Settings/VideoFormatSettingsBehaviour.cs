@@ -136,13 +136,13 @@ namespace BRITENEX.App.UI.Settings
 				Video video = Singleton<UISceneManager>.Instance.PlayerState.Movie.CurrentVideo;
 
 				// 180 wins over 360 when both flags are set.
-				if (video.HasFlag(VideoFormat.YXZ_180))
+				if (video.HasFlag(VideoFormat.FRR_SPHERICAL_180))
 				{
 
 					_is180 = true;
 					_180Toggle.isOn = true;
 				}
-				else if (video.HasFlag(VideoFormat.YXZ_360))
+				else if (video.HasFlag(VideoFormat.FRR_SPHERICAL_360))
 				{
 					_is360 = true;
 					_360Toggle.isOn = true;
@@ -171,16 +171,16 @@ namespace BRITENEX.App.UI.Settings
 
 			// Clearing both projection bits leaves all other format flags untouched, and with
 			// neither chosen the result is standard.
-			videoFormat &= ~VideoFormat.YXZ_360;
-			videoFormat &= ~VideoFormat.YXZ_180;
+			videoFormat &= ~VideoFormat.FRR_SPHERICAL_360;
+			videoFormat &= ~VideoFormat.FRR_SPHERICAL_180;
 
 			if (Is180)
 			{
-				videoFormat |= VideoFormat.YXZ_180;
+				videoFormat |= VideoFormat.FRR_SPHERICAL_180;
 			}
 			else if (Is360)
 			{
-				videoFormat |= VideoFormat.YXZ_360;
+				videoFormat |= VideoFormat.FRR_SPHERICAL_360;
 			}
 
 			var screenManager = FindObjectOfType<ScreenManager>();

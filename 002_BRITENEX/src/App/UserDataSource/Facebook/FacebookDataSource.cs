@@ -7,7 +7,6 @@ using BRITENEX.App.ImageManagement;
 using BRITENEX.App.Model;
 using BRITENEX.App.States;
 using BRITENEX.App.UI;
-using BRITENEX.Core.EventManagement;
 using BRITENEX.DataModel;
 using BRITENEX.StateManager;
 using BRITENEX.Utils;
@@ -17,7 +16,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.XR;
 using Object = UnityEngine.Object;
-using Release = BRITENEX.App.Core.Release;
 
 namespace BRITENEX.App.UserDataSource.Facebook
 {
@@ -149,7 +147,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
         {
             // Runs on the main thread because ImageManager and Sprite.Create work with Unity
             // objects.
-            ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+            ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
             {
                 var pictureUrl = String.Format("{0}/{1}/picture?type=small&access_token={2}",
                     HOST_GRAPH_API, User.ID, User.AccessToken);
@@ -278,7 +276,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
                 if (node[PARAM_ACCESS_TOKEN] == null)
                     return;
 
-                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main,
+                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread,
                     () =>
                     {
                         PlayerPrefs.SetString(PLAYER_PREF_FB_ACCESS_TOKEN, node[PARAM_ACCESS_TOKEN].Value);
@@ -292,7 +290,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
             {
                 Debug.LogError("[FaceBookDataSource] ConvertToLongAccessToken() failed with error '" + message + "'");
 
-                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main,
+                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread,
                     () =>
                     {
                         PlayerPrefs.DeleteKey(PLAYER_PREF_FB_ACCESS_TOKEN);
@@ -435,7 +433,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
             HttpManager.Instance.SendRequest<Uri>(HTTPMethods.Get, logoutUrl, null, null,
                 uri =>
                 {
-                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (WebViewState.Instance != null)
                         {
@@ -449,7 +447,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
                     Debug.LogError("[FacebookDataSource] LogOut(): error => " + logoutUrl.Split('?')[0] +
                                    " \n with message : " + message);
 
-                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+                    ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         if (WebViewState.Instance != null)
                             WebViewState.Instance.ClearCookies();
@@ -500,7 +498,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
 
                 WebViewState.Instance.ClearCookies();
 
-                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+                ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                 {
                     if (StateManager.StateManager.Instance.CurrentState is WebViewState)
                         StateManager.StateManager.Instance.PopState();
@@ -513,7 +511,7 @@ namespace BRITENEX.App.UserDataSource.Facebook
             // wait for the conversion to finish.
             ConvertToLongAccessToken(queryParams[PARAM_ACCESS_TOKEN], OnLoggedIn);
 
-            ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.Main, () =>
+            ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
             {
                 if (StateManager.StateManager.Instance.CurrentState is WebViewState)
                     StateManager.StateManager.Instance.PopState();

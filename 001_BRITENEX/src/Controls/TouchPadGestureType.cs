@@ -1,0 +1,9 @@
+namespace BRITENEX.Controls
+{
+    public enum TouchPadGestureType
+    {
+        PAN,
+        Hold,
+        LeftStick
+    }
+}

@@ -1,0 +1,10 @@
+namespace BRITENEX.DataModel
+{
+    public enum DrmType
+    {
+        NONE,
+        PLAYREADY,
+        MARLIN,
+        WIDEVINE
+    }
+}

@@ -1,0 +1,118 @@
+// Stand-in for SteamVR (plugin scripts SteamVR, SteamVR_Controller, SteamVR_Events, SteamVR_* components): nothing connected; tests set device state.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Valve.VR;
+
+public class SteamVR
+{
+    public static bool active; // test hook: true when a SteamVR runtime is running
+}
+
+public class SteamVR_Camera : MonoBehaviour
+{
+    public static float sceneResolutionScale { get; set; } = 1f;
+}
+
+public class SteamVR_ControllerManager : MonoBehaviour
+{
+    public GameObject left, right;
+}
+
+public class SteamVR_TrackedObject : MonoBehaviour
+{
+    public enum EIndex { None = -1, Hmd = 0, Device1, Device2, Device3, Device4, Device5, Device6, Device7, Device8 }
+    public EIndex index;
+}
+
+public class SteamVR_TrackedController : MonoBehaviour
+{
+    public uint controllerIndex;
+}
+
+public static class SteamVR_Events
+{
+    public class Event<T>
+    {
+        Action<T> _listeners;
+        public void Listen(Action<T> a) => _listeners += a;
+        public void Remove(Action<T> a) => _listeners -= a;
+        public void Send(T arg) => _listeners?.Invoke(arg);
+    }
+
+    public class Event<T0, T1>
+    {
+        Action<T0, T1> _listeners;
+        public void Listen(Action<T0, T1> a) => _listeners += a;
+        public void Remove(Action<T0, T1> a) => _listeners -= a;
+        public void Send(T0 a0, T1 a1) => _listeners?.Invoke(a0, a1);
+    }
+
+    public static readonly Event<int, bool> DeviceConnected = new Event<int, bool>(); // (device index, connected)
+    public static readonly Event<bool> InputFocus = new Event<bool>();
+}
+
+public static class SteamVR_Controller
+{
+    public static class ButtonMask
+    {
+        public const ulong Grip = 1ul << 2;
+        public const ulong Axis0 = 1ul << (int)EVRButtonId.k_EButton_Axis0;
+        public const ulong Trigger = 1ul << (int)EVRButtonId.k_EButton_Axis1;
+    }
+
+    static readonly Dictionary<int, Device> _devices = new Dictionary<int, Device>();
+
+    // Test hook: Input(i) is the device at tracked index i (0 is the headset); set its Pressed/Touched/Axis.
+    public static Device Input(int index)
+    {
+        if (!_devices.TryGetValue(index, out var d)) _devices[index] = d = new Device((uint)index);
+        return d;
+    }
+
+    public class Device
+    {
+        public Device(uint i) { index = i; }
+        public uint index { get; private set; }
+        public ulong Pressed, Touched;            // test hooks: button masks held / touched (1ul << (int)EVRButtonId)
+        public Vector2[] Axis = new Vector2[5];   // test hook: axes k_EButton_Axis0..4
+        public ushort LastHapticPulse;            // test hook: last pulse length asked for
+        public int HapticPulses;
+
+        ulong _p, _t, _pp, _pt;
+        int _frame = -1;
+
+        void Sample()
+        {
+            if (_frame == Time.frameCount) return;
+            _frame = Time.frameCount;
+            _pp = _p; _pt = _t; _p = Pressed; _t = Touched;
+        }
+
+        static ulong M(EVRButtonId id) => 1ul << (int)id;
+        public bool GetPress(ulong mask) { Sample(); return (_p & mask) != 0; }
+        public bool GetPressDown(ulong mask) { Sample(); return (_p & ~_pp & mask) != 0; }
+        public bool GetPressUp(ulong mask) { Sample(); return (_pp & ~_p & mask) != 0; }
+        public bool GetTouch(ulong mask) { Sample(); return (_t & mask) != 0; }
+        public bool GetTouchDown(ulong mask) { Sample(); return (_t & ~_pt & mask) != 0; }
+        public bool GetTouchUp(ulong mask) { Sample(); return (_pt & ~_t & mask) != 0; }
+        public bool GetPress(EVRButtonId id) => GetPress(M(id));
+        public bool GetPressDown(EVRButtonId id) => GetPressDown(M(id));
+        public bool GetPressUp(EVRButtonId id) => GetPressUp(M(id));
+        public bool GetTouch(EVRButtonId id) => GetTouch(M(id));
+        public bool GetTouchDown(EVRButtonId id) => GetTouchDown(M(id));
+        public bool GetTouchUp(EVRButtonId id) => GetTouchUp(M(id));
+
+        public Vector2 GetAxis(EVRButtonId id = EVRButtonId.k_EButton_Axis0)
+        {
+            int i = id - EVRButtonId.k_EButton_Axis0;
+            return i >= 0 && i < Axis.Length ? Axis[i] : Vector2.zero;
+        }
+
+        public void TriggerHapticPulse(ushort durationMicroSec = 500, EVRButtonId id = EVRButtonId.k_EButton_Axis0)
+        {
+            LastHapticPulse = durationMicroSec;
+            HapticPulses++;
+        }
+    }
+}
