@@ -434,11 +434,11 @@ namespace UnityEngine
         static object Blank(Type ft, string name, GameObject owner)
         {
             if (ft == typeof(string)) return "";
-            if (ft == typeof(GameObject)) return Child(owner, name, null);
+            if (ft == typeof(GameObject)) return owner == null ? null : Child(owner, name, null);
             if (typeof(Component).IsAssignableFrom(ft))
             {
                 if (!Engine.IsStandIn(ft)) { var live = Engine.Find(ft, false).FirstOrDefault(); if (live != null) return live; }
-                if (ft.IsAbstract || _filling.Contains(ft)) return null;
+                if (ft.IsAbstract || _filling.Contains(ft) || owner == null) return null;
                 if (typeof(Transform).IsAssignableFrom(ft)) return Child(owner, name, ft)._transform;
                 return Child(owner, name, null).AddComponent(ft);
             }

@@ -226,7 +226,7 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type t) { var o = (ScriptableObject)Activator.CreateInstance(t, true); Engine.Call(o, "Awake"); Engine.Call(o, "OnEnable"); return o; }
+        public static ScriptableObject CreateInstance(Type t) { var o = (ScriptableObject)Activator.CreateInstance(t, true); SceneData.Fill(o, null); Engine.Call(o, "Awake"); Engine.Call(o, "OnEnable"); return o; }
         public static ScriptableObject CreateInstance(string className) => CreateInstance(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).First(t => t != null));
     }
 

@@ -384,6 +384,9 @@ namespace UnityEngine.UI
 
         public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 
+        // The registered toggles that still name this group (a copied group may hold the original's toggles).
+        private List<Toggle> toggles { get { m_Toggles.RemoveAll(t => t == null || t.group != this); return m_Toggles; } }
+
         protected override void Start()
         {
             EnsureValidState();
@@ -399,7 +402,7 @@ namespace UnityEngine.UI
         public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
             ValidateToggleIsInGroup(toggle);
-            foreach (var other in m_Toggles.ToArray())
+            foreach (var other in toggles.ToArray())
             {
                 if (other == toggle) continue;
                 if (sendCallback) other.isOn = false;
@@ -413,7 +416,7 @@ namespace UnityEngine.UI
 
         public void EnsureValidState()
         {
-            if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
+            if (!allowSwitchOff && !AnyTogglesOn() && toggles.Count != 0)
             {
                 m_Toggles[0].isOn = true;
                 NotifyToggleOn(m_Toggles[0]);
@@ -427,15 +430,15 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool AnyTogglesOn() { return m_Toggles.Find(x => x.isOn) != null; }
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(x => x.isOn); }
+        public bool AnyTogglesOn() { return toggles.Find(x => x.isOn) != null; }
+        public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(x => x.isOn); }
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
 
         public void SetAllTogglesOff(bool sendCallback = true)
         {
             bool oldAllowSwitchOff = m_AllowSwitchOff;
             m_AllowSwitchOff = true;
-            foreach (var toggle in m_Toggles.ToArray())
+            foreach (var toggle in toggles.ToArray())
             {
                 if (sendCallback) toggle.isOn = false;
                 else toggle.SetIsOnWithoutNotify(false);

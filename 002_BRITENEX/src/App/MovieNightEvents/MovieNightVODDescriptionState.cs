@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.Text;
 using BRITENEX.App.Managers;
+using BRITENEX.App.UI;
 using BRITENEX.App.MovieNightEvents.DataModel;
 using BRITENEX.App.Networking;
 using BRITENEX.App.SceneryManagement;

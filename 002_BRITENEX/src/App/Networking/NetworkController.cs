@@ -177,7 +177,7 @@ namespace BRITENEX.App.Networking
             for (int i = 0; i < _nbBotsMax; i++)
             {
                 //Putting bot on random seats
-                List<Seat> freeSeats = new List<Seat>(from seat in _availableBotSeats where seat.AuthorizedSeat select seat);
+                List<Seat> freeSeats = new List<Seat>(from freeSeat in _availableBotSeats where freeSeat.AuthorizedSeat select freeSeat);
 
                 int randomIdSeat = UnityEngine.Random.Range(0, freeSeats.Count);
                 Seat seat = freeSeats[randomIdSeat];

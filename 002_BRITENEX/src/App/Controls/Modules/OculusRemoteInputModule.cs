@@ -128,7 +128,7 @@ namespace BRITENEX.App.Controls.Modules
                     || OVRInput.GetDown(OVRInput.Button.DpadRight, OVRInput.Controller.Active)
                     || OVRInput.GetDown(OVRInput.Button.DpadLeft, OVRInput.Controller.Active))
                 {
-                    ExecuteEvents.Execute(gameObject2, _pointerData, (x, y) =>
+                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) =>
                         x.OnBeginTouchPad(new TouchPadArgs(TouchPadGestureType.Hold, Vector3.zero)
                         {
                             gestureType = TouchPadGestureType.Hold
@@ -136,14 +136,14 @@ namespace BRITENEX.App.Controls.Modules
                 }
                 if (touchpadArgs != null)
                 {
-                    ExecuteEvents.Execute(gameObject2, _pointerData, (x, y) => x.OnPanTouchPad(touchpadArgs));
+                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) => x.OnPanTouchPad(touchpadArgs));
                 }
                 if (OVRInput.GetUp(OVRInput.Button.DpadDown, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadUp, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadRight, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadLeft, OVRInput.Controller.Active))
                 {
-                    ExecuteEvents.Execute(gameObject2, _pointerData, (x, y) =>
+                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) =>
                         x.OnEndTouchPad(new TouchPadArgs(TouchPadGestureType.Hold, Vector3.zero)
                         {
                             gestureType = TouchPadGestureType.Hold
