@@ -9,23 +9,24 @@ public static class GvrControllerInput
     public static bool ClickButton, AppButton, IsTouching; // test hooks: held state of the Daydream controller
     public static Vector2 TouchPos;                        // test hook: touch position on the pad
 
-    static bool _click, _app, _touch, _pClick, _pApp, _pTouch;
+    static bool[] _now = new bool[3], _was = new bool[3];
     static int _frame = -1;
+    static bool[] Live => new[] { ClickButton, AppButton, IsTouching };
 
-    // Samples the set state once per frame; Down/Up compare with the previous sample.
-    static void Sample()
+    // Inside a frame the set state is sampled once per frame and Down/Up compare with the previous
+    // sample; between frames the live state is compared with the last sample.
+    static bool Edge(int i, bool down)
     {
-        if (_frame == Time.frameCount) return;
-        _frame = Time.frameCount;
-        _pClick = _click; _pApp = _app; _pTouch = _touch;
-        _click = ClickButton; _app = AppButton; _touch = IsTouching;
+        if (Player.InFrame && _frame != Time.frameCount) { _frame = Time.frameCount; _was = _now; _now = Live; }
+        bool n = Player.InFrame ? _now[i] : Live[i], w = Player.InFrame ? _was[i] : _now[i];
+        return down ? n && !w : !n && w;
     }
 
-    public static bool ClickButtonDown { get { Sample(); return _click && !_pClick; } }
-    public static bool ClickButtonUp { get { Sample(); return !_click && _pClick; } }
-    public static bool AppButtonDown { get { Sample(); return _app && !_pApp; } }
-    public static bool TouchDown { get { Sample(); return _touch && !_pTouch; } }
-    public static bool TouchUp { get { Sample(); return !_touch && _pTouch; } }
+    public static bool ClickButtonDown => Edge(0, true);
+    public static bool ClickButtonUp => Edge(0, false);
+    public static bool AppButtonDown => Edge(1, true);
+    public static bool TouchDown => Edge(2, true);
+    public static bool TouchUp => Edge(2, false);
 }
 
 public static class GvrSettings

@@ -47,28 +47,33 @@ public static class OVRInput
         return s;
     }
 
-    // Samples the set state once per frame; Down/Up compare with the previous sample.
+    // Inside a frame the set state is sampled once per frame and Down/Up compare with the previous
+    // sample; between frames the live state is compared with the last sample.
     public static void Update()
     {
-        if (_frame == Time.frameCount) return;
+        if (!Player.InFrame || _frame == Time.frameCount) return;
         _frame = Time.frameCount;
         foreach (var s in _states.Values) { s.prev = s.seen; s.seen = s.Copy(); }
     }
 
-    static IEnumerable<ControllerState> Matching(Controller c)
+    // (now, previous) of each connected controller that c names
+    static IEnumerable<(ControllerState now, ControllerState was)> Matching(Controller c)
     {
         Update();
         if (c == Controller.Active) c = ActiveController;
         foreach (var kv in _states)
-            if ((kv.Key & c) != 0 && (kv.Key & ConnectedControllers) == kv.Key && kv.Value.seen != null) yield return kv.Value;
+        {
+            var (now, was) = Player.InFrame ? (kv.Value.seen, kv.Value.prev) : (kv.Value, kv.Value.seen);
+            if ((kv.Key & c) != 0 && (kv.Key & ConnectedControllers) == kv.Key && now != null) yield return (now, was);
+        }
     }
 
     // edge: 0 held, 1 went down, 2 went up
     static bool Query(Controller c, Func<ControllerState, int> bits, int mask, int edge)
     {
-        foreach (var s in Matching(c))
+        foreach (var (s, p) in Matching(c))
         {
-            int now = bits(s.seen), was = s.prev == null ? 0 : bits(s.prev);
+            int now = bits(s), was = p == null ? 0 : bits(p);
             if (((edge == 0 ? now : edge == 1 ? now & ~was : was & ~now) & mask) != 0) return true;
         }
         return false;
@@ -84,9 +89,9 @@ public static class OVRInput
 
     public static Vector2 Get(Axis2D a, Controller c = Controller.Active)
     {
-        foreach (var s in Matching(c))
+        foreach (var (s, _) in Matching(c))
         {
-            var v = a == Axis2D.PrimaryThumbstick ? s.seen.Thumbstick : a == Axis2D.PrimaryTouchpad ? s.seen.Touchpad : Vector2.zero;
+            var v = a == Axis2D.PrimaryThumbstick ? s.Thumbstick : a == Axis2D.PrimaryTouchpad ? s.Touchpad : Vector2.zero;
             if (v != Vector2.zero) return v;
         }
         return Vector2.zero;

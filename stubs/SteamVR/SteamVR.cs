@@ -21,7 +21,7 @@ public class SteamVR_ControllerManager : MonoBehaviour
 
 public class SteamVR_TrackedObject : MonoBehaviour
 {
-    public enum EIndex { None = -1, Hmd = 0, Device1, Device2, Device3, Device4, Device5, Device6, Device7, Device8 }
+    public enum EIndex { None = -1, Hmd = 0 } // other tracked devices are (EIndex)n
     public EIndex index;
 }
 
@@ -82,20 +82,26 @@ public static class SteamVR_Controller
         ulong _p, _t, _pp, _pt;
         int _frame = -1;
 
+        // Inside a frame the set state is sampled once per frame and Down/Up compare with the previous
+        // sample; between frames the live state is compared with the last sample.
         void Sample()
         {
-            if (_frame == Time.frameCount) return;
+            if (!Player.InFrame || _frame == Time.frameCount) return;
             _frame = Time.frameCount;
             _pp = _p; _pt = _t; _p = Pressed; _t = Touched;
         }
+        ulong P { get { Sample(); return Player.InFrame ? _p : Pressed; } }
+        ulong PP => Player.InFrame ? _pp : _p;
+        ulong T { get { Sample(); return Player.InFrame ? _t : Touched; } }
+        ulong PT => Player.InFrame ? _pt : _t;
 
         static ulong M(EVRButtonId id) => 1ul << (int)id;
-        public bool GetPress(ulong mask) { Sample(); return (_p & mask) != 0; }
-        public bool GetPressDown(ulong mask) { Sample(); return (_p & ~_pp & mask) != 0; }
-        public bool GetPressUp(ulong mask) { Sample(); return (_pp & ~_p & mask) != 0; }
-        public bool GetTouch(ulong mask) { Sample(); return (_t & mask) != 0; }
-        public bool GetTouchDown(ulong mask) { Sample(); return (_t & ~_pt & mask) != 0; }
-        public bool GetTouchUp(ulong mask) { Sample(); return (_pt & ~_t & mask) != 0; }
+        public bool GetPress(ulong mask) => (P & mask) != 0;
+        public bool GetPressDown(ulong mask) => (P & ~PP & mask) != 0;
+        public bool GetPressUp(ulong mask) => (~P & PP & mask) != 0;
+        public bool GetTouch(ulong mask) => (T & mask) != 0;
+        public bool GetTouchDown(ulong mask) => (T & ~PT & mask) != 0;
+        public bool GetTouchUp(ulong mask) => (~T & PT & mask) != 0;
         public bool GetPress(EVRButtonId id) => GetPress(M(id));
         public bool GetPressDown(EVRButtonId id) => GetPressDown(M(id));
         public bool GetPressUp(EVRButtonId id) => GetPressUp(M(id));

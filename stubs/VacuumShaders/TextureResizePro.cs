@@ -1,4 +1,5 @@
 // Stand-in for VacuumShaders Texture Extensions: resizes a texture in place, nearest-neighbour when it holds pixels.
+using System.Linq;
 using UnityEngine;
 
 namespace VacuumShaders.TextureExtensions
@@ -10,7 +11,7 @@ namespace VacuumShaders.TextureExtensions
             int w0 = texture.width, h0 = texture.height;
             Color32[] src = texture.GetPixels32();
             texture.Resize(width, height);
-            if (src == null || src.Length != w0 * h0 || src.Length == 0) return;
+            if (src == null || src.Length != w0 * h0 || src.All(c => c.r == 0 && c.g == 0 && c.b == 0 && c.a == 0)) return; // no pixels held
             var dst = new Color32[width * height];
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent, UnityAction).
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -9,10 +8,8 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
-    public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
 
+    /// <summary>Runtime listeners, called in the order added; an exception in one stops the invoke, as in the engine.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -20,12 +17,7 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) _listeners.Add(d); }
         internal void Remove(Delegate d) { int i = _listeners.FindLastIndex(x => Equals(x, d)); if (i >= 0) _listeners.RemoveAt(i); }
         public void RemoveAllListeners() => _listeners.Clear();
-        public int GetPersistentEventCount() => 0;
-        public string GetPersistentMethodName(int index) => "";
-        public Object GetPersistentTarget(int index) => null;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
         protected Delegate[] Listeners => _listeners.ToArray();
-        public static MethodInfo GetValidMethodInfo(object obj, string functionName, Type[] argumentTypes) => obj.GetType().GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, argumentTypes, null);
     }
 
     [Serializable] public class UnityEvent : UnityEventBase
@@ -51,11 +43,5 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0, T1, T2> call) => Add(call);
         public void RemoveListener(UnityAction<T0, T1, T2> call) => Remove(call);
         public void Invoke(T0 a0, T1 a1, T2 a2) { foreach (UnityAction<T0, T1, T2> d in Listeners) d(a0, a1, a2); }
-    }
-    [Serializable] public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1, T2, T3> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1, T2, T3> call) => Remove(call);
-        public void Invoke(T0 a0, T1 a1, T2 a2, T3 a3) { foreach (UnityAction<T0, T1, T2, T3> d in Listeners) d(a0, a1, a2, a3); }
     }
 }

@@ -20,39 +20,17 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
         JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3, JoystickButton4, JoystickButton5, JoystickButton6, JoystickButton7,
         JoystickButton8, JoystickButton9, JoystickButton10, JoystickButton11, JoystickButton12, JoystickButton13, JoystickButton14, JoystickButton15,
-        JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19,
-        Joystick1Button0 = 350, Joystick1Button1, Joystick1Button2, Joystick1Button3, Joystick1Button4, Joystick1Button5, Joystick1Button6, Joystick1Button7,
-        Joystick1Button8, Joystick1Button9, Joystick1Button10, Joystick1Button11, Joystick1Button12, Joystick1Button13, Joystick1Button14, Joystick1Button15,
-        Joystick1Button16, Joystick1Button17, Joystick1Button18, Joystick1Button19,
-        Joystick2Button0 = 370, Joystick2Button1, Joystick2Button2, Joystick2Button3, Joystick2Button4, Joystick2Button5, Joystick2Button6, Joystick2Button7,
-        Joystick2Button8, Joystick2Button9, Joystick2Button10, Joystick2Button11, Joystick2Button12, Joystick2Button13, Joystick2Button14, Joystick2Button15,
-        Joystick2Button16, Joystick2Button17, Joystick2Button18, Joystick2Button19
+        JoystickButton16, JoystickButton17, JoystickButton18, JoystickButton19
     }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public enum TouchType { Direct, Indirect, Stylus }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
     public struct Touch
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
         public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public TouchType type { get; set; }
-        public float pressure { get; set; }
-        public float radius { get; set; }
     }
-    public class Gyroscope
-    {
-        public bool enabled { get; set; }
-        public Quaternion attitude => Quaternion.identity;
-        public Vector3 rotationRate => Vector3.zero;
-        public Vector3 gravity => new Vector3(0, -1, 0);
-        public Vector3 userAcceleration => Vector3.zero;
-    }
-    public enum IMECompositionMode { Auto, On, Off }
 
     /// <summary>Input as the host or the tests set it: Set* calls change the state seen from the next frame (or the current one inside a frame).</summary>
     public static class Input
@@ -77,31 +55,12 @@ namespace UnityEngine
         public static string[] joystickNames { get; set; } = new string[0];
 
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent => true;
-        public static bool touchSupported => Application.isMobilePlatform;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
-        public static bool backButtonLeavesApp { get; set; }
-        public static string inputString { get; set; } = "";
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static Vector3 acceleration { get; set; }
-        public static DeviceOrientation deviceOrientation { get; set; }
-        public static Gyroscope gyro { get; } = new Gyroscope();
         public static Touch[] touches => _touches.ToArray();
         public static int touchCount => _touches.Length;
         public static Touch GetTouch(int index) => _touches[index];
-        public static bool anyKey => _held.Count > 0;
-        public static bool anyKeyDown => _held.Any(Down);
         public static bool GetKey(KeyCode key) => _held.Contains("k" + key);
         public static bool GetKeyDown(KeyCode key) => Down("k" + key);
         public static bool GetKeyUp(KeyCode key) => Up("k" + key);
-        public static bool GetKey(string name) => GetKey(KeyOf(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(KeyOf(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(KeyOf(name));
-        static KeyCode KeyOf(string name) => Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
         public static bool GetButton(string name) => _held.Contains("b" + name);
         public static bool GetButtonDown(string name) => Down("b" + name);
         public static bool GetButtonUp(string name) => Up("b" + name);
@@ -109,8 +68,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => Down("m" + button);
         public static bool GetMouseButtonUp(int button) => Up("m" + button);
         public static float GetAxis(string name) => _axes.TryGetValue(name, out var v) ? v : 0f;
-        public static float GetAxisRaw(string name) => GetAxis(name);
         public static string[] GetJoystickNames() => joystickNames.ToArray();
-        public static void ResetInputAxes() { _axes.Clear(); _held.Clear(); }
     }
 }

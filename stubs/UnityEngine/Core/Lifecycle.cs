@@ -24,10 +24,9 @@ namespace UnityEngine
                 var all = Engine.Behaviours();
                 foreach (var b in all) if (Object.Alive(b) && b._onEnabled && !b._started) { b._started = true; Engine.Call(b, "Start"); }
                 Time.inFixedTimeStep = true;
-                try { Engine.Run(all, "FixedUpdate"); Physics.Step(); Coroutines.Resume(Coroutine.Phase.Fixed); }
+                try { Engine.Run(all, "FixedUpdate"); Physics.Step(); }
                 finally { Time.inFixedTimeStep = false; }
                 Engine.Run(all, "Update");
-                Coroutines.TickInvokes();
                 Coroutines.Resume(Coroutine.Phase.Frame);
                 AsyncOperation.Tick();
                 Playables.PlayableGraph.Tick();
@@ -48,15 +47,14 @@ namespace UnityEngine
             while (!done()) { if (Time.unscaledTime >= end || HasQuit) return false; Frame(deltaSeconds); }
             return true;
         }
-        /// <summary>Raises OnApplicationPause(paused) on every live MonoBehaviour, as the engine does when the app loses or regains focus.</summary>
+        /// <summary>Raises OnApplicationPause(paused) on every live MonoBehaviour, as the engine does when the app is paused or resumed.</summary>
         public static void Pause(bool paused) => Engine.Broadcast("OnApplicationPause", paused);
-        public static void Focus(bool focused) => Engine.Broadcast("OnApplicationFocus", focused);
-        /// <summary>Destroys every object, stops coroutines and invokes, forgets scenes: a fresh start for the next test.</summary>
+        /// <summary>Destroys every scene object, stops coroutines, forgets scenes (registered resources stay): a fresh start for the next test.</summary>
         public static void Reset()
         {
             for (int pass = 0; pass < 3; pass++)
                 foreach (var g in Engine.Objects.ToArray()) if (!g._destroyed && !g._asset && g._transform._parent == null) Engine.DestroyNow(g);
-            Engine.Objects.RemoveAll(g => g._destroyed); Engine.Pending.Clear(); AsyncOperation.Running.Clear(); Coroutines.All.Clear(); Coroutines.Invokes.Clear();
+            Engine.Objects.RemoveAll(g => g._destroyed); Engine.Pending.Clear(); AsyncOperation.Running.Clear(); Coroutines.All.Clear();
             SceneManager.Reset(); HasQuit = false;
         }
     }
@@ -65,34 +63,25 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         static float _delta;
-        public static float deltaTime { get => inFixedTimeStep ? fixedDeltaTime : _delta; private set => _delta = value; }
+        public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : _delta;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedTime { get; private set; }
-        public static float fixedUnscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - SceneManager.LoadTime;
-        public static float smoothDeltaTime => deltaTime;
         public static int frameCount { get; private set; }
-        public static int renderedFrameCount => frameCount;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeScale { get; set; } = 1f;
-        public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep { get; internal set; }
+        internal static bool inFixedTimeStep;
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
             _delta = Mathf.Min(dt, maximumDeltaTime) * timeScale; time += _delta;
-            fixedTime = time; fixedUnscaledTime = unscaledTime;
         }
     }
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -104,8 +93,7 @@ namespace UnityEngine
     public class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float _until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; _until = Time.realtimeSinceStartup + time; }
+        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < _until;
     }
     public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> _p; public WaitUntil(Func<bool> predicate) { _p = predicate; } public override bool keepWaiting => !_p(); }
@@ -113,8 +101,8 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Phase { Frame, Fixed, EndOfFrame }
-        internal MonoBehaviour owner; internal IEnumerator root; internal string method;
+        internal enum Phase { Frame, EndOfFrame }
+        internal MonoBehaviour owner; internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done; internal object wait; internal float until; internal int readyFrame; internal Phase phase;
     }
@@ -122,14 +110,12 @@ namespace UnityEngine
     internal static class Coroutines
     {
         internal static readonly List<Coroutine> All = new List<Coroutine>();
-        internal class Inv { public MonoBehaviour owner; public string name; public float due, rate; }
-        internal static readonly List<Inv> Invokes = new List<Inv>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (owner._destroyed || !owner._go._activeState) { Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!"); return null; }
-            var co = new Coroutine { owner = owner, root = routine, method = method };
+            var co = new Coroutine { owner = owner, root = routine };
             co.stack.Push(routine); All.Add(co);
             Step(co);
             return co;
@@ -146,13 +132,12 @@ namespace UnityEngine
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e, co.owner); co.done = true; return; }
                 if (co.done) return;
-                if (!more) { co.stack.Pop(); if (co.stack.Count == 0) { co.done = true; return; } continue; }
+                if (!more) { co.stack.Pop(); if (co.stack.Count == 0) { co.done = true; foreach (var w in All.ToArray()) if (!w.done && w.wait == co) Step(w); return; } continue; }
                 var y = top.Current; co.wait = y; co.phase = Coroutine.Phase.Frame; co.readyFrame = Time.frameCount + 1;
                 switch (y)
                 {
                     case WaitForSeconds w: co.until = Time.time + w.m_Seconds; return;
                     case WaitForEndOfFrame _: co.phase = Coroutine.Phase.EndOfFrame; co.readyFrame = Player.InFrame ? Time.frameCount : Time.frameCount + 1; return;
-                    case WaitForFixedUpdate _: co.phase = Coroutine.Phase.Fixed; return;
                     case IEnumerator e: co.stack.Push(e); continue;
                     default: return;
                 }
@@ -172,20 +157,6 @@ namespace UnityEngine
             }
             All.RemoveAll(c => c.done);
         }
-        internal static void Invoke(MonoBehaviour owner, string name, float time, float rate) => Invokes.Add(new Inv { owner = owner, name = name, due = Time.time + time, rate = rate });
-        internal static void CancelInvoke(MonoBehaviour owner, string name) => Invokes.RemoveAll(i => i.owner == (object)owner && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour owner, string name) => Invokes.Any(i => i.owner == (object)owner && (name == null || i.name == name));
-        internal static void TickInvokes()
-        {
-            foreach (var i in Invokes.ToArray())
-            {
-                if (!Object.Alive(i.owner)) { Invokes.Remove(i); continue; }
-                if (Time.time < i.due || !i.owner._go._activeState) continue;
-                if (i.rate > 0f) i.due += i.rate; else Invokes.Remove(i);
-                var m = Engine.FindMethod(i.owner.GetType(), i.name, 0);
-                if (m != null) Engine.Call(i.owner, m, null); else Debug.LogError($"Trying to Invoke method: {i.owner.GetType().Name}.{i.name} couldn't be called.");
-            }
-        }
     }
 
     internal static class Engine
@@ -198,14 +169,13 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> Live() => Objects.Where(g => !g._destroyed && g.activeInHierarchy).ToArray();
         internal static List<MonoBehaviour> Behaviours() => Live().SelectMany(g => g._components.OfType<MonoBehaviour>()).ToList();
 
-        /// <summary>Finds the method the engine would call by name: the most derived declaration, private ones included; argc -1 means 0 or 1 argument.</summary>
+        /// <summary>Finds the method the engine would call by name: the most derived declaration with argc parameters, private ones included.</summary>
         internal static MethodInfo FindMethod(Type type, string name, int argc)
         {
             var key = (type, name, argc);
             if (_methods.TryGetValue(key, out var found)) return found;
             for (var t = type; found == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
-                found = t.GetMethods(All).Where(m => m.Name == name && !m.IsGenericMethodDefinition && (argc < 0 ? m.GetParameters().Length <= 1 : m.GetParameters().Length == argc))
-                         .OrderBy(m => m.GetParameters().Length).FirstOrDefault();
+                found = t.GetMethods(All).FirstOrDefault(m => m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == argc);
             return _methods[key] = found;
         }
         internal static void Call(object target, string name, params object[] args)
@@ -319,7 +289,7 @@ namespace UnityEngine
                 foreach (var g in all)
                     foreach (var c in g._components.ToArray())
                     {
-                        if (c is MonoBehaviour mb) { Coroutines.Stop(mb, r => true); Coroutines.CancelInvoke(mb, null); if (c._awoken) Call(c, "OnDestroy"); }
+                        if (c is MonoBehaviour mb) { Coroutines.Stop(mb, r => true); if (c._awoken) Call(c, "OnDestroy"); }
                     }
                 go._transform._parent?._children.Remove(go._transform);
                 foreach (var g in all) { g._destroyed = true; foreach (var c in g._components) c._destroyed = true; }
@@ -328,7 +298,7 @@ namespace UnityEngine
             else if (obj is Component c)
             {
                 Deactivate(c);
-                if (c is MonoBehaviour mb) { Coroutines.CancelInvoke(mb, null); if (c._awoken) Call(c, "OnDestroy"); }
+                if (c is MonoBehaviour && c._awoken) Call(c, "OnDestroy");
                 c._go._components.Remove(c); c._destroyed = true;
             }
             else { obj._destroyed = true; Call(obj, "OnDestroy"); }
@@ -360,7 +330,7 @@ namespace UnityEngine
         {
             var g = new GameObject(src.name, src._transform.GetType() == typeof(Transform) ? Type.EmptyTypes : new[] { src._transform.GetType() });
             if (parent == null) { g._activeSelf = false; g._activeState = false; } else { g._activeSelf = src._activeSelf; g._transform.SetParent(parent._transform, false); }
-            g.layer = src.layer; g.tag = src.tag; g.isStatic = src.isStatic;
+            g.layer = src.layer; g.tag = src.tag;
             g._transform.CopyFrom(src._transform);
             map[src] = g; map[src._transform] = g._transform;
             foreach (var c in src._components.ToArray())

@@ -8,9 +8,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum Space { World, Self }
 
     public class Object
@@ -19,7 +16,6 @@ namespace UnityEngine
         int _id = ++_nextId;
         internal bool _destroyed;
         string _name = "";
-        public HideFlags hideFlags { get; set; }
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => _name;
         internal virtual void SetName(string n) => _name = n ?? "";
@@ -35,7 +31,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Engine.DestroyNow(obj);
-        public static void DestroyObject(Object obj, float t = 0f) => Engine.Destroy(obj, t);
         public static void DontDestroyOnLoad(Object target) => SceneManager.DontDestroy(target);
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false, null, null);
@@ -59,15 +54,12 @@ namespace UnityEngine
         internal bool _awoken, _started;
         public GameObject gameObject { get { Check(); return _go; } }
         public Transform transform { get { Check(); return _go._transform; } }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         internal void Check() { if (_destroyed || _go == null) throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it."); }
         internal override string GetName() => _go != null ? _go.name : base.GetName();
         internal override void SetName(string n) { if (_go != null) _go.name = n; else base.SetName(n); }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type t) => gameObject.GetComponent(t);
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T c) => gameObject.TryGetComponent(out c);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
         public Component[] GetComponents(Type t) => gameObject.GetComponents(t);
@@ -75,17 +67,10 @@ namespace UnityEngine
         public Component GetComponentInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
-        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(false, results);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public Component GetComponentInParent(Type t) => gameObject.GetComponentInParent(t);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => results.AddRange(GetComponentsInParent<T>(includeInactive));
-        public void SendMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(m, v, o);
-        public void SendMessage(string m, SendMessageOptions o) => gameObject.SendMessage(m, null, o);
-        public void SendMessageUpwards(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.SendMessageUpwards(m, v, o);
-        public void BroadcastMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(m, v, o);
-        public void BroadcastMessage(string m, SendMessageOptions o) => gameObject.BroadcastMessage(m, null, o);
     }
 
     public class Behaviour : Component
@@ -97,25 +82,10 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-        public static void print(object message) => Debug.Log(message);
-        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine, null);
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            var m = Engine.FindMethod(GetType(), methodName, value == null ? 0 : 1) ?? throw new ArgumentException($"Coroutine '{methodName}' couldn't be started!");
-            return Coroutines.Start(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }), methodName);
-        }
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
         public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, r => r.root == routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, r => r == routine);
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, r => r.method == methodName);
         public void StopAllCoroutines() => Coroutines.Stop(this, r => true);
-        public void Invoke(string methodName, float time) => Coroutines.Invoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Coroutines.Invoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Coroutines.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Coroutines.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Coroutines.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Coroutines.IsInvoking(this, methodName);
     }
 
     public sealed class GameObject : Object
@@ -141,21 +111,16 @@ namespace UnityEngine
         public Transform transform { get { Check(); return _transform; } }
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public Scene scene => SceneManager.SceneOf(this);
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy { get { for (var t = _transform; t != null; t = t._parent) { var g = t._go; if (!g._activeSelf || g._destroyed || g._dying || (t._parent == null && g._asset)) return false; } return true; } }
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
         public void SetActive(bool value) { Check(); if (_activeSelf == value) return; _activeSelf = value; Engine.Refresh(this); }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type) { Check(); return Engine.AddComponent(this, type, true); }
         public T GetComponent<T>() { var c = GetComponent(typeof(T)); return c == null ? default(T) : (T)(object)c; }
         public Component GetComponent(Type t) { Check(); foreach (var c in _components) if (!c._destroyed && t.IsInstanceOfType(c)) return c; return null; }
-        public Component GetComponent(string type) => _components.FirstOrDefault(c => !c._destroyed && c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type t) { Check(); return _components.Where(c => !c._destroyed && t.IsInstanceOfType(c)).ToArray(); }
@@ -180,58 +145,17 @@ namespace UnityEngine
         public Component GetComponentInParent(Type t) => GetComponentsInParent(t).FirstOrDefault();
         public T GetComponentInParent<T>() { var c = GetComponentInParent(typeof(T)); return c == null ? default(T) : (T)(object)c; }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var c in _components.OfType<MonoBehaviour>().ToArray())
-            {
-                var m = Engine.FindMethod(c.GetType(), methodName, value == null ? -1 : 1);
-                if (m == null || c._destroyed) continue;
-                any = true; Engine.Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-            }
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
-        }
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { for (var t = _transform; t != null; t = t._parent) t._go.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { foreach (var g in Subtree(false).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
-
-        public static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (var g in Engine.Live()) if (g._transform._parent == null && g.name == parts[0]) { var t = g._transform.Find(parts[1]); if (t != null && t._go.activeInHierarchy) return t._go; }
-                return null;
-            }
-            return Engine.Live().FirstOrDefault(g => g.name == name);
-        }
+        public static GameObject Find(string name) => Engine.Live().FirstOrDefault(g => g.name == name);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.Live().FirstOrDefault(g => g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Live().Where(g => g.tag == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var g = new GameObject(type.ToString());
-            var mesh = Mesh.Primitive(type);
-            g.AddComponent<MeshFilter>().sharedMesh = mesh;
-            g.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            if (type == PrimitiveType.Sphere) g.AddComponent<SphereCollider>();
-            else if (type == PrimitiveType.Plane || type == PrimitiveType.Quad) g.AddComponent<MeshCollider>().sharedMesh = mesh;
-            else g.AddComponent<BoxCollider>();
-            return g;
-        }
     }
 
     public class ScriptableObject : Object
     {
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type t) { var o = (ScriptableObject)Activator.CreateInstance(t, true); SceneData.Fill(o, null); Engine.Call(o, "Awake"); Engine.Call(o, "OnEnable"); return o; }
-        public static ScriptableObject CreateInstance(string className) => CreateInstance(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).First(t => t != null));
     }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } public UnityException(string m, Exception inner) : base(m, inner) { } }
     public class MissingReferenceException : Exception { public MissingReferenceException() { } public MissingReferenceException(string m) : base(m) { } }
-    public class MissingComponentException : Exception { public MissingComponentException(string m) : base(m) { } }
-    public class UnassignedReferenceException : Exception { public UnassignedReferenceException(string m) : base(m) { } }
 }

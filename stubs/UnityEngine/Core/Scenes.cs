@@ -42,13 +42,6 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    public enum UnloadSceneOptions { None, UnloadAllEmbeddedSceneObjects }
-    public enum LocalPhysicsMode { None, Physics2D, Physics3D }
-    public struct LoadSceneParameters
-    {
-        public LoadSceneMode loadSceneMode; public LocalPhysicsMode localPhysicsMode;
-        public LoadSceneParameters(LoadSceneMode mode) { loadSceneMode = mode; localPhysicsMode = LocalPhysicsMode.None; }
-    }
 
     public struct Scene : IEquatable<Scene>
     {
@@ -57,14 +50,10 @@ namespace UnityEngine.SceneManagement
         SceneManager.Info Info => SceneManager.InfoOf(_handle);
         public int handle => _handle;
         public string name { get => Info?.name; set { if (Info != null) Info.name = value; } }
-        public string path => Info == null ? null : "Assets/Scenes/" + Info.name + ".unity";
         public int buildIndex => Info?.buildIndex ?? -1;
         public bool isLoaded => Info?.loaded ?? false;
-        public bool isDirty => false;
         public bool IsValid() => Info != null;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() { int h = _handle; return Engine.Objects.Where(g => !g._destroyed && g._transform._parent == null && !g._asset && g._scene == h).ToArray(); }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a._handle == b._handle;
         public static bool operator !=(Scene a, Scene b) => a._handle != b._handle;
         public bool Equals(Scene o) => _handle == o._handle;
@@ -79,7 +68,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<string> _build = new List<string>();
         static int _active, _loadingInto, _next = 1;
         internal const int DontDestroyHandle = -1;
-        internal static float LoadTime;
         static SceneManager() => Reset();
         internal static void Reset()
         {
@@ -109,31 +97,13 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount => _scenes.Count(s => s.loaded && s.handle != DontDestroyHandle);
-        public static int sceneCountInBuildSettings => _build.Count;
         public static Scene GetActiveScene() => new Scene(_active);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || scene._handle == DontDestroyHandle) return false;
-            var old = GetActiveScene(); _active = scene._handle;
-            if (old != scene) activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(_scenes.Where(s => s.loaded && s.handle != DontDestroyHandle).ElementAt(index).handle);
-        public static Scene GetSceneByName(string name) => new Scene(_scenes.LastOrDefault(s => s.loaded && s.handle != DontDestroyHandle && (s.name == name || "Assets/Scenes/" + s.name + ".unity" == name))?.handle ?? 0);
-        public static Scene GetSceneByPath(string path) => GetSceneByName(System.IO.Path.GetFileNameWithoutExtension(path));
-        public static Scene GetSceneByBuildIndex(int index) => index >= 0 && index < _build.Count ? GetSceneByName(_build[index]) : new Scene(0);
-        public static Scene CreateScene(string name) { var i = Add(name); i.loaded = true; return new Scene(i.handle); }
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go._transform._parent == null && scene.IsValid()) go._scene = scene._handle; }
+        public static Scene GetSceneByName(string name) => new Scene(_scenes.LastOrDefault(s => s.loaded && s.handle != DontDestroyHandle && (s.name == name))?.handle ?? 0);
 
-        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < _build.Count ? _build[buildIndex] : "Scene" + buildIndex;
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(sceneName, mode, 1);
-        public static Scene LoadScene(string sceneName, LoadSceneParameters p) { Load(sceneName, p.loadSceneMode, 1); return GetSceneByName(sceneName); }
         public static AsyncOperation LoadSceneAsync(string sceneName) => Load(sceneName, LoadSceneMode.Single, 2);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Load(sceneName, mode, 2);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Load(NameOf(sceneBuildIndex), mode, 2);
         static AsyncOperation Load(string name, LoadSceneMode mode, int frames)
         {
             if (!_build.Contains(name)) _build.Add(name);
@@ -143,24 +113,20 @@ namespace UnityEngine.SceneManagement
                     foreach (var s in _scenes.Where(x => x.loaded && x.handle != DontDestroyHandle).ToArray()) Unload(s);
                 var info = Add(name); info.loaded = true;
                 var old = GetActiveScene();
-                if (mode == LoadSceneMode.Single) { _active = info.handle; LoadTime = Time.time; }
+                if (mode == LoadSceneMode.Single) _active = info.handle;
                 _loadingInto = info.handle;
                 try { sceneLoaded?.Invoke(new Scene(info.handle), mode); }
                 finally { _loadingInto = 0; }
                 if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, GetActiveScene());
             });
         }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene, UnloadSceneOptions.None);
-        public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)
+                public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var info = InfoOf(scene._handle);
             if (info == null || !info.loaded || sceneCount <= 1) { Debug.LogWarning("Unloading the last loaded scene or an invalid scene is not supported"); return null; }
             return AsyncOperation.Start(new AsyncOperation(), 1, () => Unload(info));
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-        [Obsolete] public static bool UnloadScene(Scene scene) { var op = UnloadSceneAsync(scene); op?.Complete(); return op != null; }
-        [Obsolete] public static bool UnloadScene(string name) => UnloadScene(GetSceneByName(name));
         static void Unload(Info info)
         {
             if (!info.loaded) return;

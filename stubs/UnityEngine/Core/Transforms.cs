@@ -12,11 +12,9 @@ namespace UnityEngine
         internal Vector3 _lp, _ls = Vector3.one;
         internal Quaternion _lr = Quaternion.identity;
         internal virtual Vector3 LP { get => _lp; set => _lp = value; }
-        public bool hasChanged { get; set; }
-        public Vector3 localPosition { get => LP; set { LP = value; hasChanged = true; } }
-        public Quaternion localRotation { get => _lr; set { _lr = value.normalized; hasChanged = true; } }
-        public Vector3 localScale { get => _ls; set { _ls = value; hasChanged = true; } }
-        public Vector3 localEulerAngles { get => _lr.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 localPosition { get => LP; set => LP = value; }
+        public Quaternion localRotation { get => _lr; set => _lr = value.normalized; }
+        public Vector3 localScale { get => _ls; set => _ls = value; }
         public Vector3 position
         {
             get => _parent == null ? LP : _parent.localToWorldMatrix.MultiplyPoint3x4(LP);
@@ -34,34 +32,18 @@ namespace UnityEngine
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
-        public void Translate(Vector3 t, Space space = Space.Self) { if (space == Space.World) position += t; else position += TransformDirection(t); }
-        public void Translate(float x, float y, float z, Space space = Space.Self) => Translate(new Vector3(x, y, z), space);
-        public void Translate(Vector3 t, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(t) : t;
         public void Rotate(Vector3 euler, Space space = Space.Self)
         {
             var q = Quaternion.Euler(euler);
             if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z, Space space = Space.Self) => Rotate(new Vector3(x, y, z), space);
         public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
         {
             if (space == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point); rotation = q * rotation;
         }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
@@ -72,12 +54,9 @@ namespace UnityEngine
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent._children.IndexOf(this);
         public void SetSiblingIndex(int i) { if (_parent == null) return; var l = _parent._children; l.Remove(this); l.Insert(Mathf.Clamp(i, 0, l.Count), this); }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
-        public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null, true); }
         public Transform Find(string n)
         {
             var t = this;
@@ -89,7 +68,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
         public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
@@ -107,7 +85,6 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 _ls = new Vector3(ps.x != 0 ? ws.x / ps.x : 0, ps.y != 0 ? ws.y / ps.y : 0, ps.z != 0 ? ws.z / ps.z : 0);
             }
-            hasChanged = true;
             Engine.Refresh(_go);
         }
         internal virtual void CopyFrom(Transform s) { _lp = s._lp; _lr = s._lr; _ls = s._ls; }
@@ -118,7 +95,6 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
         Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f), _anchored, _sizeDelta = new Vector2(100, 100), _pivot = new Vector2(0.5f, 0.5f);
-        public static event Action<RectTransform> reapplyDrivenProperties;
         RectTransform ParentRect => _parent as RectTransform;
         Vector2 AnchorRef { get { var p = ParentRect; if (p == null) return Vector2.zero; var r = p.rect; return r.min + Vector2.Scale(r.size, _anchorMin + Vector2.Scale(_anchorMax - _anchorMin, _pivot)); } }
         internal override Vector3 LP { get { var a = AnchorRef + _anchored; return new Vector3(a.x, a.y, _lp.z); } set { _anchored = (Vector2)value - AnchorRef; _lp.z = value.z; } }
@@ -135,16 +111,6 @@ namespace UnityEngine
                 var p = ParentRect; var size = _sizeDelta + (p == null ? Vector2.zero : Vector2.Scale(_anchorMax - _anchorMin, p.rect.size));
                 return new Rect(-Vector2.Scale(_pivot, size), size);
             }
-        }
-        public Vector2 offsetMin
-        {
-            get => _anchored - Vector2.Scale(_sizeDelta, _pivot);
-            set { var d = value - offsetMin; _sizeDelta -= d; _anchored += Vector2.Scale(d, Vector2.one - _pivot); }
-        }
-        public Vector2 offsetMax
-        {
-            get => _anchored + Vector2.Scale(_sizeDelta, Vector2.one - _pivot);
-            set { var d = value - offsetMax; _sizeDelta += d; _anchored += Vector2.Scale(d, _pivot); }
         }
         public void GetLocalCorners(Vector3[] c)
         {
@@ -165,7 +131,6 @@ namespace UnityEngine
             var sd = _sizeDelta; sd[i] = size; _sizeDelta = sd;
             var ap = _anchored; ap[i] = end ? -inset - size * (1 - _pivot[i]) : inset + size * _pivot[i]; _anchored = ap;
         }
-        public void ForceUpdateRectTransforms() { }
         internal override void CopyFrom(Transform s)
         {
             base.CopyFrom(s);
