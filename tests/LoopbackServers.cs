@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 
 namespace BriteNex.Tests
 {
@@ -18,6 +19,15 @@ namespace BriteNex.Tests
 
         public static string RepoRoot([CallerFilePath] string file = "") => Path.GetDirectoryName(Path.GetDirectoryName(file));
 
+        // The native stand-ins read the process environment, which Environment.SetEnvironmentVariable does not change here.
+        [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
+
+        static void SetHosts(string value)
+        {
+            Environment.SetEnvironmentVariable("BRITENEX_HOSTS", value);
+            setenv("BRITENEX_HOSTS", value ?? "", 1);
+        }
+
         readonly Process _process;
         public readonly string Address;
 
@@ -31,7 +41,7 @@ namespace BriteNex.Tests
             string line;
             while ((line = _process.StandardOutput.ReadLine()) != null && !line.StartsWith("Servers listening on ")) { }
             Address = line.Split(' ')[3].Replace("http://", "");
-            Environment.SetEnvironmentVariable("BRITENEX_HOSTS", string.Join(",", Hosts.Select(h => h + "=" + Address)));
+            SetHosts(string.Join(",", Hosts.Select(h => h + "=" + Address)));
         }
 
         /// <summary>A request to one of the replaced hosts, as the tests' own admin calls make them.</summary>
@@ -47,7 +57,7 @@ namespace BriteNex.Tests
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("BRITENEX_HOSTS", null);
+            SetHosts(null);
             _process.Kill();
             _process.WaitForExit();
         }

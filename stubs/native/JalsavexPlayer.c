@@ -1,4 +1,4 @@
-/* Stands in for the JalsavexPlayer native video plugin (Windows DLL) used by WinMoviePlayer: reads the MP4 header, no decoding. */
+/* Stands in for the JalsavexPlayer native video plugin (Windows DLL) used by WinMoviePlayer: reads the MP4 header and WebVTT subtitle files, no decoding. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -6,14 +6,11 @@
 #include <stdarg.h>
 #include <errno.h>
 #include <time.h>
-#include <unistd.h>
-#include <netdb.h>
-#include <sys/socket.h>
-#include <sys/time.h>
+#include "http.h"
 
 typedef void (*cb_t)(int evt, int code, const char *msg);
 typedef void (*dbg_t)(const char *msg);
-enum { LOADED, ENDED, SEEK_ENDED, ERROR, READY, BUFFERING, SIZE_CHANGED };
+enum { LOADED, ENDED, SEEK_ENDED, ERROR, READY, BUFFERING, SIZE_CHANGED, SUBTITLE };
 enum { MAXT = 16, NAMELEN = 128 };
 
 static struct {
@@ -21,6 +18,8 @@ static struct {
     int open, playing, when_ready, w, h;
     double pos, dur, t0; /* ms; while playing, position is pos + (now - t0) */
     int n[4], active[4]; char names[4][MAXT][NAMELEN];
+    struct cue { double s, e; char text[512]; } *cues[MAXT]; /* caption tracks' WebVTT cues (ms) */
+    int ncues[MAXT], shown; /* cue on screen: -1 none, -2 to be raised again */
 } P;
 
 static double now_ms(void) { struct timespec t; clock_gettime(CLOCK_MONOTONIC, &t); return t.tv_sec * 1e3 + t.tv_nsec / 1e6; }
@@ -32,6 +31,11 @@ static void dbg(const char *fmt, ...) {
 }
 static void tick(void) {
     if (P.open && P.playing && P.pos + now_ms() - P.t0 >= P.dur) { P.pos = P.dur; P.playing = 0; raise_evt(ENDED, 0, ""); }
+    /* The active caption track's line is sent (as SUBTITLES_LOADED's message) when it changes; "" clears it. */
+    int t = P.active[3], k = -1; double now = cur();
+    for (int j = 0; P.open && t >= 0 && t < MAXT && j < P.ncues[t]; j++)
+        if (now >= P.cues[t][j].s && now < P.cues[t][j].e) { k = j; break; }
+    if (k != P.shown) { P.shown = k; raise_evt(SUBTITLE, 0, k < 0 ? "" : P.cues[t][k].text); }
 }
 
 /* UTF-16 (what LPWStr marshals to on every platform) to UTF-8 and back. */
@@ -62,44 +66,11 @@ static void to16(const char *s, uint16_t *o, size_t n) {
 /* Opens a local path, file:// URL or http(s):// URL (hosts mapped by BRITENEX_HOSTS only); returns the body stream. */
 static FILE *open_url(const char *u, int *sock, char *err, size_t en) {
     *sock = 0;
-    const char *h = strstr(u, "://");
     if (!strncmp(u, "http://", 7) || !strncmp(u, "https://", 8)) {
-        h += 3;
-        size_t hl = strcspn(h, ":/?#");
-        const char *path = h + strcspn(h, "/?#");
-        char host[256], addr[256] = "", port[16] = "", req[4200];
-        snprintf(host, sizeof host, "%.*s", (int)hl, h);
-        const char *m = getenv("BRITENEX_HOSTS");
-        for (; m && *m; m += strcspn(m, ",") + (m[strcspn(m, ",")] == ',')) {
-            while (*m == ' ') m++;
-            size_t l = strcspn(m, ",");
-            if (!strncmp(m, host, hl) && m[hl] == '=') {
-                const char *a = m + hl + 1, *c = NULL;
-                for (const char *q = a; q < m + l; q++) if (*q == ':') c = q;
-                if (!c) break;
-                snprintf(addr, sizeof addr, "%.*s", (int)(c - a), a);
-                snprintf(port, sizeof port, "%.*s", (int)(m + l - c - 1), c + 1);
-                break;
-            }
-        }
-        if (!*addr) { snprintf(err, en, "Host not reachable: %s", host); return NULL; }
-        struct addrinfo hints = { .ai_socktype = SOCK_STREAM }, *ai;
-        if (getaddrinfo(addr, port, &hints, &ai)) { snprintf(err, en, "Cannot resolve %s:%s", addr, port); return NULL; }
-        int fd = socket(ai->ai_family, SOCK_STREAM, 0);
-        struct timeval tv = { 10, 0 };
-        setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &tv, sizeof tv);
-        setsockopt(fd, SOL_SOCKET, SO_SNDTIMEO, &tv, sizeof tv);
-        int ok = fd >= 0 && connect(fd, ai->ai_addr, ai->ai_addrlen) == 0;
-        freeaddrinfo(ai);
-        int rl = snprintf(req, sizeof req, "GET %s%.*s HTTP/1.0\r\nHost: %s\r\n\r\n", *path == '/' ? "" : "/", (int)strcspn(path, "#"), path, host);
-        if (!ok || write(fd, req, rl) != rl) { if (fd >= 0) close(fd); snprintf(err, en, "Cannot connect to %s:%s", addr, port); return NULL; }
-        FILE *f = fdopen(fd, "rb");
-        char line[1024]; int status = 0;
-        if (!fgets(line, sizeof line, f) || sscanf(line, "HTTP/%*s %d", &status) != 1 || status != 200) {
-            fclose(f); snprintf(err, en, "HTTP error %d for %s", status, u); return NULL;
-        }
-        while (fgets(line, sizeof line, f) && strcmp(line, "\r\n") && strcmp(line, "\n")) {}
-        *sock = 1;
+        int status;
+        FILE *f = http_get(u, &status, NULL, 0, err, en);
+        if (f && status != 200) { fclose(f); snprintf(err, en, "HTTP error %d for %s", status, u); return NULL; }
+        *sock = f != NULL;
         return f;
     }
     char path[4096]; size_t k = 0;
@@ -146,7 +117,8 @@ static uint8_t *read_moov(FILE *f, int sock, size_t *len) {
 typedef struct { uint32_t handler, w, h; char lang[4], name[NAMELEN]; } trak_t;
 
 static void add_track(int type, const char *name) {
-    if (P.n[type] == 0) { strcpy(P.names[type][0], "Disable"); P.n[type] = 1; P.active[type] = type == 3 ? 0 : 1; }
+    /* Audio and video lists start with a "Disable" entry; captions are indexed as the subtitle list (-1 = none). */
+    if (P.n[type] == 0 && type != 3) { strcpy(P.names[type][0], "Disable"); P.n[type] = 1; P.active[type] = 1; }
     if (P.n[type] >= MAXT) return;
     int i = P.n[type]++;
     if (name && *name) snprintf(P.names[type][i], NAMELEN, "Track %d - [%.100s]", i, name);
@@ -193,8 +165,9 @@ int Player_OpenVideoURL(const uint16_t *url16) {
     dbg("Open %s", u);
     if (P.open && P.playing) { P.playing = 0; raise_evt(ENDED, 0, ""); } /* the running stream ends */
     cb_t keep = P.cb; dbg_t kd = P.dbg; int wr = P.when_ready;
+    for (int i = 0; i < MAXT; i++) free(P.cues[i]);
     memset(&P, 0, sizeof P);
-    P.cb = keep; P.dbg = kd; P.when_ready = wr;
+    P.cb = keep; P.dbg = kd; P.when_ready = wr; P.active[3] = P.shown = -1;
     int sock, mv = 0; size_t len = 0;
     FILE *f = open_url(u, &sock, err, sizeof err);
     if (f) {
@@ -213,9 +186,35 @@ int Player_OpenVideoURL(const uint16_t *url16) {
     return 0;
 }
 
+/* Reads a WebVTT file's cues ("[hh:]mm:ss.mmm --> [hh:]mm:ss.mmm", then text lines up to a blank line) into caption track t. */
+static double vtt_ms(char *s, char **e) {
+    double v = 0, d = 1; long x;
+    for (;;) { v = v * 60 + strtol(s, e, 10); if (**e != ':') break; s = *e + 1; }
+    if (**e == '.') { s = *e + 1; x = strtol(s, e, 10); for (; s < *e; s++) d *= 10; v += x / d; }
+    return v * 1000;
+}
+static void read_vtt(int t, FILE *f) {
+    char line[1024], *a, *e; int in = 0;
+    while (t < MAXT && fgets(line, sizeof line, f)) {
+        line[strcspn(line, "\r\n")] = 0;
+        if ((a = strstr(line, "-->"))) {
+            P.cues[t] = realloc(P.cues[t], (P.ncues[t] + 1) * sizeof *P.cues[t]);
+            struct cue *c = &P.cues[t][P.ncues[t]++];
+            c->s = vtt_ms(line, &e); c->e = vtt_ms(a + 3, &e); c->text[0] = 0; in = 1;
+        } else if (!*line) in = 0;
+        else if (in) {
+            struct cue *c = &P.cues[t][P.ncues[t] - 1]; size_t l = strlen(c->text);
+            snprintf(c->text + l, sizeof c->text - l, "%s%s", l ? "\n" : "", line);
+        }
+    }
+}
+
 int Player_AddSubtitlesURL(const uint16_t *url16) {
-    char u[4096];
+    char u[4096], err[8300];
     from16(url16, u, sizeof u);
+    int sock;
+    FILE *f = open_url(u, &sock, err, sizeof err);
+    if (f) { read_vtt(P.n[3], f); fclose(f); } else dbg("Subtitles: %s", err);
     char *b = strrchr(u, '/'), *e;
     b = b ? b + 1 : u;
     if ((e = strrchr(b, '.'))) *e = 0;
@@ -239,6 +238,7 @@ void Player_Seek(double ms) {
     if (!P.open) return;
     P.pos = ms < 0 ? 0 : ms > P.dur ? P.dur : ms;
     P.t0 = now_ms();
+    P.shown = -2;
     raise_evt(SEEK_ENDED, 0, "");
 }
 void Player_SetStereoVolume(float l, float r) { (void)l; (void)r; }
@@ -257,8 +257,9 @@ int Player_GetTrackName(int type, int i, uint16_t *name) {
 }
 int Player_SetActiveTrack(int type, int i) {
     if (type < 1 || type > 3) return -1;
-    if (i == -1) i = 0; /* -1 = no track */
-    if (i < 0 || (i >= P.n[type] && i > 0)) return -1;
+    if (i == -1 && type != 3) i = 0; /* -1 = no track */
+    if (i < -1 || (i >= P.n[type] && i > 0)) return -1;
+    if (type == 3 && i != P.active[3]) P.shown = -2;
     P.active[type] = i;
     return 0;
 }

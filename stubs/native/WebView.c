@@ -1,15 +1,16 @@
-/* Stands in for the WebView native browser plugin (Windows DLL) used by WindowsWebView: keeps the URL, reports it loaded, draws nothing. */
+/* Stands in for the WebView native browser plugin (Windows DLL) used by WindowsWebView: GETs the URL (following redirects), keeps the final URL, reports it loaded, draws nothing. */
 #include <stdint.h>
 #include <string.h>
+#include "http.h"
 
 typedef void (*cb_t)(int evt, int code, const char *msg);
-enum { PAGE_LOADING, PAGE_LOADED };
+enum { PAGE_LOADING, PAGE_LOADED, PAGE_ERROR };
 
 static cb_t cb;
 static char url[8192];
 static unsigned tex_w, tex_h, off_x, off_y;
 
-static void raise_evt(int e) { if (cb) cb(e, 0, ""); }
+static void raise_evt(int e, const char *msg) { if (cb) cb(e, 0, msg); }
 static void render_event(int id) { (void)id; }
 
 void WebView_SetCallback(cb_t fp) { cb = fp; }
@@ -25,9 +26,19 @@ int WebView_LoadURL(const uint16_t *s) {
     }
     url[k] = 0;
     off_x = off_y = 0;
-    raise_evt(PAGE_LOADING);
-    raise_evt(PAGE_LOADED);
-    return 0;
+    raise_evt(PAGE_LOADING, "");
+    /* http(s) pages come from the loopback server (an unreachable one is a page error); a redirect's Location becomes the current URL. */
+    char err[512] = "", loc[sizeof url];
+    for (int hops = 0; hops < 10 && (!strncmp(url, "http://", 7) || !strncmp(url, "https://", 8)); hops++) {
+        int status;
+        FILE *f = http_get(url, &status, loc, sizeof loc, err, sizeof err);
+        if (!f) break;
+        fclose(f);
+        if (status < 300 || status >= 400 || !*loc) break;
+        strcpy(url, loc);
+    }
+    raise_evt(*err ? PAGE_ERROR : PAGE_LOADED, err);
+    return *err ? -1 : 0;
 }
 int WebView_GetCurrentURL(char *buf, int size) {
     if (size <= (int)strlen(url)) return -1;

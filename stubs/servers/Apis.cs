@@ -149,6 +149,8 @@ public class Apis
 
     Res Jalsavex(Req r)
     {
+        // The trailer files that its answers link to are fetched by the player, unsigned.
+        if (r.Seg is ["media", ..]) return null;
         var cfg = Load("jalsavex.json");
         if (!Signed(r, (string)cfg["app_id"], (string)cfg["secret"])) return Error(401, "Invalid signature");
         var movies = cfg["movies"].AsArray();

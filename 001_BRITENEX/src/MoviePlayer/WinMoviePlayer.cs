@@ -414,6 +414,18 @@ namespace BRITENEX.MoviePlayer
                                 _events.Enqueue(new WinEvent(MovieSeekEnded));
                         }
                         break;
+                    case PlayBackEvents.SUBTITLES_LOADED:
+                        // The plugin sends the caption line that is due, or an empty one once it ends.
+                        Action<string> subArrived = SubArrived;
+                        if (string.IsNullOrEmpty(errorMsg) && SubCleared != null)
+                        {
+                            _events.Enqueue(new WinEvent(SubCleared));
+                        }
+                        else if (!string.IsNullOrEmpty(errorMsg) && subArrived != null)
+                        {
+                            _events.Enqueue(new WinEvent(() => subArrived(errorMsg)));
+                        }
+                        break;
                     case PlayBackEvents.TEXTURE_RELEASE:
                         if (TextureRelease != null)
                         {

@@ -131,6 +131,11 @@ namespace BRITENEX.UI
 			UpdateReticleStatus();
 		}
 
+		private void OnDestroy ()
+		{
+			VRInputManager.OnInputModuleActivated.RemoveListener(UpdateReticleStatus);
+		}
+
 		private void UpdateReticleStatus ()
 		{
 			if (VRInputManager.CurrentInputModule == null) {

@@ -10,11 +10,19 @@ namespace BRITENEX.Utils
     {
         private static T _instance;
 
+        // Teardown code checks Instance against null, so none is made again while the app quits.
+        private static int _quitFrame = -1;
+
+        static Singleton()
+        {
+            Application.quitting += () => _quitFrame = Time.frameCount;
+        }
+
         public static T Instance
         {
             get
             {
-                if (_instance == null)
+                if (_instance == null && Time.frameCount != _quitFrame)
                 {
                     _instance = FindObjectOfType<T>();
                     if (_instance == null)

@@ -259,7 +259,7 @@ namespace BRITENEX.App
             /// </summary>
             public static RuntimePlatform platform
             {
-                get { return RuntimePlatform.Android; }
+                get { return Application.isEditor ? RuntimePlatform.Android : Application.platform; }
             }
         }
 

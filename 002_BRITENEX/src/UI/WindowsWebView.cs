@@ -118,7 +118,7 @@ namespace BRITENEX.UI
             var callback = new NativeCallbackDelegate(OnNativeCallback);
             // Allocating the handle keeps the delegate alive; without it the garbage collector
             // could collect it while native code still calls through the pointer.
-            _handleNativeCallback = GCHandle.Alloc(callback, GCHandleType.Pinned);
+            _handleNativeCallback = GCHandle.Alloc(callback, GCHandleType.Normal);
 
             _ptrCallbackDelegate = Marshal.GetFunctionPointerForDelegate(callback);
             

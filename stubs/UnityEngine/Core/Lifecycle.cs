@@ -44,7 +44,8 @@ namespace UnityEngine
         public static bool RunUntil(Func<bool> done, float timeoutSeconds, float deltaSeconds = 1f / 60f)
         {
             float end = Time.unscaledTime + timeoutSeconds;
-            while (!done()) { if (Time.unscaledTime >= end || HasQuit) return false; Frame(deltaSeconds); }
+            // Each frame also lets a millisecond of real time pass, so replies from other threads (HTTP, native callbacks) can arrive.
+            while (!done()) { if (Time.unscaledTime >= end || HasQuit) return false; Frame(deltaSeconds); System.Threading.Thread.Sleep(1); }
             return true;
         }
         /// <summary>Raises OnApplicationPause(paused) on every live MonoBehaviour, as the engine does when the app is paused or resumed.</summary>
@@ -55,7 +56,7 @@ namespace UnityEngine
             for (int pass = 0; pass < 3; pass++)
                 foreach (var g in Engine.Objects.ToArray()) if (!g._destroyed && !g._asset && g._transform._parent == null) Engine.DestroyNow(g);
             Engine.Objects.RemoveAll(g => g._destroyed); Engine.Pending.Clear(); AsyncOperation.Running.Clear(); Coroutines.All.Clear();
-            SceneManager.Reset(); HasQuit = false;
+            SceneManager.Reset(); XR.XRSettings.Reset(); HasQuit = false;
         }
     }
 

@@ -69,6 +69,7 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
+        public static event Action quitting;
         internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
         public static RuntimePlatform platform => Enum.TryParse(Environment.GetEnvironmentVariable("BRITENEX_PLATFORM"), true, out RuntimePlatform p) ? p : RuntimePlatform.WindowsPlayer;
         public static string persistentDataPath
@@ -93,6 +94,7 @@ namespace UnityEngine
         {
             if (Player.HasQuit) return;
             Engine.Broadcast("OnApplicationQuit", null);
+            quitting?.Invoke();
             Player.HasQuit = true;
             foreach (var g in Engine.Objects.ToArray()) if (!g._destroyed && g._transform._parent == null) Engine.DestroyNow(g);
         }

@@ -14,8 +14,8 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float aspect => (float)pixelWidth / Mathf.Max(1, pixelHeight);
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
+        public int pixelWidth => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureWidth : Screen.width;    // with XR on, a camera draws the eye texture
+        public int pixelHeight => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureHeight : Screen.height;
         public int cullingMask { get; set; } = -1;
         public bool useOcclusionCulling { get; set; } = true;
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;

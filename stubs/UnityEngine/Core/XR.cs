@@ -30,6 +30,7 @@ namespace UnityEngine.XR
             }
         }
         /// <summary>Loads the named device at the start of the next frame, as the engine does; "" or "None" unloads.</summary>
+        internal static void Reset() { _loaded = _pending = null; _enabled = null; }
         public static void LoadDeviceByName(string deviceName) { _pending = deviceName == "None" ? "" : deviceName ?? ""; _pendingFrame = Time.frameCount; }
         public static bool enabled { get => _enabled ?? loadedDeviceName != ""; set => _enabled = value && loadedDeviceName != ""; }
         public static int eyeTextureWidth => enabled ? 1440 : 0;

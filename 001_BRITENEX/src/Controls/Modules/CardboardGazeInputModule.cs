@@ -38,9 +38,9 @@ namespace BRITENEX.Controls.Modules
 
         }
 
-        protected override void Awake()
+        public override void ActivateModule()
         {
-            base.Awake();
+            base.ActivateModule();
             if(_reticle) {
                 _reticle.Type = UI.UIReticle.ReticleType.FILLED;
                 // The reticle fill lasts as long as the gaze click, so a full ring matches the

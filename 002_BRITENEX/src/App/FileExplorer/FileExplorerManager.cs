@@ -176,6 +176,7 @@ namespace BRITENEX.App.FileExplorer {
     /***** Methods to move between the directories tree *****/
     public void GoToParent () {
       // The current folder is pushed before moving up, so PopChildDirectory can return to it.
+      if (CurrentDirectory.Parent == null) return;
       ChildDirectories.Push(CurrentDirectory);
       try {
         ChangeDirectory(CurrentDirectory.Parent);

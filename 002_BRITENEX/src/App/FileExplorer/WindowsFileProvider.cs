@@ -34,7 +34,7 @@ namespace BRITENEX.App.FileExplorer
                 });
             }
 
-            DirectoryInfo desktopDirectory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+            DirectoryInfo desktopDirectory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
 
             // The Desktop entry is added only when that folder exists; GetFolderPath can return an
             // empty path.

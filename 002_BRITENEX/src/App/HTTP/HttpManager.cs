@@ -71,9 +71,8 @@ namespace BRITENEX.App.HTTP
         private void OnRequestFinished<T>(HTTPRequest req, HTTPResponse res, Action<T> successCallback,
             Action<string> errorCallback)
         {
-            // Aborted requests run neither callback, and states not listed here are ignored as
-            // well. On Error only a fixed message reaches the caller; the exception itself only
-            // reaches the log.
+            // Aborted requests run neither callback. On Error or a time-out only a fixed message
+            // reaches the caller; the exception itself only reaches the log.
             switch (req.State)
             {
                 case HTTPRequestStates.Finished:
@@ -95,6 +94,8 @@ namespace BRITENEX.App.HTTP
                     Debug.Log("[HttpManager] This request was aborted by the user.");
                     break;
                 case HTTPRequestStates.Error:
+                case HTTPRequestStates.TimedOut:
+                case HTTPRequestStates.ConnectionTimedOut:
                     Debug.Log("[HttpManager] the request returned an error : " + req.Exception);
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
@@ -127,7 +128,7 @@ namespace BRITENEX.App.HTTP
                     {
                         // The cast through object is what lets a known concrete type be handed out
                         // as the generic T.
-                        if (successCallback != null)
+                        if (successCallback != null && responseNode != null)
                             successCallback((T)(object)responseNode);
                     });
                 }
@@ -142,7 +143,7 @@ namespace BRITENEX.App.HTTP
                         });
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
-                        if (successCallback != null)
+                        if (successCallback != null && responseNode != null)
                             successCallback((T)(object)responseNode);
                     });
                 }
@@ -157,7 +158,7 @@ namespace BRITENEX.App.HTTP
                         });
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
-                        if (successCallback != null)
+                        if (successCallback != null && responseNode != null)
                             successCallback((T)(object)responseNode);
                     });
                 }
@@ -176,7 +177,7 @@ namespace BRITENEX.App.HTTP
                             });
                         Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                         {
-                            if (successCallback != null)
+                            if (successCallback != null && responseNode != null)
                                 successCallback((T)(object)responseNode);
                         });
                     });

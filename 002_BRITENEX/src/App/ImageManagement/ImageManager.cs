@@ -143,6 +143,8 @@ namespace BRITENEX.App.ImageManagement
                 {
                     Debug.LogError("[ImageManager] RetrieveFromURL(): Failed to retrieve Image : " +
                                    request.ImageResource.URL);
+                    if (request.FailedCallback != null)
+                        request.FailedCallback();
                 });
         }
 

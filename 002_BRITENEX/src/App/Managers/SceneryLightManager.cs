@@ -122,7 +122,7 @@ namespace BRITENEX.App.Managers {
     /// </summary>
     IEnumerator LerpLight(float endValue, float duration) {
       float d = 1 / duration;
-      float timer = Mathf.Abs(endValue - Shader.GetGlobalFloat(GLOBAL_SHADER_NAME_BLEND_VALUE)) * d;
+      float timer = 0f;
       float startValue = Shader.GetGlobalFloat(GLOBAL_SHADER_NAME_BLEND_VALUE);
       // The value is written after the yield, so the first change appears one frame later.
       while (timer < duration) {

@@ -33,7 +33,14 @@ namespace BRITENEX.App.MovieDataSource {
       string url = GetApiUrl() + MovieListEndpoint + Arguments;
 
       Action<JSONNode> successRequestCallback = (jsonResponse) => {
-        successCallback?.Invoke(DeserializeMovieListJSON(jsonResponse));
+        List<Movie> movies;
+        try {
+          movies = DeserializeMovieListJSON(jsonResponse);
+        } catch (Exception e) {
+          errorCallback?.Invoke("Failed to parse response ! " + e.Message);
+          return;
+        }
+        successCallback?.Invoke(movies);
       };
 
       Singleton<HttpManager>.Instance.SendRequest<JSONNode>(HTTPMethods.Get,
@@ -48,7 +55,7 @@ namespace BRITENEX.App.MovieDataSource {
     /// <summary>
     /// No request is sent here: after one frame the same movie is returned unchanged.
     /// </summary>
-    public IEnumerator FetchMovieDetails(Movie movie, Action<Movie> successCallback, Action<string> errorCallback) {
+    public virtual IEnumerator FetchMovieDetails(Movie movie, Action<Movie> successCallback, Action<string> errorCallback) {
       yield return null;
       successCallback?.Invoke(movie);
     }

@@ -11,5 +11,6 @@ namespace BRITENEX.App.MovieDataSource
     public interface IMovieDataSource
     {
         IEnumerator FetchMoviesList(Action<List<Movie>> successCallback, Action<string> errorCallback);
+        IEnumerator FetchMovieDetails(Movie movie, Action<Movie> successCallback, Action<string> errorCallback);
     }
 }

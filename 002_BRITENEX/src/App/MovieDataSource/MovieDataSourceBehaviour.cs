@@ -65,7 +65,7 @@ namespace BRITENEX.App.MovieDataSource
             // Other sources already have complete movies and report them straight away.
             if (MovieSource == MovieSource.API_SOURCE_JALSAVEX)
             {
-                ((JalsavexMovieDataSource)_dataSourceImpl).FetchMovieDetails(movie,
+                StartCoroutine(_dataSourceImpl.FetchMovieDetails(movie,
                     delegate (Movie updatedMovie)
                     {
                         // This only reassigns the local parameter. Subscribers receive the same
@@ -83,7 +83,7 @@ namespace BRITENEX.App.MovieDataSource
                             OnGotError(message);
                         }
                     }
-                );
+                ));
             }
             else
             {

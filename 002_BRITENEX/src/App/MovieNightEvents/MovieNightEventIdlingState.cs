@@ -272,13 +272,13 @@ namespace BRITENEX.App.MovieNightEvents
         }
 
         /// <summary>
-        /// Seeks to the live position, e.g. a request sent 90 s after the start gives 90000 ms. A
-        /// zero offset or one past the video length seeks nowhere and marks the screening ended.
+        /// Seeks to the live position, e.g. a request sent 90 s after the start gives 90000 ms. An
+        /// offset past the video length seeks nowhere and marks the screening ended.
         /// </summary>
         private void OnMovieReady()
         {
             var offsetMs = (_movieStartedAt - MovieNightEvent.MovieStartsAt) * 1000L;
-            if (offsetMs > 0 && offsetMs < (MoviePlayerManager.Instance.Duration * 1000))
+            if (offsetMs >= 0 && offsetMs < MoviePlayerManager.Instance.Duration)
             {
                 MoviePlayerManager.Instance.SeekTo((uint)(offsetMs));
             }

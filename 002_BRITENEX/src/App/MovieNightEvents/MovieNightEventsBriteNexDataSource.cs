@@ -305,9 +305,7 @@ namespace BRITENEX.App.MovieNightEvents
                 foreach (JSONNode audio in audios)
                 {
                     string movieUrl = movieLink;
-                    // Drm is read here without a null check, so an audio list with no drm node
-                    // throws.
-                    if (movieInstance.Drm.Type == BRITENEX.DataModel.DrmType.MARLIN)
+                    if (movieInstance.Drm != null && movieInstance.Drm.Type == BRITENEX.DataModel.DrmType.MARLIN)
                     {
                         var code = (string)audio["code"];
                         // Marlin uses one manifest per audio track, e.g. "film.mpd" with code "fr"
@@ -334,6 +332,7 @@ namespace BRITENEX.App.MovieNightEvents
                 };
                 movieInstance.Videos.Add(videoInstance);
             }
+            movieInstance.CurrentTrackID = (int)movieInstance.Videos[0].ID;
 
             return movieInstance;
         }

@@ -270,7 +270,7 @@ namespace BRITENEX.App.MovieNightEvents
         }
 
         /// <summary>
-        /// Formats seconds as French days and hours; negative input gives an empty string.
+        /// Formats seconds as French days, hours and minutes; negative input gives an empty string.
         /// </summary>
         private string FormatCountdown(long countDown)
         {
@@ -294,7 +294,7 @@ namespace BRITENEX.App.MovieNightEvents
                     countDownStr.Append("s");
                 }
             }
-            else if (countDown > 24 * 3600)
+            else if (countDown >= 24 * 3600)
             {
                 countDownStr.Append(time.Days.ToString("D2"));
                 countDownStr.Append(" jour");
@@ -320,6 +320,15 @@ namespace BRITENEX.App.MovieNightEvents
                 countDownStr.Append(" heure");
 
                 if (time.Hours > 1)
+                {
+                    countDownStr.Append("s");
+                }
+
+                countDownStr.Append(" et ");
+                countDownStr.Append(time.Minutes.ToString("D2"));
+                countDownStr.Append(" minute");
+
+                if (time.Minutes > 1)
                 {
                     countDownStr.Append("s");
                 }

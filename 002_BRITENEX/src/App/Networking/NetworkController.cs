@@ -37,7 +37,7 @@ namespace BRITENEX.App.Networking
         private const string RESOURCE_AVATARS_FOLDER = "App/Prefabs/Avatars/";
         private const string RESOURCE_AVATARS_COMMON_FOLDER = "V2/";
         private const string PLAYER_MAN_NAME = "Man";
-        private const string PLAYER_WOMAN_NAME = "Man";
+        private const string PLAYER_WOMAN_NAME = "Woman";
         private const string BOT_MAN_NAME = "BotMan";
         private const string BOT_WOMAN_NAME = "BotWoman";
         private const string CUSTOM_PROPERTY_PLAYERS_MAP = "PlayersMap";
@@ -299,6 +299,7 @@ namespace BRITENEX.App.Networking
             // Photon tags Movie values on the wire with code 77. Every client must register the
             // same code, or a received Movie cannot be read.
             PhotonPeer.RegisterType(typeof(Movie), 77, SerializeMovie, DeserializeMovie);
+            PhotonBodyPlayerSerializer.Register();
         }
 
         //Serialize function implementation for Movie.
@@ -539,10 +540,9 @@ namespace BRITENEX.App.Networking
                 yield return null;
             }
 
-            float time = 0;
-            while (!LocalPlayer.Seat || time < SEAT_REQUEST_TIMEOUT)
+            float start = Time.time;
+            while (!LocalPlayer.Seat && Time.time - start < SEAT_REQUEST_TIMEOUT)
             {
-                time += Time.time - time;
                 PhotonNetwork.RPC(LocalPlayer.photonView, "RequestSpawnSeat", PhotonTargets.MasterClient, false);
                 yield return wait1s;
             }

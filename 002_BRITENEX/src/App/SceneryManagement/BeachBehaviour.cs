@@ -54,8 +54,9 @@ namespace BRITENEX.App.SceneryManagement
         /// Restores the tracking settings changed in Start so later scenes get position tracking
         /// back.
         /// </summary>
-        void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             InputTracking.disablePositionalTracking = false;
 
             if (AppManager.VrPlatform == VRPlatform.GEAR_VR || AppManager.VrPlatform == VRPlatform.OCULUS_RIFT)

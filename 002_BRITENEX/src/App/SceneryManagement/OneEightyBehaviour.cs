@@ -37,8 +37,9 @@ namespace BRITENEX.App.SceneryManagement
             }
         }
 
-        void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             InputTracking.disablePositionalTracking = false;
 
             // Singletons may already be destroyed during teardown, hence the null checks.

@@ -34,7 +34,7 @@ namespace BRITENEX.App.SceneryManagement
             }
         }
 
-        private void OnDestroy()
+        protected virtual void OnDestroy()
         {
             // Skipped during shutdown when the player is already destroyed or nothing is loaded.
             if (!MoviePlayerManager.Instance || !MoviePlayerManager.Instance.IsLoaded)

@@ -84,9 +84,14 @@ namespace BRITENEX.App.SceneryManagement
         /// <param name="scenery">The Scenery to load</param>
         public void LoadScenery(Scenery scenery, System.Action successCallback = null)
         {
-            // Requesting the scenery that is already loaded does nothing and fires no events; the
+            // Requesting the scenery that is already loaded only calls back and fires no events; the
             // same scenery is reloaded if its previous load has not finished.
-            if (this.CurrentScenery == scenery && m_sceneryLoaded) return;
+            if (this.CurrentScenery == scenery && m_sceneryLoaded)
+            {
+                if (null != successCallback)
+                    successCallback.Invoke();
+                return;
+            }
 
             if (null != OnStartChangingScenery)
                 OnStartChangingScenery.Invoke();

@@ -108,8 +108,10 @@ namespace BRITENEX.App.SceneryManagement
         /// <summary>
         /// Mostly used to switch Reticle fade state when the user is selection the screen, which is the default(or ok) selection.
         /// </summary>
-        protected void OnScreenClicked()
+        protected override void OnScreenClicked()
         {
+            base.OnScreenClicked();
+
             var currentInputModule = VRInputManager.CurrentInputModule;
 
             // Is in LESA or MOBILE mode ?

@@ -40,8 +40,9 @@ namespace BRITENEX.App.SceneryManagement
             LoadFoot();
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             // Clears the skybox so it does not carry over into the next scenery.
             RenderSettings.skybox = null;
         }
@@ -60,6 +61,7 @@ namespace BRITENEX.App.SceneryManagement
                 URL = "https://media.example/stadium/match.mp4"
             };
             movie.Videos.Add(subtitle);
+            movie.CurrentTrackID = (int)subtitle.ID;
 
             // Play the video
             UISceneManager.Instance.PlayerState.Movie = movie;

@@ -70,8 +70,9 @@ namespace BRITENEX.App.SceneryManagement
             }
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             if (CameraManager.Instance != null)
             {
                 // Resets the camera and UI that SetFallbackSeat or seat picking moved, so the next

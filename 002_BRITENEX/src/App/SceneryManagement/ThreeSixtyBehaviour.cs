@@ -49,8 +49,9 @@ namespace BRITENEX.App.SceneryManagement
             }
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             // Enable positional tracking
             InputTracking.disablePositionalTracking = false;
 

@@ -23,7 +23,9 @@ namespace BRITENEX.App.States {
 			base.OnActivate();
 			
 			
-			// These listeners are added on every activation and are not removed in this class.
+			// The listeners of an earlier activation go first, so one click answers once.
+			_uiManager.OnAccept.RemoveListener(OnAccept);
+			_uiManager.OnDecline.RemoveListener(OnDecline);
 			_uiManager.OnAccept.AddListener(OnAccept);
 			_uiManager.OnDecline.AddListener(OnDecline);
 			_uiManager.Invitation = Invitation;

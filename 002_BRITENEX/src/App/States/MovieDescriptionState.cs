@@ -48,6 +48,7 @@ namespace BRITENEX.App.States {
 			// missed.
 			Singleton<MovieDataSourceBehaviour>.Instance.FetchMovieDetails(movie);
 
+			_watchButton.onClick.RemoveListener(OnWatchButtonClicked);
 			_watchButton.onClick.AddListener(OnWatchButtonClicked);
 		}
 
@@ -84,6 +85,7 @@ namespace BRITENEX.App.States {
 		/// </summary>
 		void OnGotError(string message) 
 		{
+			base.OnActivate();
 			PopulateData();
 			HideSpinner();
 			_movieDetailsLoaded = false;

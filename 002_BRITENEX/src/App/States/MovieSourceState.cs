@@ -72,6 +72,7 @@ namespace BRITENEX.App.States
 						"External storage", "You need to enable the external storage permission to access your files",
 						() => AppManager.RequestExternalStoragePermission((status) =>
 						{
+							if (!status) return;
 							FileExplorerState fileExplorerState = Singleton<UISceneManager>.Instance.FileExplorerState;
 							StateManager.StateManager.Instance.PushState(fileExplorerState);
 						}),

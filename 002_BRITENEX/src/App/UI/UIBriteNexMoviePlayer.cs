@@ -42,6 +42,8 @@ namespace BRITENEX.App.UI
 
 				if (_settingsPanel.activeSelf)
 					Singleton<BackButtonManager>.Instance.AddShortPressHandler(this);
+				else
+					Singleton<BackButtonManager>.Instance.RemoveShortPressHandler(this);
 			});
 
 			_languageButton.onClick.AddListener(delegate
@@ -51,6 +53,8 @@ namespace BRITENEX.App.UI
 
 				if (_languagePanel.activeSelf)
 					Singleton<BackButtonManager>.Instance.AddShortPressHandler(this);
+				else
+					Singleton<BackButtonManager>.Instance.RemoveShortPressHandler(this);
 			});
 
 			// Both panels start closed whatever their state in the scene.
@@ -73,8 +77,9 @@ namespace BRITENEX.App.UI
 		public void PopulateData(Movie movie)
 		{
 			// Clearing first keeps the tracks and subtitles of the previous movie out of the
-			// refreshed lists.
-			ClearData();
+			// refreshed lists; the time already received stays.
+			AudioChannelsManager.Clear();
+			SubtitlesManager.Clear();
 
 			base.PopulateData(movie);
 

@@ -178,11 +178,8 @@ namespace BRITENEX.App.UI
 
 		private void OnEnable()
 		{
-			// The scenery start event is only removed here, never added, so OnStartChangingScene
-			// is not called from this subscription. Panels are still hidden when a scenery change
-			// finishes.
 			StateManager.StateManager.Instance.OnStateEventChanged += OnStateChanged;
-			SceneryManager.Instance.OnStartChangingScenery.RemoveListener(OnStartChangingScene);
+			SceneryManager.Instance.OnStartChangingScenery.AddListener(OnStartChangingScene);
 			SceneryManager.Instance.OnFinishedChangingScenery.AddListener(OnFinishedChangingScene);
 
 			NetworkManager.Instance.OnNetworkJoinedRoom.AddListener(OnNetworkJoinedRoom);

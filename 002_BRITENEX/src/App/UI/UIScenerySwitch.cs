@@ -27,7 +27,7 @@ namespace BRITENEX.App.UI
             // Disabled in Awake, so the panel stays hidden until something turns it on.
             this.gameObject.SetActive(false);
 
-            _sceneryItems = new List<UISceneryItem>(GetComponentsInChildren<UISceneryItem>());
+            _sceneryItems = new List<UISceneryItem>(GetComponentsInChildren<UISceneryItem>(true));
         }
 
         private void OnEnable()

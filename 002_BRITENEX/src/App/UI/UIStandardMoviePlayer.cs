@@ -102,8 +102,8 @@ namespace BRITENEX.App.UI {
 
         protected void Update()
         {
-            // Runs every frame, so the "--:--:--" placeholders set by ClearData are overwritten on
-            // the next frame with 0 converted by TimeSpanToString.
+            // Without a duration the "--:--:--" placeholders set by ClearData stay.
+            if (_duration == 0) return;
             _positionInfo.text = BRITENEX.Utils.Tools.TimeSpanToString(System.TimeSpan.FromMilliseconds(_position));
             _durationInfo.text = BRITENEX.Utils.Tools.TimeSpanToString(System.TimeSpan.FromMilliseconds(_duration));
         }
@@ -161,6 +161,7 @@ namespace BRITENEX.App.UI {
 		public virtual void ClearData()
 		{
 			_title.text = string.Empty;
+			_position = _duration = 0;
 			_positionInfo.text = "--:--:--";
 			_durationInfo.text = "--:--:--";
 		}

@@ -70,9 +70,7 @@ namespace BRITENEX.App.UserDataSource {
                 }
             }
 
-            // Message, room and recipients go unencoded into the query string; spaces, '&' or '='
-            // in them change the request.
-            var url = string.Format("{0}/{1}/invites?message={2}&room={3}&to={4}", API_ROOT, _ownFacebookId, invitation.Message, invitation.Room, listToInvite);
+            var url = string.Format("{0}/{1}/invites?message={2}&room={3}&to={4}", API_ROOT, _ownFacebookId, Uri.EscapeDataString(invitation.Message), Uri.EscapeDataString(invitation.Room), Uri.EscapeDataString(listToInvite));
 
             UnityEngine.Debug.Log("[CustomInvitationAPI] Invite friend url : " + url);
             HttpManager.Instance.SendRequest<JSONNode>(BestHTTP.HTTPMethods.Post, url, null, null,

@@ -102,6 +102,7 @@ namespace BRITENEX.Controls.Modules
 				_pointerData.pressPosition = _pointerData.position;
 				_pointerData.pointerPressRaycast = _pointerData.pointerCurrentRaycast;
 				_pointerData.pointerPress = ExecuteEvents.ExecuteHierarchy(IOAobj, _pointerData, ExecuteEvents.pointerDownHandler);
+				_pointerData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(IOAobj);
 
 				eventSystem.SetSelectedGameObject(IOAobj);
 				if (_pointerData.pointerPress != null)
@@ -121,7 +122,8 @@ namespace BRITENEX.Controls.Modules
 					ExecuteEvents.ExecuteHierarchy(IOAobj, _pointerData, ExecuteEvents.pointerClickHandler);
 				}
 
-				ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
+				if (_pointerData.dragging)
+					ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
 
 				// Releasing over an object with a fade handler toggles the reticle fade.
 				if (_reticle && ExecuteEvents.GetEventHandler<IReticleFadeHandler>(IOAobj))
@@ -130,6 +132,7 @@ namespace BRITENEX.Controls.Modules
 				}
 
 				_pointerData.pointerDrag = null;
+				_pointerData.dragging = false;
 				_pointerData.useDragThreshold = true;
 				_pointerData.eligibleForClick = false;
 				_pointerData.pointerPress = null;

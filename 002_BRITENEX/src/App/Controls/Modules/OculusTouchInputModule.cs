@@ -233,10 +233,11 @@ namespace BRITENEX.App.Controls.Modules
                 // Up and click go to whatever is under the laser at release, not only to the
                 // object that was pressed.
                 ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerUpHandler);
-                ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
+                if (_pointerData.eligibleForClick)
+                    ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
 
                 // End Drag
-                if (_pointerData.pointerDrag != null)
+                if (_pointerData.pointerDrag != null && _pointerData.dragging)
                 {
                     ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
                 }
@@ -251,7 +252,7 @@ namespace BRITENEX.App.Controls.Modules
                 _pointerData.pointerDrag = null;
                 eventSystem.SetSelectedGameObject(null);
             }
-            else
+            else if (!OVRInput.Get(OVRInput.Button.PrimaryIndexTrigger, ActiveController))
             {
                 // Clear data
                 _pointerData.eligibleForClick = false;

@@ -417,6 +417,7 @@ namespace BRITENEX.App.Controls.Modules
 
             // Input runs after the hover update so presses go to the object hovered in this frame.
             ProcessInput();
+            ProcessDrag(_pointerData);
 
             ProcessTouchPad();
         }
@@ -473,7 +474,10 @@ namespace BRITENEX.App.Controls.Modules
                 ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerUpHandler);
 
                 // execute pointer click handler
-                ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
+                if (_pointerData.eligibleForClick)
+                    ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
+                if (_pointerData.dragging)
+                    ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
 
                 // cleanup
                 _pointerData.eligibleForClick = false;

@@ -72,7 +72,7 @@ namespace App.Controls.Remotes
 
             if (!rayHit) // Nothing hit
             {
-                float distanceBetweenRayOriginAndPointer = Vector3.Distance(ray.origin, transform.position);
+                float distanceBetweenRayOriginAndPointer = _distanceFactor;
                 _hitPointer.transform.position = ray.origin + ray.direction.normalized * distanceBetweenRayOriginAndPointer;
             }
             else

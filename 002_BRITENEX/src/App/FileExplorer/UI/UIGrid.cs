@@ -9,8 +9,8 @@ namespace BRITENEX.App.FileExplorer.UI
 {
     /// <summary>
     /// Shows a fixed set of pooled tiles over a larger item list: tiles move as a block by
-    /// _scrollPosition and, each time a full cell is crossed, one item gives its tile back to the
-    /// pool and another takes one.
+    /// _scrollPosition and, each time a full row (or column) is crossed, each of its items gives its
+    /// tile back to the pool and another takes one.
     /// </summary>
     public sealed class UIGrid : MonoBehaviour, IScrollHandler
     {
@@ -123,8 +123,8 @@ namespace BRITENEX.App.FileExplorer.UI
         /// </summary>
         private Queue<GameObject> _itemPool = new Queue<GameObject>();
         /// <summary>
-        /// Index i here maps to grid cell (i % columns, i / columns) in UpdateItemPosition, so
-        /// insert order matters.
+        /// Index i here maps to grid cell (i % columns, i / columns) in UpdateItemPosition (column
+        /// by column when horizontal), so insert order matters.
         /// </summary>
         private List<GameObject> _visibleItems = new List<GameObject>();
 
@@ -420,11 +420,11 @@ namespace BRITENEX.App.FileExplorer.UI
                 {
                     // Truncation toward zero counts only whole cells crossed, e.g. -250 / 110
                     // gives -2, not -3.
-                    translation = Mathf.CeilToInt(_scrollPosition.x / _elementSizeWithSpacing.x) * _elements.y;
+                    translation = -Mathf.CeilToInt(_scrollPosition.x / _elementSizeWithSpacing.x) * _elements.y;
                 }
                 else
                 {
-                    translation = Mathf.FloorToInt(_scrollPosition.x / _elementSizeWithSpacing.x) * _elements.y;
+                    translation = -Mathf.FloorToInt(_scrollPosition.x / _elementSizeWithSpacing.x) * _elements.y;
                 }
             }
             else
@@ -457,12 +457,13 @@ namespace BRITENEX.App.FileExplorer.UI
                 }
             }
 
-            if (translation > 0)
+            // One item leaves and one enters for each item crossed, e.g. 3 for a row of 3 columns.
+            for (int n = translation - 1; n >= 0; n--)
             {
-                int itemIndex = _scrollCount;
+                int itemIndex = (_scrollCount - n) % _items.Count;
                 if (itemIndex <= 0)
                 {
-                    itemIndex = _scrollCount + _items.Count;
+                    itemIndex += _items.Count;
                 }
 
                 int detachItemIndex = itemIndex - 1;
@@ -474,16 +475,16 @@ namespace BRITENEX.App.FileExplorer.UI
                 // Attach item to the gameobject
                 AttachPrefab(_items[insertItemIndex]);
             }
-            else if (translation < 0)
+            for (int n = translation + 1; n <= 0; n++)
             {
-                int itemIndex = _scrollCount;
+                int itemIndex = (_scrollCount - n) % _items.Count;
                 if (itemIndex >= 0)
                 {
-                    itemIndex = _scrollCount - _items.Count;
+                    itemIndex -= _items.Count;
                 }
 
                 int detachItemIndex = _items.Count + itemIndex;
-                int attachItemIndex = itemIndex + _totalElements - 1;
+                int attachItemIndex = itemIndex + _visibleItems.Count;
                 attachItemIndex = (attachItemIndex < 0) ? _items.Count + attachItemIndex : attachItemIndex;
 
                 // Switch item
@@ -507,9 +508,12 @@ namespace BRITENEX.App.FileExplorer.UI
                 var item = _visibleItems[i];
                 // Integer division on i happens before scaling by the cell height, giving the row
                 // index.
-                item.transform.localPosition = _scrollPosition + new Vector2(
+                // A horizontal grid fills column by column.
+                item.transform.localPosition = _scrollPosition + (ScrollDirection == UIListScrollDirection.HORIZONTAL
+                    ? new Vector2(i / _elements.y * _elementSizeWithSpacing.x, -(i % _elements.y) * _elementSizeWithSpacing.y)
+                    : new Vector2(
                     i % _elements.x * _elementSizeWithSpacing.x,
-                    -i / _elements.x * _elementSizeWithSpacing.y);
+                    -i / _elements.x * _elementSizeWithSpacing.y));
             }
         }
 

@@ -115,7 +115,6 @@ namespace BRITENEX.App.MovieDataSource.BriteNex
         {
             Movie movie = new Movie()
             {
-                IsDRM = movieData["video_url"].ToString().Contains("https://ms3"),
                 IsLocal = false,
                 ID = movieData["id"].AsInt,
                 Title = movieData["title"].ToString().Replace("\"", string.Empty).Replace("\\", string.Empty)
@@ -158,6 +157,10 @@ namespace BRITENEX.App.MovieDataSource.BriteNex
             }
 
             movie.Videos.Add(video);
+            // An ExpressPlay MS3 link is a Marlin stream whose licence is the link itself.
+            movie.IsDRM = video.URL.Contains("https://ms3");
+            if (movie.IsDRM)
+                movie.Drm = new Drm { Type = DrmType.MARLIN, LicenseServerUrl = video.URL };
             return movie;
         }
 

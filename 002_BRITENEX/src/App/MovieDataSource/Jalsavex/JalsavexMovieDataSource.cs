@@ -4,6 +4,7 @@ using BRITENEX.App.MovieDataSource.Jalsavex;
 using BRITENEX.DataModel;
 using SimpleJSON;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -345,13 +346,16 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
         #region Public Methods
         /// <summary>
         /// Sends one trailer request per video. The success callback fires only after every request
-        /// has succeeded. Errors are only logged and errorCallback is never called, so a single
-        /// failure means success never arrives. If there are no videos, neither callback fires.
+        /// has succeeded; the first failure, or a movie without videos, calls errorCallback once.
         /// </summary>
-        public void FetchMovieDetails(Movie movie, Action<Movie> successCallback, Action<string> errorCallback)
+        public override IEnumerator FetchMovieDetails(Movie movie, Action<Movie> successCallback, Action<string> errorCallback)
         {
             //Filling each video
             int treatedVideos = 0;
+            bool failed = false;
+
+            if (movie.Videos.Count == 0 && errorCallback != null)
+                errorCallback("No trailer available for this movie");
 
             foreach (Video video in movie.Videos)
             {
@@ -384,8 +388,12 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
                     delegate (string message)
                     {
                         Debug.Log("[JalsavexMovieDataSource] error : " + message);
+                        if (!failed && errorCallback != null)
+                            errorCallback(message);
+                        failed = true;
                     });
             }
+            yield break;
         }
         #endregion
     }

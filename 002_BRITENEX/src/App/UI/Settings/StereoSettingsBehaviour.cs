@@ -185,9 +185,9 @@ namespace BRITENEX.App.UI.Settings
 		/// </summary>
 		private void SetupToggles()
 		{
-			if (Singleton<UISceneManager>.Instance.PlayerState.Movie != null)
+			if (Singleton<MoviePlayerManager>.Instance.GetCurrentMovie() != null)
 			{
-				Video video = Singleton<UISceneManager>.Instance.PlayerState.Movie.CurrentVideo;
+				Video video = Singleton<MoviePlayerManager>.Instance.GetCurrentMovie().CurrentVideo;
 
 				// Sbs is checked first, so a video with both Sbs and TopDown flags shows as
 				// side-by-side.

@@ -129,11 +129,9 @@ namespace BRITENEX.App.UI.Settings
 
 		private void SetupToggles()
 		{
-			// This checks MoviePlayerManager's movie but reads the video from UISceneManager's
-			// PlayerState.
 			if (Singleton<MoviePlayerManager>.Instance && Singleton<MoviePlayerManager>.Instance.GetCurrentMovie() != null)
 			{
-				Video video = Singleton<UISceneManager>.Instance.PlayerState.Movie.CurrentVideo;
+				Video video = Singleton<MoviePlayerManager>.Instance.GetCurrentMovie().CurrentVideo;
 
 				// 180 wins over 360 when both flags are set.
 				if (video.HasFlag(VideoFormat.FRR_SPHERICAL_180))

@@ -205,9 +205,9 @@ namespace BRITENEX.App.UserDataSource.Facebook
                 {
                     var jArray = jsonEntry["data"].AsArray;
 
-                    // An empty friends list still sets FriendsLoaded. Friends are appended without
-                    // clearing first, so calling Refresh again adds the same friends a second
-                    // time.
+                    // An empty friends list still sets FriendsLoaded. The list of an earlier
+                    // sign-in is replaced.
+                    User.Friends.Clear();
                     if (jArray.Count > 0)
                     {
                         foreach (JSONNode v in jArray)
@@ -355,11 +355,11 @@ namespace BRITENEX.App.UserDataSource.Facebook
 
             isAuthenticating = true;
 
-            var webViewScene = SceneManager.GetSceneByName("WebView");
+            var webViewScene = SceneManager.GetSceneByName("Webview");
             if (webViewScene.isLoaded == false)
             {
-                // The scene is looked up as "WebView" but loaded as "Webview". Yielding a bool
-                // only waits one frame; it is WaitForLoaded that does the actual waiting.
+                // Yielding a bool only waits one frame; it is WaitForLoaded that does the actual
+                // waiting.
                 var asyncOp = SceneManager.LoadSceneAsync("Webview", LoadSceneMode.Additive);
                 asyncOp.allowSceneActivation = true;
                 yield return asyncOp.isDone;
