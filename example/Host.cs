@@ -156,6 +156,9 @@ public static class Host
         SceneManager.sceneLoaded -= OnSceneLoaded;
         _seen.Clear();
         BRITENEX.StateManager.StateManager.Instance.ClearStates();
+        // The next boot may log to another data folder and sign in afresh.
+        CustomDebug.EchoToFile = false;
+        WebViewState.OnWebPageLoaded.RemoveAllListeners();
         Player.Reset();
         PhotonRemote.Reset();
         Player.Frame();

@@ -21,6 +21,7 @@ using SimpleJSON;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 using Object = UnityEngine.Object;
 
 namespace BriteNex.Tests
@@ -30,13 +31,6 @@ namespace BriteNex.Tests
     {
         static readonly string Data = Path.Combine(LoopbackServers.RepoRoot(), "example", "data");
         const string AppId = "YOUR_JALSAVEX_APP_ID", Secret = "YOUR_JALSAVEX_SECRET_KEY";
-
-        static object Get(object o, string field)
-        {
-            for (var t = o.GetType(); t != null; t = t.BaseType)
-                if (t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) is FieldInfo f) return f.GetValue(o);
-            throw new MissingFieldException(field);
-        }
 
         // A folder of its own for the saved preferences, so that no sign-in saved by another run takes part.
         readonly string _prefs = Path.Combine(Path.GetTempPath(), "catalog-" + Guid.NewGuid().ToString("N")), _oldPrefs = Environment.GetEnvironmentVariable("BRITENEX_DATA_PATH");
@@ -68,23 +62,9 @@ namespace BriteNex.Tests
         static UIList Browse(string button, string list)
         {
             Pick(button);
-            var cards = (UIList)Get(Ui.MovieListState, list);
+            var cards = (UIList)Field<object>(Ui.MovieListState, list);
             Assert.True(Until(() => cards.Items.Count > 0 && cards.Items.All(c => !c.GameObject || ((Movie)c.DataContext).Poster != null), 20));
             return cards;
-        }
-
-        // A copy of the data folder with some files replaced.
-        static string DataWith(params (string File, string Text)[] files)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "catalog-" + Guid.NewGuid().ToString("N"));
-            foreach (var f in Directory.GetFiles(Data, "*", SearchOption.AllDirectories))
-            {
-                string to = Path.Combine(dir, Path.GetRelativePath(Data, f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
-            }
-            foreach (var (file, text) in files) File.WriteAllText(Path.Combine(dir, file), text);
-            return dir;
         }
 
         // Runs a data source's coroutine to its callback.
@@ -113,11 +93,11 @@ namespace BriteNex.Tests
             using (new LoopbackServers())
             {
                 var cards = Browse(button, list);
-                Assert.Equal(title, ((Text)Get(Ui.MovieListState, "_title")).text);
+                Assert.Equal(title, ((Text)Field<object>(Ui.MovieListState, "_title")).text);
                 Assert.Equal(Titles(file), cards.Items.Select(c => c.GameObject.transform.Find("Title").GetComponent<Text>().text));
                 foreach (var card in cards.Items)
                     Assert.Same(((Movie)card.DataContext).Poster, card.GameObject.GetComponent<Image>().sprite.texture);
-                Assert.False(((GameObject)Get(Ui.MovieListState, "_noMovie")).activeSelf);
+                Assert.False(((GameObject)Field<object>(Ui.MovieListState, "_noMovie")).activeSelf);
             }
         }
 
@@ -129,14 +109,14 @@ namespace BriteNex.Tests
             using (new LoopbackServers(data))
             {
                 var cards = Browse("3D", "_list3D");
-                var pager = (UIPager)Get(Ui.MovieListState, "_pager");
-                var next = (Button)Get(pager, "_nextButton");
+                var pager = (UIPager)Field<object>(Ui.MovieListState, "_pager");
+                var next = (Button)Field<object>(pager, "_nextButton");
                 Player.Frame();
-                Assert.Equal(("1 <color=\"#666666\">/ 2</color>", true, false), (((Text)Get(pager, "_pageNumberLabel")).text, next.gameObject.activeSelf, ((Button)Get(pager, "_previousButton")).gameObject.activeSelf));
+                Assert.Equal(("1 <color=\"#666666\">/ 2</color>", true, false), (((Text)Field<object>(pager, "_pageNumberLabel")).text, next.gameObject.activeSelf, ((Button)Field<object>(pager, "_previousButton")).gameObject.activeSelf));
                 Assert.Equal("1111111--", string.Concat(cards.Items.Select(c => c.GameObject ? "1" : "-")));
                 next.onClick.Invoke();
                 Player.RunFor(2);
-                Assert.Equal(("2 <color=\"#666666\">/ 2</color>", false, true), (((Text)Get(pager, "_pageNumberLabel")).text, next.gameObject.activeSelf, ((Button)Get(pager, "_previousButton")).gameObject.activeSelf));
+                Assert.Equal(("2 <color=\"#666666\">/ 2</color>", false, true), (((Text)Field<object>(pager, "_pageNumberLabel")).text, next.gameObject.activeSelf, ((Button)Field<object>(pager, "_previousButton")).gameObject.activeSelf));
                 Assert.Equal("-------11", string.Concat(cards.Items.Select(c => c.GameObject ? "1" : "-")));
             }
             Directory.Delete(data, true);
@@ -149,7 +129,7 @@ namespace BriteNex.Tests
             {
                 var cards = Browse("Trailers", "_listLatest");
                 var details = Ui.MovieDescriptionStateState;
-                var watch = (Button)Get(details, "_watchButton");
+                var watch = (Button)Field<object>(details, "_watchButton");
                 for (int visit = 0; visit < 2; visit++)
                 {
                     if (visit > 0) { StateManager.Instance.PopState(); Player.RunFor(1); }
@@ -157,7 +137,7 @@ namespace BriteNex.Tests
                     Assert.True(Until(() => watch.interactable, 10));
                 }
                 Assert.Same(details, Current);
-                Assert.Equal("Argo", ((Text)Get(details, "_title")).text);
+                Assert.Equal("Argo", ((Text)Field<object>(details, "_title")).text);
                 Assert.Equal(new[] { "http://api.jalsavex.fr/media/trailer-vo.mp4", "http://api.jalsavex.fr/media/trailer-vf.mp4" }, details.movie.Videos.Select(v => v.URL));
                 Assert.Equal("VO", details.movie.CurrentVideo.LanguageCode);
                 Assert.Single((Delegate[])typeof(UnityEngine.Events.UnityEventBase).GetProperty("Listeners", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watch.onClick));
@@ -174,7 +154,7 @@ namespace BriteNex.Tests
             {
                 Browse(button, list).Items[0].GameObject.GetComponent<Button>().onClick.Invoke();
                 // A 360 video goes straight to the player, the others through their details' watch button.
-                var watch = (Button)Get(Ui.MovieDescriptionStateState, "_watchButton");
+                var watch = (Button)Field<object>(Ui.MovieDescriptionStateState, "_watchButton");
                 if (!(Current is PlayerState))
                 {
                     Assert.True(Until(() => watch.interactable, 10));
@@ -187,8 +167,8 @@ namespace BriteNex.Tests
                 Player.RunFor(1);
                 var screen = Ui.PlayerState.MoviePlayer;
                 Assert.InRange(player.CurrentPosition, 1u, player.Duration);
-                Assert.Equal(Tools.TimeSpanToString(TimeSpan.FromMilliseconds(player.Duration)), ((Text)Get(screen, "_durationInfo")).text);
-                Assert.Equal(Tools.TimeSpanToString(TimeSpan.FromMilliseconds(player.CurrentPosition)), ((Text)Get(screen, "_positionInfo")).text);
+                Assert.Equal(Tools.TimeSpanToString(TimeSpan.FromMilliseconds(player.Duration)), ((Text)Field<object>(screen, "_durationInfo")).text);
+                Assert.Equal(Tools.TimeSpanToString(TimeSpan.FromMilliseconds(player.CurrentPosition)), ((Text)Field<object>(screen, "_positionInfo")).text);
             }
         }
 
@@ -206,9 +186,9 @@ namespace BriteNex.Tests
                 Pick("3D");
                 var popup = Singleton<PopupManager>.Instance;
                 Assert.True(Until(() => popup.IsShowingPopup, 20));
-                Assert.Equal("An error has occurred", ((Text)Get(popup, "_title")).text);
-                Assert.Empty(((UIList)Get(Ui.MovieListState, "_list3D")).Items);
-                ((Button)Get(popup, "_okButton")).onClick.Invoke();
+                Assert.Equal("An error has occurred", ((Text)Field<object>(popup, "_title")).text);
+                Assert.Empty(((UIList)Field<object>(Ui.MovieListState, "_list3D")).Items);
+                ((Button)Field<object>(popup, "_okButton")).onClick.Invoke();
                 Assert.Same(Ui.MovieSourceState, Current);
             }
             Directory.Delete(data, true);
@@ -221,7 +201,7 @@ namespace BriteNex.Tests
             using (new LoopbackServers(data))
             {
                 Pick("ThreeSixtySource");
-                var noMovie = (GameObject)Get(Ui.MovieListState, "_noMovie");
+                var noMovie = (GameObject)Field<object>(Ui.MovieListState, "_noMovie");
                 Assert.True(Until(() => noMovie.activeSelf, 20));
                 Assert.False(Singleton<PopupManager>.Instance.IsShowingPopup);
             }
@@ -280,8 +260,8 @@ namespace BriteNex.Tests
                 Assert.True(Until(() => popup.IsShowingPopup, 10));
                 Player.RunFor(1);
                 var details = Ui.MovieDescriptionStateState;
-                Assert.Equal(("Attention", "The Artist", 1f), (((Text)Get(popup, "_title")).text, ((Text)Get(details, "_title")).text, details.GetComponent<CanvasGroup>().alpha));
-                Assert.False(((Button)Get(details, "_watchButton")).interactable);
+                Assert.Equal(("Attention", "The Artist", 1f), (((Text)Field<object>(popup, "_title")).text, ((Text)Field<object>(details, "_title")).text, details.GetComponent<CanvasGroup>().alpha));
+                Assert.False(((Button)Field<object>(details, "_watchButton")).interactable);
             }
         }
 

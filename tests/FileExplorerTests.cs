@@ -18,6 +18,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 using States = BRITENEX.StateManager.StateManager;
 
 namespace BriteNex.Tests
@@ -44,7 +45,6 @@ namespace BriteNex.Tests
         {
             Host.Stop();
             Environment.SetEnvironmentVariable("BRITENEX_DATA_PATH", _oldData);
-            CustomDebug.EchoToFile = true; // the log follows the data folder back, as after any boot
             Directory.Delete(_root, true);
         }
 
@@ -225,12 +225,12 @@ namespace BriteNex.Tests
             go.SetActive(false);
             var grid = go.AddComponent<UIGrid>();
             grid.ScrollDirection = direction;
-            Set(grid, "_elements", new Vector2Int(3, 2));
-            Set(grid, "_scrollVelocity", 2.5f); // cells of 1: up to two and a half cells a frame
-            Set(grid, "_listItemPrefab", Resources.Prefab("Tests/GridTile", typeof(RectTransform)));
+            SetField(grid, "_elements", new Vector2Int(3, 2));
+            SetField(grid, "_scrollVelocity", 2.5f); // cells of 1: up to two and a half cells a frame
+            SetField(grid, "_listItemPrefab", Resources.Prefab("Tests/GridTile", typeof(RectTransform)));
             var scroll = new GameObject("Scroll", typeof(RectTransform));
             scroll.transform.SetParent(go.transform, false);
-            Set(grid, "_scrollTransform", scroll.transform);
+            SetField(grid, "_scrollTransform", scroll.transform);
             var items = Enumerable.Range(0, 20).Select(i => new Tile()).ToList();
             grid.Items.AddRange(items);
             go.SetActive(true);
@@ -290,8 +290,5 @@ namespace BriteNex.Tests
             return listed;
         }
 
-        static FieldInfo FieldOf(Type t, string name) => t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) ?? FieldOf(t.BaseType, name);
-        static T Field<T>(object o, string name) => (T)FieldOf(o.GetType(), name).GetValue(o);
-        static void Set(object o, string name, object value) => FieldOf(o.GetType(), name).SetValue(o, value);
     }
 }

@@ -13,6 +13,7 @@ using HeathenEngineering.UIX;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 using StateManager = BRITENEX.StateManager.StateManager;
 
 namespace BriteNex.Tests
@@ -21,8 +22,6 @@ namespace BriteNex.Tests
     public class MovieNightTests
     {
         const string Api = "api.movienight.example";
-
-        [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
 
         static Component State => (Component)StateManager.Instance.CurrentState;
 
@@ -39,14 +38,11 @@ namespace BriteNex.Tests
         {
             Host.Stop();
             ClearPrefs();
-            setenv("BRITENEX_HOSTS", "", 1);
         }
 
         static void Boot()
         {
             ClearPrefs();
-            // The native video stand-in reads the host setting from the process environment.
-            setenv("BRITENEX_HOSTS", Environment.GetEnvironmentVariable("BRITENEX_HOSTS"), 1);
             Player.Reset();
             Host.Boot();
             Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
@@ -188,13 +184,7 @@ namespace BriteNex.Tests
         public void ALateViewerJoinsTheShowingAtTheLivePosition()
         {
             // A copy of the data whose first audio track is not numbered 0.
-            string from = Path.Combine(LoopbackServers.RepoRoot(), "example", "data"), data = Path.Combine(Path.GetTempPath(), "movienight-" + Guid.NewGuid().ToString("N"));
-            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(f.Replace(from, data)));
-                File.Copy(f, f.Replace(from, data));
-            }
-            File.WriteAllText(Path.Combine(data, "events.json"), File.ReadAllText(Path.Combine(from, "events.json")).Replace("\"track\": 0", "\"track\": 2"));
+            string data = DataWith(("events.json", File.ReadAllText(Path.Combine(LoopbackServers.RepoRoot(), "example", "data", "events.json")).Replace("\"track\": 0", "\"track\": 2")));
             using (var servers = new LoopbackServers(data))
                 try
                 {

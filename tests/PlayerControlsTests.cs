@@ -20,6 +20,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 using Object = UnityEngine.Object;
 
 namespace BriteNex.Tests
@@ -49,7 +50,6 @@ namespace BriteNex.Tests
         {
             Host.Stop();
             AudioListener.volume = 1f;
-            BRITENEX.Utils.CustomDebug.EchoToFile = false;
             Environment.SetEnvironmentVariable("BRITENEX_DATA_PATH", _dataPath);
             Directory.Delete(_dir, true);
         }
@@ -57,13 +57,6 @@ namespace BriteNex.Tests
         static MoviePlayerManager Movies => MoviePlayerManager.Instance;
         static UIBriteNexMoviePlayer Screen => UISceneManager.Instance.PlayerState.MoviePlayer;
         static UIControlPanel Bar => UISceneManager.Instance.UIControl;
-
-        static T Get<T>(object o, string field)
-        {
-            for (var t = o.GetType(); ; t = t.BaseType)
-                if (t.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) is FieldInfo f)
-                    return (T)f.GetValue(o);
-        }
 
         static void Click(Component c)
         {
@@ -81,7 +74,7 @@ namespace BriteNex.Tests
         // The control bar's scenery button opens the picker; once it has faded in, the user picks a scenery.
         static UIScenerySwitch Pick(Scenery scenery)
         {
-            var picker = Get<UIScenerySwitch>(Bar, "_scenerySwitch");
+            var picker = Field<UIScenerySwitch>(Bar, "_scenerySwitch");
             Click(Bar.SceneryButton);
             Assert.True(Player.RunUntil(() => picker.GetComponent<CanvasGroup>().interactable, 2f));
             Click(picker.GetComponentsInChildren<UISceneryItem>().First(i => i.Scenery == scenery).Toggle);
@@ -112,9 +105,9 @@ namespace BriteNex.Tests
         public void PlaysPausesSeeksShowsTimeAndTitleAndClosesItsPanelsWithBack()
         {
             Watch();
-            var button = Get<Button>(Screen, "_playPauseButton");
-            Assert.Equal("Argo", Get<Text>(Screen, "_title").text);
-            Assert.Equal("00:01:00", Get<Text>(Screen, "_durationInfo").text);
+            var button = Field<Button>(Screen, "_playPauseButton");
+            Assert.Equal("Argo", Field<Text>(Screen, "_title").text);
+            Assert.Equal("00:01:00", Field<Text>(Screen, "_durationInfo").text);
             Assert.True(button.transform.Find("Pause").gameObject.activeSelf);
 
             Click(button);
@@ -125,20 +118,20 @@ namespace BriteNex.Tests
             Assert.True(Player.RunUntil(() => Movies.CurrentPosition >= 45000, 5f));
             Assert.True(Movies.IsPlaying);
             Player.Frame();
-            Assert.Equal("00:00:45", Get<Text>(Screen, "_positionInfo").text);
+            Assert.Equal("00:00:45", Field<Text>(Screen, "_positionInfo").text);
 
             // Each panel opens alone; back closes it and stays on the player; a panel closed by its own button leaves back to the menu.
-            GameObject settings = Get<GameObject>(Screen, "_settingsPanel"), language = Get<GameObject>(Screen, "_languagePanel");
-            Click(Get<Button>(Screen, "_settingsButton"));
-            Click(Get<Button>(Screen, "_languageButton"));
+            GameObject settings = Field<GameObject>(Screen, "_settingsPanel"), language = Field<GameObject>(Screen, "_languagePanel");
+            Click(Field<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_languageButton"));
             Assert.Equal((false, true), (settings.activeSelf, language.activeSelf));
             BackButtonManager.Instance.OnUIBackButtonClicked();
             Player.RunFor(0.5f);
             Assert.Equal((false, false), (settings.activeSelf, language.activeSelf));
             Assert.IsType<PlayerState>(StateManager.Instance.CurrentState);
 
-            Click(Get<Button>(Screen, "_settingsButton"));
-            Click(Get<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
             BackButtonManager.Instance.OnUIBackButtonClicked();
             Player.RunFor(0.5f);
             Assert.IsType<MovieSourceState>(StateManager.Instance.CurrentState);
@@ -147,16 +140,16 @@ namespace BriteNex.Tests
             // Played again, the screen shows no time until the movie's own arrives.
             StateManager.Instance.PushState(UISceneManager.Instance.PlayerState);
             Player.RunFor(0.5f);
-            Assert.Equal(("--:--:--", "--:--:--", ""), (Get<Text>(Screen, "_positionInfo").text, Get<Text>(Screen, "_durationInfo").text, Get<Text>(Screen, "_title").text));
+            Assert.Equal(("--:--:--", "--:--:--", ""), (Field<Text>(Screen, "_positionInfo").text, Field<Text>(Screen, "_durationInfo").text, Field<Text>(Screen, "_title").text));
         }
 
         [Fact]
         public void ChoosesTheAudioTrackAndTheSubtitlesWhoseLinesShowAtTheirTime()
         {
             Movie movie = Watch();
-            Click(Get<Button>(Screen, "_languageButton"));
-            var tracks = Get<UIGrid>(Screen.AudioChannelsManager, "_trackList").Items;
-            var subs = Get<UIGrid>(Screen.SubtitlesManager, "_subList").Items;
+            Click(Field<Button>(Screen, "_languageButton"));
+            var tracks = Field<UIGrid>(Screen.AudioChannelsManager, "_trackList").Items;
+            var subs = Field<UIGrid>(Screen.SubtitlesManager, "_subList").Items;
             Assert.Equal(new[] { "NONE", "English", "Français" }, tracks.Select(t => t.GameObject.GetComponentInChildren<Text>().text));
             Assert.Equal(new[] { "NONE", "English" }, subs.Select(t => t.GameObject.GetComponentInChildren<Text>().text));
             Assert.True(Tile(tracks[1]).isOn && Tile(subs[0]).isOn);
@@ -187,20 +180,20 @@ namespace BriteNex.Tests
         public void OverridesTheStereoLayoutAndTheProjectionWhichSwitchesTheScenery()
         {
             Video video = Watch().CurrentVideo;
-            Click(Get<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
             var stereo = Screen.GetComponentInChildren<StereoSettingsBehaviour>();
             var projection = Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>();
-            Assert.True(Get<Toggle>(stereo, "_noStereoToggle").isOn && Get<Toggle>(projection, "_standardToggle").isOn);
+            Assert.True(Field<Toggle>(stereo, "_noStereoToggle").isOn && Field<Toggle>(projection, "_standardToggle").isOn);
 
-            Click(Get<Toggle>(stereo, "_sbsToggle"));
+            Click(Field<Toggle>(stereo, "_sbsToggle"));
             Assert.Equal(VideoFormat.FRR_SPHERICAL_SBS, video.VideoFormat);
-            Assert.Equal(1f, Get<Material>(Object.FindObjectOfType<ScreenManager>(), "_screenMat").GetFloat("_IsStereo"));
+            Assert.Equal(1f, Field<Material>(Object.FindObjectOfType<ScreenManager>(), "_screenMat").GetFloat("_IsStereo"));
 
-            Click(Get<Toggle>(projection, "_360Toggle"));
+            Click(Field<Toggle>(projection, "_360Toggle"));
             Assert.True(Player.RunUntil(() => Loaded(Scenery.THREESIXTY) && Object.FindObjectOfType<ThreeSixtyBehaviour>() && Movies.IsPlaying, 10f));
             Assert.Equal(VideoFormat.FRR_SPHERICAL_SBS | VideoFormat.FRR_SPHERICAL_360, video.VideoFormat);
 
-            Click(Get<Toggle>(projection, "_standardToggle"));
+            Click(Field<Toggle>(projection, "_standardToggle"));
             Assert.True(Player.RunUntil(() => Loaded(Scenery.THEATER) && Object.FindObjectOfType<TheaterSceneryBehaviour>(), 10f));
             Assert.Equal(VideoFormat.FRR_SPHERICAL_SBS, video.VideoFormat);
             Assert.False(SceneManager.GetSceneByName("360").isLoaded);
@@ -211,15 +204,15 @@ namespace BriteNex.Tests
         {
             Watch();
             Assert.Equal(0f, Shader.GetGlobalFloat("_Blend"));
-            Click(Get<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
             var panel = Screen.GetComponentInChildren<LightSettingsBehaviour>();
-            Get<Slider>(panel, "_luminanceBoostSlider").value = 2.5f;
-            Get<Slider>(panel, "_luminanceMinimalThresholdSlider").value = 0.3f;
+            Field<Slider>(panel, "_luminanceBoostSlider").value = 2.5f;
+            Field<Slider>(panel, "_luminanceMinimalThresholdSlider").value = 0.3f;
             var lights = Object.FindObjectOfType<SceneryLightManager>();
             Assert.Equal((2.5f, 0.3f), (lights.LightingDynamicBoost, lights.MinimalLuminanceThreshold));
 
             // Leaving the movie fades the room light in from where it is.
-            Click(Get<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
             Click(Bar.HomeButton);
             Player.RunFor(0.1f);
             Assert.InRange(Shader.GetGlobalFloat("_Blend"), 0.001f, 0.05f);
@@ -282,22 +275,22 @@ namespace BriteNex.Tests
         public void TheControlBarSetsTheVolumesOpensOnePanelAtATimeAndGoesBack()
         {
             Watch();
-            GameObject volume = Get<GameObject>(Bar, "_volumeControlPanel"), emojis = Get<GameObject>(Bar, "_emojiPanel");
-            Click(Get<Button>(Bar, "_buttonVolume"));
-            Get<Slider>(Bar, "_sliderMoviePlayer").value = 0.4f;
-            Get<Slider>(Bar, "_sliderSpeaker").value = 0.5f;
+            GameObject volume = Field<GameObject>(Bar, "_volumeControlPanel"), emojis = Field<GameObject>(Bar, "_emojiPanel");
+            Click(Field<Button>(Bar, "_buttonVolume"));
+            Field<Slider>(Bar, "_sliderMoviePlayer").value = 0.4f;
+            Field<Slider>(Bar, "_sliderSpeaker").value = 0.5f;
             var mixer = BRITENEX.Managers.SoundManager.Instance.AudioMixer;
             Assert.True(mixer.GetFloat("VoiceVolume", out float voice));
             Assert.Equal((0.4f, -30f), (AudioListener.volume, voice));
 
-            Click(Get<Button>(Bar, "_muteAllButton"));
+            Click(Field<Button>(Bar, "_muteAllButton"));
             mixer.GetFloat("VoiceVolume", out voice);
             Assert.Equal((0f, -80f), (AudioListener.volume, voice));
-            Click(Get<Button>(Bar, "_muteAllButton"));
+            Click(Field<Button>(Bar, "_muteAllButton"));
             mixer.GetFloat("VoiceVolume", out voice);
             Assert.Equal((0.4f, -30f), (AudioListener.volume, voice));
 
-            Click(Get<Button>(Bar, "_emojiButton"));
+            Click(Field<Button>(Bar, "_emojiButton"));
             Assert.Equal((false, true), (volume.activeSelf, emojis.activeSelf));
             BackButtonManager.Instance.OnUIBackButtonClicked();
             Assert.False(emojis.activeSelf);
@@ -323,14 +316,14 @@ namespace BriteNex.Tests
             Assert.True(Player.RunUntil(() => Movies.IsLoaded, 20f));
             Assert.NotSame(movie, UISceneManager.Instance.PlayerState.Movie);
             UISceneManager.Instance.PlayerState.gameObject.SetActive(true);
-            Click(Get<Button>(Screen, "_settingsButton"));
+            Click(Field<Button>(Screen, "_settingsButton"));
             var stereo = Screen.GetComponentInChildren<StereoSettingsBehaviour>();
-            Assert.True(Get<Toggle>(stereo, "_topDownToggle").isOn);
+            Assert.True(Field<Toggle>(stereo, "_topDownToggle").isOn);
             Assert.True(Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>().IsStandard);
 
-            var screen = Get<Material>(Object.FindObjectOfType<ScreenManager>(), "_screenMat");
+            var screen = Field<Material>(Object.FindObjectOfType<ScreenManager>(), "_screenMat");
             Assert.Equal((1f, 1f), (screen.GetFloat("_IsTopDown"), screen.GetFloat("_Ratio")));
-            Click(Get<Toggle>(stereo, "_noStereoToggle"));
+            Click(Field<Toggle>(stereo, "_noStereoToggle"));
             Assert.Equal(VideoFormat.NONE, movie.CurrentVideo.VideoFormat);
             Assert.Equal((0f, 0.5f), (screen.GetFloat("_IsTopDown"), screen.GetFloat("_Ratio")));
         }
@@ -339,9 +332,9 @@ namespace BriteNex.Tests
         public void AChangeOfSceneryStartedElsewhereClosesTheBarsOpenPanelAsItStarts()
         {
             Watch();
-            Click(Get<Button>(Bar, "_buttonVolume"));
-            Click(Get<Button>(Screen, "_settingsButton"));
-            Click(Get<Toggle>(Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>(), "_180Toggle"));
+            Click(Field<Button>(Bar, "_buttonVolume"));
+            Click(Field<Button>(Screen, "_settingsButton"));
+            Click(Field<Toggle>(Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>(), "_180Toggle"));
             Assert.True(Player.RunUntil(() => SceneryManager.Instance.CurrentScenery == Scenery.ONEEIGHTY, 5f));
             Assert.False(SceneManager.GetSceneByName("180").isLoaded);
             Assert.False(Bar.HasPanelOpen);

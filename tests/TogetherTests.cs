@@ -16,6 +16,7 @@ using BRITENEX.DataModel;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 using Object = UnityEngine.Object;
 using States = BRITENEX.StateManager.StateManager;
 
@@ -27,18 +28,10 @@ namespace BriteNex.Tests
         const string Man = "App/Prefabs/Avatars/V2/App-PR_Man";
         static NetworkManager Net => NetworkManager.Instance;
 
-        static T Field<T>(object o, string name)
-        {
-            for (var t = o.GetType(); ; t = t.BaseType)
-                if (t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public) is FieldInfo f) return (T)f.GetValue(o);
-        }
-
         static void Boot()
         {
             PlayerPrefs.DeleteKey(FacebookDataSource.PLAYER_PREF_FB_ACCESS_TOKEN);
             Player.Reset();
-            // The Facebook sources of earlier tests' network managers still listen to the web view.
-            WebViewState.OnWebPageLoaded.RemoveAllListeners();
             Host.Boot();
             Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
             Player.RunFor(0.2f);
@@ -67,17 +60,6 @@ namespace BriteNex.Tests
             .Select(t => t.transform.parent.parent.gameObject).FirstOrDefault();
 
         static string Notifications(LoopbackServers servers, string user) => servers.Send(HttpMethod.Get, "api.invitations.example", "/" + user + "/notifications");
-
-        static string CopyData()
-        {
-            string from = Path.Combine(LoopbackServers.RepoRoot(), "example", "data"), to = Path.Combine(Path.GetTempPath(), "together-" + Guid.NewGuid().ToString("N"));
-            foreach (var f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(f.Replace(from, to)));
-                File.Copy(f, f.Replace(from, to));
-            }
-            return to;
-        }
 
         [Fact]
         public void AGuestGetsANameAFacebookUserIsShownAndSignOutClearsTheToken()
@@ -121,7 +103,7 @@ namespace BriteNex.Tests
         [Fact]
         public void AnInvitedFriendIsNotifiedAndAcceptingJoinsTheHostsRoom()
         {
-            string data = CopyData();
+            string data = DataWith();
             using (var servers = new LoopbackServers(data))
             {
                 try
@@ -247,7 +229,7 @@ namespace BriteNex.Tests
         [Fact]
         public void AProfilePictureThatFailsEndsFacebookSignInWithAnErrorAndTheGuestStays()
         {
-            string data = CopyData();
+            string data = DataWith();
             File.Delete(Path.Combine(data, "images", "user-1001.png"));
             using (var servers = new LoopbackServers(data))
             {
