@@ -158,8 +158,9 @@ public static class Host
         BRITENEX.StateManager.StateManager.Instance.ClearStates();
         // The next boot may log to another data folder and sign in afresh.
         CustomDebug.EchoToFile = false;
-        WebViewState.OnWebPageLoaded.RemoveAllListeners();
         Player.Reset();
+        // After the reset: components disabled by it may make a NetworkManager again, whose sign-in listener would stay.
+        WebViewState.OnWebPageLoaded.RemoveAllListeners();
         PhotonRemote.Reset();
         Player.Frame();
     }

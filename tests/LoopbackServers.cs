@@ -41,6 +41,8 @@ namespace BriteNex.Tests
             string line;
             while ((line = _process.StandardOutput.ReadLine()) != null && !line.StartsWith("Servers listening on ")) { }
             Address = line.Split(' ')[3].Replace("http://", "");
+            // The servers log each request; the log is read on so that a full pipe never stalls them.
+            _process.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
             SetHosts(string.Join(",", Hosts.Select(h => h + "=" + Address)));
         }
 
