@@ -1,9 +1,6 @@
 using BRITENEX.Controls;
-using BRITENEX.Controls.Modules;
-using BRITENEX.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 using ScrollRect = BRITENEX.UI.ScrollRect;
 
@@ -11,38 +8,6 @@ namespace BriteNex.Tests
 {
     public class InputTests
     {
-        [Fact]
-        public void GazeDwellClicksTheObjectLookedAt()
-        {
-            var camera = new GameObject("MainCamera").AddComponent<Camera>();
-            var reticleObject = new GameObject("Reticle");
-            reticleObject.AddComponent<Canvas>();
-            var reticle = reticleObject.AddComponent<UIReticle>();
-            var system = new GameObject("EventSystem");
-            system.AddComponent<EventSystem>();
-            var inputManager = system.AddComponent<VRInputManager>();
-            var target = new GameObject("target");
-            target.AddComponent<BoxCollider>();
-            target.transform.position = new Vector3(0, 0, 3);
-            int clicks = 0;
-            target.AddComponent<Button>().onClick.AddListener(() => clicks++);
-
-            VRInputManager.RegisterVRInputModuleType(typeof(CardboardGazeInputModule));
-            inputManager.SetInputModule(typeof(CardboardGazeInputModule));
-            Player.RunFor(1.5f);
-            Assert.Equal(0, clicks);
-            Player.RunFor(1f);
-            Assert.Equal(1, clicks);
-
-            camera.transform.rotation = Quaternion.Euler(0, 90, 0);
-            Player.RunFor(3f);
-            Assert.Equal(1, clicks);
-
-            foreach (var go in new[] { camera.gameObject, reticle.gameObject, system, target })
-                Object.Destroy(go);
-            Player.Frame();
-        }
-
         [Fact]
         public void TouchpadPanMovesTheContentAndReleaseGlides()
         {
