@@ -133,6 +133,12 @@ namespace BriteNex.Tests
         public void PlaysAClickedVideoThroughTheNativePlayer()
         {
             OpenExplorer();
+            // A file named as a video that holds none: the error is seen over the explorer, which answers clicks again.
+            Entry("Clip.MKV").GameObject.GetComponent<ContentFormatter>().Button.onClick.Invoke();
+            Assert.True(Player.RunUntil(() => PopupManager.Instance.IsShowingPopup, 20f));
+            Assert.True(UISceneManager.Instance.IsVisible);
+            Assert.IsType<FileExplorerState>(States.Instance.CurrentState);
+            Field<Button>(PopupManager.Instance, "_okButton").onClick.Invoke();
             Click("Films");
             Entry("Trip.mp4").GameObject.GetComponent<ContentFormatter>().Button.onClick.Invoke();
             var player = MoviePlayerManager.Instance;

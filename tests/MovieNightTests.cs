@@ -255,6 +255,14 @@ namespace BriteNex.Tests
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
                     Assert.Equal("Votre location a expiré", Part<Text>("_remainingTimeTitle").text);
                     Assert.False(Part<Button>("_watchButton").gameObject.activeSelf);
+
+                    // The shared screen lets a rental with time left be watched again.
+                    StateManager.Instance.PopState();
+                    Player.Frame();
+                    ServerClock(servers, 0);
+                    Part<Button>("_watchButton").onClick.Invoke();
+                    Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
+                    Assert.True(Part<Button>("_watchButton").interactable);
                 }
                 finally { Stop(); }
         }

@@ -117,6 +117,8 @@ namespace BriteNex.Tests
                     Click(invite, "_inviteButton");
                     Assert.True(Player.RunUntil(() => PhotonNetwork.inRoom && !PhotonNetwork.room.IsVisible, 10f));
                     string room = PhotonNetwork.room.Name, held = null;
+                    Player.RunFor(1f);
+                    Assert.NotNull(Notice("will answer your invitation", "Bruno Lefèvre"));
                     Assert.True(Player.RunUntil(() => (held = Notifications(servers, "1002")).Contains(room), 5f));
                     Assert.Contains("\"message\":\"Hi, would you like to join me ?\"", held);
                     Assert.Contains("\"uid\":\"1001\"", held);

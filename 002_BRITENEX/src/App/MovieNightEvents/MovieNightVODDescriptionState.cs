@@ -187,6 +187,7 @@ namespace BRITENEX.App.MovieNightEvents
             }
             else
             {
+                _watchButton.interactable = true;
                 _watchButton.gameObject.SetActive(true);
                 _remainingTimeTitle.text = "Temps restant pour voir votre film :";
             }

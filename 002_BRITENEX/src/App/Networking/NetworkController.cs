@@ -567,6 +567,10 @@ namespace BRITENEX.App.Networking
                 {
                     return;
                 }
+                // The player screen is shown again on each visit: the listeners are added once.
+                player.OnPlayClicked.RemoveListener(SendPlay);
+                player.OnPauseClicked.RemoveListener(SendPause);
+                player.OnSeekCliked.RemoveListener(SendSeekPosition);
                 player.OnPlayClicked.AddListener(SendPlay);
                 player.OnPauseClicked.AddListener(SendPause);
                 player.OnSeekCliked.AddListener(SendSeekPosition);

@@ -249,14 +249,20 @@ namespace BRITENEX.App.Networking
                 return;
             }
 
-            // Friends are invited to the current private room, or to a new one opened for them.
-            string roomName = InPrivateRoom ? PhotonNetwork.room.Name : CreatePrivateRoom();
+            // Friends are invited to the current private room, or to a new one opened for them; the sent
+            // notices are shown in that room, since leaving the previous one clears the notices.
+            List<Friend> invited = new List<Friend>(friends);
+            Action notifySent = () => invited.ForEach(friend => OnNotifyFriend.Invoke(UINotification.NotificationType.INVITE_SENT, friend));
+            string roomName = InPrivateRoom ? PhotonNetwork.room.Name : CreatePrivateRoom(notifySent);
+            if (InPrivateRoom)
+            {
+                notifySent();
+            }
 
             Invitation invitation = new Invitation { From = User.ID, Room = roomName };
-            foreach (Friend friend in friends)
+            foreach (Friend friend in invited)
             {
                 invitation.To.Add(friend.ID);
-                OnNotifyFriend.Invoke(UINotification.NotificationType.INVITE_SENT, friend);
             }
 
             _invitationSource.Invitefriends(invitation);
@@ -372,10 +378,10 @@ namespace BRITENEX.App.Networking
             }
         }
 
-        private string CreatePrivateRoom()
+        private string CreatePrivateRoom(Action onJoined)
         {
             string roomName = Guid.NewGuid().ToString("N");
-            RequestRoom(() => PhotonNetwork.JoinOrCreateRoom(roomName, CreateRoomOptions(false), null), null);
+            RequestRoom(() => PhotonNetwork.JoinOrCreateRoom(roomName, CreateRoomOptions(false), null), onJoined);
             return roomName;
         }
 

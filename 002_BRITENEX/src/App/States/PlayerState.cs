@@ -182,6 +182,7 @@ namespace BRITENEX.App.States
 		public void OnMovieLoadedFailed(MoviePlayer.Error error)
 		{
 			HideSpinner();
+			Singleton<UISceneManager>.Instance.IsVisible = true;
 			Singleton<PopupManager>.Instance.ShowPopup(
 				"Error", string.Format("{0} ({1})", error.Message, error.Code),
 				null, "OK"
