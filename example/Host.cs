@@ -150,21 +150,6 @@ public static class Host
         foreach (var o in BootScene) Build(o, null);
     }
 
-    /// <summary>Undoes Boot and the world it made, for tests that share the process.</summary>
-    public static void Stop()
-    {
-        SceneManager.sceneLoaded -= OnSceneLoaded;
-        _seen.Clear();
-        BRITENEX.StateManager.StateManager.Instance.ClearStates();
-        // The next boot may log to another data folder and sign in afresh.
-        CustomDebug.EchoToFile = false;
-        Player.Reset();
-        // After the reset: components disabled by it may make a NetworkManager again, whose sign-in listener would stay.
-        WebViewState.OnWebPageLoaded.RemoveAllListeners();
-        PhotonRemote.Reset();
-        Player.Frame();
-    }
-
     /// <summary>The menu's state once it has reached the room's chooser or the guest queue, else null.</summary>
     public static object MenuState
     {

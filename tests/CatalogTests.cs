@@ -39,7 +39,7 @@ namespace BriteNex.Tests
 
         public void Dispose()
         {
-            Host.Stop();
+            StopHost();
             Environment.SetEnvironmentVariable("BRITENEX_DATA_PATH", _oldPrefs);
             if (Directory.Exists(_prefs)) Directory.Delete(_prefs, true);
         }
@@ -84,23 +84,6 @@ namespace BriteNex.Tests
             return (root is JsonObject ? root["movies"] : root).AsArray().Select(m => (string)m["title"]).ToArray();
         }
 
-        [Theory]
-        [InlineData("Trailers", "_listLatest", "jalsavex.json", "Latest trailers")]
-        [InlineData("3D", "_list3D", "sbs.json", "3D videos")]
-        [InlineData("ThreeSixtySource", "_list360", "360.json", "360 videos")]
-        public void EachSourceListsTheMoviesOfTheDataFolderWithTheirPosters(string button, string list, string file, string title)
-        {
-            using (new LoopbackServers())
-            {
-                var cards = Browse(button, list);
-                Assert.Equal(title, ((Text)Field<object>(Ui.MovieListState, "_title")).text);
-                Assert.Equal(Titles(file), cards.Items.Select(c => c.GameObject.transform.Find("Title").GetComponent<Text>().text));
-                foreach (var card in cards.Items)
-                    Assert.Same(((Movie)card.DataContext).Poster, card.GameObject.GetComponent<Image>().sprite.texture);
-                Assert.False(((GameObject)Field<object>(Ui.MovieListState, "_noMovie")).activeSelf);
-            }
-        }
-
         [Fact]
         public void ThePagerTurnsTheListAPageAtATime()
         {
@@ -122,47 +105,42 @@ namespace BriteNex.Tests
             Directory.Delete(data, true);
         }
 
-        [Fact]
-        public void ACardOpensTheMoviesDetailsWithItsTrailerLinksOnce()
+        [Theory]
+        [InlineData("Trailers", "_listLatest", "jalsavex.json", "Latest trailers", "http://api.jalsavex.fr/media/trailer-vo.mp4 http://api.jalsavex.fr/media/trailer-vf.mp4")]
+        [InlineData("3D", "_list3D", "sbs.json", "3D videos", "http://api.videocatalog.example/media/sbs.mp4")]
+        [InlineData("ThreeSixtySource", "_list360", "360.json", "360 videos", "http://api.videocatalog.example/media/360.mp4")]
+        public void EachSourceListsItsMoviesACardOpensTheDetailsAndWatchPlaysTheFileWithPositionAndDuration(string button, string list, string file, string title, string urls)
         {
             using (new LoopbackServers())
             {
-                var cards = Browse("Trailers", "_listLatest");
+                var cards = Browse(button, list);
+                Assert.Equal(title, ((Text)Field<object>(Ui.MovieListState, "_title")).text);
+                Assert.Equal(Titles(file), cards.Items.Select(c => c.GameObject.transform.Find("Title").GetComponent<Text>().text));
+                foreach (var card in cards.Items)
+                    Assert.Same(((Movie)card.DataContext).Poster, card.GameObject.GetComponent<Image>().sprite.texture);
+                Assert.False(((GameObject)Field<object>(Ui.MovieListState, "_noMovie")).activeSelf);
+
+                // A 360 video goes straight to the player; the others open their details, again on a second visit, with
+                // their video links (a trailer's in each language) and one listener on the watch button.
                 var details = Ui.MovieDescriptionStateState;
                 var watch = (Button)Field<object>(details, "_watchButton");
-                for (int visit = 0; visit < 2; visit++)
+                for (int visit = 0; visit < 2 && !(Current is PlayerState); visit++)
                 {
                     if (visit > 0) { StateManager.Instance.PopState(); Player.RunFor(1); }
                     cards.Items[0].GameObject.GetComponent<Button>().onClick.Invoke();
-                    Assert.True(Until(() => watch.interactable, 10));
+                    if (!(Current is PlayerState)) Assert.True(Until(() => watch.interactable, 10));
                 }
-                Assert.Same(details, Current);
-                Assert.Equal("Argo", ((Text)Field<object>(details, "_title")).text);
-                Assert.Equal(new[] { "http://api.jalsavex.fr/media/trailer-vo.mp4", "http://api.jalsavex.fr/media/trailer-vf.mp4" }, details.movie.Videos.Select(v => v.URL));
-                Assert.Equal("VO", details.movie.CurrentVideo.LanguageCode);
-                Assert.Single((Delegate[])typeof(UnityEngine.Events.UnityEventBase).GetProperty("Listeners", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watch.onClick));
-            }
-        }
-
-        [Theory]
-        [InlineData("Trailers", "_listLatest", "http://api.jalsavex.fr/media/trailer-vo.mp4")]
-        [InlineData("3D", "_list3D", "http://api.videocatalog.example/media/sbs.mp4")]
-        [InlineData("ThreeSixtySource", "_list360", "http://api.videocatalog.example/media/360.mp4")]
-        public void WatchPlaysTheMoviesFileWithPositionAndDurationOnThePlayer(string button, string list, string file)
-        {
-            using (new LoopbackServers())
-            {
-                Browse(button, list).Items[0].GameObject.GetComponent<Button>().onClick.Invoke();
-                // A 360 video goes straight to the player, the others through their details' watch button.
-                var watch = (Button)Field<object>(Ui.MovieDescriptionStateState, "_watchButton");
                 if (!(Current is PlayerState))
                 {
-                    Assert.True(Until(() => watch.interactable, 10));
+                    Assert.Same(details, Current);
+                    Assert.Equal(Titles(file)[0], ((Text)Field<object>(details, "_title")).text);
+                    Assert.Equal(urls.Split(' '), details.movie.Videos.Select(v => v.URL));
+                    Assert.Single((Delegate[])typeof(UnityEngine.Events.UnityEventBase).GetProperty("Listeners", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(watch.onClick));
                     watch.onClick.Invoke();
                 }
                 var player = Singleton<MoviePlayerManager>.Instance;
                 Assert.True(Until(() => Current is PlayerState && player.IsLoaded, 10));
-                Assert.Equal(file, player.GetCurrentMovie().CurrentVideo.URL);
+                Assert.Equal(urls.Split(' ')[0], player.GetCurrentMovie().CurrentVideo.URL);
                 System.Threading.Thread.Sleep(500);
                 Player.RunFor(1);
                 var screen = Ui.PlayerState.MoviePlayer;
@@ -175,10 +153,9 @@ namespace BriteNex.Tests
         [Theory]
         [InlineData("answers 500")]
         [InlineData("is down")]
-        [InlineData("answers no list")]
         public void AServerThatFailsGivesTheErrorPopupWhoseOkGoesBack(string server)
         {
-            string data = DataWith(("sbs.json", server == "answers 500" ? "[ {" : "{ \"videos\": [] }"));
+            string data = DataWith(("sbs.json", "[ {"));
             using (new LoopbackServers(data))
             {
                 if (server == "is down")

@@ -43,7 +43,7 @@ namespace BriteNex.Tests
 
         public void Dispose()
         {
-            Host.Stop();
+            StopHost();
             Environment.SetEnvironmentVariable("BRITENEX_DATA_PATH", _oldData);
             Directory.Delete(_root, true);
         }
@@ -75,7 +75,7 @@ namespace BriteNex.Tests
             Listing(() => Press(Field<Button>(explorer, "_parentButton")));
             Click("Series");
 
-            Host.Stop();
+            StopHost();
             explorer = OpenExplorer();
             Assert.Equal(Path.Combine(_tree, "Series"), FileExplorerManager.Instance.CurrentDirectory.FullName);
             var favorite = Field<UIGrid>(Field<object>(explorer, "_favoriteManager"), "_favoriteList").Items.Single();
@@ -89,11 +89,15 @@ namespace BriteNex.Tests
         [Fact]
         public void ListsTheDrivesAndGoesToOne()
         {
+            // A home folder with a desktop: the drives, the one that holds the test's folders among them, then the desktop.
+            string home = Environment.GetEnvironmentVariable("HOME"), desktop = Directory.CreateDirectory(Path.Combine(_root, "Desktop")).FullName;
+            Environment.SetEnvironmentVariable("HOME", _root);
             var explorer = OpenExplorer();
+            Environment.SetEnvironmentVariable("HOME", home);
             var drives = Field<UIGrid>(Field<object>(explorer, "_specialFoldersManager"), "_drivesList");
-            var desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify);
-            var expected = Directory.GetLogicalDrives().Concat(Directory.Exists(desktop) ? new[] { desktop } : new string[0]);
-            Assert.Equal(expected, drives.Items.Select(i => Field<FileExplorerManager.DriveContent>(i, "ContentInfo").FullName));
+            var listed = drives.Items.Select(i => Field<FileExplorerManager.DriveContent>(i, "ContentInfo").FullName).ToList();
+            Assert.Contains(Path.GetPathRoot(_tree), listed);
+            Assert.Equal(desktop, listed.Last());
 
             Click("Films");
             Listing(() => Press(Field<Button>(explorer, "_parentButton")));
@@ -146,6 +150,9 @@ namespace BriteNex.Tests
             Assert.IsType<PlayerState>(States.Instance.CurrentState);
             Assert.Equal(_trip, player.GetCurrentMovie().CurrentVideo.URL);
             Assert.Equal(3000u, player.Duration);
+            Assert.Equal(new uint[] { 640, 360 }, player.GetCurrentDimensions());
+            // At its end the player closes on the explorer.
+            Assert.True(Player.RunUntil(() => { System.Threading.Thread.Sleep(5); return States.Instance.CurrentState is FileExplorerState; }, 20f));
         }
 
         // ---- The rules the jobs rest on ----
@@ -197,10 +204,10 @@ namespace BriteNex.Tests
         [Fact]
         public void RefusingTheStoragePermissionStaysOnTheSourceMenu()
         {
+            // A Daydream phone, as the program detects it at start.
+            VRScene.Env("Android", "daydream");
             Host.Boot();
             Assert.True(Player.RunUntil(() => Host.MenuState is MovieSourceState, 60f));
-            var platform = typeof(AppManager).GetProperty("VrPlatform");
-            platform.SetValue(null, VRPlatform.DAYDREAM);
             var granted = GvrPermissionsRequester.GrantedPermissions.ToArray();
             GvrPermissionsRequester.GrantedPermissions.Clear();
             GvrPermissionsRequester.UserGrants = false;
@@ -212,7 +219,7 @@ namespace BriteNex.Tests
                 Player.RunFor(1f);
                 Assert.IsType<MovieSourceState>(States.Instance.CurrentState);
             }
-            finally { GvrPermissionsRequester.UserGrants = true; GvrPermissionsRequester.GrantedPermissions.UnionWith(granted); platform.SetValue(null, VRPlatform.NONE); }
+            finally { GvrPermissionsRequester.UserGrants = true; GvrPermissionsRequester.GrantedPermissions.UnionWith(granted); VRScene.Env(null, null); }
         }
 
         class Tile : UIGridItem

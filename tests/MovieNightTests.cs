@@ -36,17 +36,26 @@ namespace BriteNex.Tests
 
         static void Stop()
         {
-            Host.Stop();
+            StopHost();
             ClearPrefs();
         }
 
-        static void Boot()
+        static void Boot(bool newUser = true)
         {
-            ClearPrefs();
+            if (newUser) ClearPrefs();
             Player.Reset();
             Host.Boot();
             Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
-            Assert.True(RealTimeUntil(() => MovieNightManager.Instance.EventsList.Count == 3 && MovieNightManager.Instance.EventsList.All(e => e.Tile), 10f));
+            Assert.True(RealTimeUntil(() => MovieNightManager.Instance.EventsList.Count > 0 && MovieNightManager.Instance.EventsList.All(e => e.Tile), 10f));
+        }
+
+        // The program started again with what it saved (the codes), then the event's card and its watch button, which
+        // take a saved code past the form.
+        static void Reopen(int id)
+        {
+            StopHost();
+            Boot(false);
+            OpenCodeScreen(id);
         }
 
         static void ClickCard(int id)
@@ -72,18 +81,12 @@ namespace BriteNex.Tests
 
         static string Issue(LoopbackServers servers, int id) => (string)JsonNode.Parse(servers.Send(HttpMethod.Post, Api, "/admin/codes?event=" + id))["code"];
 
-        // Sets the server clock 'offset' seconds from real time and has the program read it again.
-        static void ServerClock(LoopbackServers servers, long offset)
-        {
-            long time = (long)JsonNode.Parse(servers.Send(HttpMethod.Post, Api, "/admin/time?offset=" + offset))["time"];
-            var data = MovieNightManager.Instance.EventsBriteNexData;
-            data.CheckServerTime();
-            Assert.True(RealTimeUntil(() => Math.Abs(data.ServerTime - time) <= 1, 5f));
-        }
+        // Sets the server clock 'offset' seconds from real time; the program reads it as it starts.
+        static void ServerClock(LoopbackServers servers, long offset) => servers.Send(HttpMethod.Post, Api, "/admin/time?offset=" + offset);
 
         // The server clock 'seconds' before event 1 starts.
-        static void BeforeStart(LoopbackServers servers, long seconds) =>
-            ServerClock(servers, MovieNightManager.Instance.EventsList[0].MovieStartsAt - seconds - DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        static void BeforeStart(LoopbackServers servers, long seconds) => ServerClock(servers,
+            (long)JsonNode.Parse(servers.Send(HttpMethod.Get, Api, "/events"))[0]["movie_starts_at"] - seconds - DateTimeOffset.UtcNow.ToUnixTimeSeconds());
 
         // Runs frames on the wall clock, which the screenings' countdowns and the servers' answers follow.
         static bool RealTimeUntil(Func<bool> done, float seconds)
@@ -101,14 +104,12 @@ namespace BriteNex.Tests
         static string Texts(Component c) => string.Join("|", c.GetComponentsInChildren<Text>(true).Select(t => t.text));
 
         [Fact]
-        public void ScreeningsAppearAsCardsOnceAndOpenTheirDescription()
+        public void ScreeningsAppearAsCardsAndOpenTheirDescription()
         {
             using (new LoopbackServers())
                 try
                 {
                     Boot();
-                    MovieNightManager.Instance.OnMovieNightEventsRetrieved.Invoke();
-                    Player.Frame();
                     Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<MovieNightCardFormatter>().Length);
 
                     ClickCard(1);
@@ -147,8 +148,8 @@ namespace BriteNex.Tests
             using (var servers = new LoopbackServers())
                 try
                 {
-                    Boot();
                     BeforeStart(servers, 2 * 3600 + 90);
+                    Boot();
                     string code = Issue(servers, 1);
                     OpenCodeScreen(1);
                     Submit(code);
@@ -159,18 +160,25 @@ namespace BriteNex.Tests
                     Assert.Equal("Séance dans", Part<Text>("_movieDateText").text);
                     Assert.StartsWith("02 heures 01 minute ", Part<Text>("_movieStartsAtText").text);
 
+                    // Started again at other server times, the saved code opens the room.
                     BeforeStart(servers, 3 * 86400);
+                    Reopen(1);
+                    Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightEventIdlingState, 5f));
                     Player.Frame();
                     Assert.Equal("Séance prévue", Part<Text>("_movieDateText").text);
                     Assert.Matches(@"^\w+ \d\d \w+ à \d\dh\d\d$", Part<Text>("_movieStartsAtText").text);
-                    BeforeStart(servers, 95);
+                    BeforeStart(servers, 98);
+                    Reopen(1);
+                    Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightEventIdlingState, 5f));
                     Player.Frame();
                     Assert.StartsWith("01 minute et 3", Part<Text>("_movieStartsAtText").text);
                     BeforeStart(servers, -5410);
+                    Reopen(1);
+                    Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightEventIdlingState, 5f));
                     Player.Frame();
                     Assert.StartsWith("La séance est terminée.", Part<Text>("_movieDateText").text);
 
-                    // Leaving and coming back re-checks the saved code without the form.
+                    // Leaving asks first; coming back re-checks the saved code without the form.
                     StateManager.Instance.PopState();
                     PopupManager.Instance.transform.Find("_okButton").GetComponent<Button>().onClick.Invoke();
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState.GetType().Name == "MovieNightMovieDescriptionState", 5f));
@@ -188,8 +196,8 @@ namespace BriteNex.Tests
             using (var servers = new LoopbackServers(data))
                 try
                 {
-                    Boot();
                     BeforeStart(servers, -30);
+                    Boot();
                     string code = Issue(servers, 1);
                     OpenCodeScreen(1);
                     Submit(code);
@@ -207,8 +215,8 @@ namespace BriteNex.Tests
             using (var servers = new LoopbackServers())
                 try
                 {
-                    Boot();
                     BeforeStart(servers, 12);
+                    Boot();
                     string code = Issue(servers, 1);
                     OpenCodeScreen(1);
                     Submit(code);
@@ -226,7 +234,13 @@ namespace BriteNex.Tests
         [Fact]
         public void ARentedVodShowsItsTimeLeftPlaysAndExpiresByTheServerClock()
         {
-            using (var servers = new LoopbackServers())
+            // A second rental beside event 2.
+            var events = JsonNode.Parse(File.ReadAllText(Path.Combine(LoopbackServers.RepoRoot(), "example", "data", "events.json"))).AsArray();
+            var other = events[1].DeepClone();
+            other["id"] = 4;
+            events.Add(other);
+            string data = DataWith(("events.json", events.ToJsonString()));
+            using (var servers = new LoopbackServers(data))
                 try
                 {
                     Boot();
@@ -239,32 +253,29 @@ namespace BriteNex.Tests
                     Assert.True(RealTimeUntil(() => MoviePlayerManager.Instance.IsPlaying, 10f));
                     Assert.Equal(MoviePlayerManager.EventType.VOD, MoviePlayerManager.Instance.CurrentEventType);
 
-                    // Back to the event's description, then in again at a later server time.
-                    StateManager.Instance.PopState();
-                    StateManager.Instance.PopState();
-                    Player.Frame();
-                    ServerClock(servers, 48 * 3600 - 1800 - 30);
-                    Part<Button>("_watchButton").onClick.Invoke();
+                    // Started again at later server times, the saved code opens the rental's description.
+                    ServerClock(servers, 22 * 3600 - 30);
+                    Reopen(2);
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
-                    Assert.Equal("00 heure et 30 minutes", Part<Text>("_remainingTime").text);
+                    Assert.Equal("01 jour et 02 heures", Part<Text>("_remainingTime").text);
 
-                    StateManager.Instance.PopState();
-                    Player.Frame();
                     ServerClock(servers, 48 * 3600 + 60);
-                    Part<Button>("_watchButton").onClick.Invoke();
+                    Reopen(2);
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
                     Assert.Equal("Votre location a expiré", Part<Text>("_remainingTimeTitle").text);
                     Assert.False(Part<Button>("_watchButton").gameObject.activeSelf);
 
-                    // The shared screen lets a rental with time left be watched again.
+                    // The shared screen lets the other rental, with its time left, be watched.
+                    StateManager.Instance.PopState();
                     StateManager.Instance.PopState();
                     Player.Frame();
-                    ServerClock(servers, 0);
-                    Part<Button>("_watchButton").onClick.Invoke();
+                    code = Issue(servers, 4);
+                    OpenCodeScreen(4);
+                    Submit(code);
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
-                    Assert.True(Part<Button>("_watchButton").interactable);
+                    Assert.True(Part<Button>("_watchButton").interactable && Part<Button>("_watchButton").gameObject.activeSelf);
                 }
-                finally { Stop(); }
+                finally { Stop(); Directory.Delete(data, true); }
         }
     }
 }

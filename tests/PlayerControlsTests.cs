@@ -48,7 +48,7 @@ namespace BriteNex.Tests
 
         public void Dispose()
         {
-            Host.Stop();
+            StopHost();
             AudioListener.volume = 1f;
             Environment.SetEnvironmentVariable("BRITENEX_DATA_PATH", _dataPath);
             Directory.Delete(_dir, true);
@@ -180,6 +180,7 @@ namespace BriteNex.Tests
         public void OverridesTheStereoLayoutAndTheProjectionWhichSwitchesTheScenery()
         {
             Video video = Watch().CurrentVideo;
+            Click(Field<Button>(Bar, "_buttonVolume"));
             Click(Field<Button>(Screen, "_settingsButton"));
             var stereo = Screen.GetComponentInChildren<StereoSettingsBehaviour>();
             var projection = Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>();
@@ -189,7 +190,11 @@ namespace BriteNex.Tests
             Assert.Equal(VideoFormat.FRR_SPHERICAL_SBS, video.VideoFormat);
             Assert.Equal(1f, Field<Material>(Object.FindObjectOfType<ScreenManager>(), "_screenMat").GetFloat("_IsStereo"));
 
+            // The change of scenery closes the bar's open panel as it starts.
             Click(Field<Toggle>(projection, "_360Toggle"));
+            Assert.True(Player.RunUntil(() => SceneryManager.Instance.CurrentScenery == Scenery.THREESIXTY, 5f));
+            Assert.False(SceneManager.GetSceneByName("360").isLoaded);
+            Assert.False(Bar.HasPanelOpen);
             Assert.True(Player.RunUntil(() => Loaded(Scenery.THREESIXTY) && Object.FindObjectOfType<ThreeSixtyBehaviour>() && Movies.IsPlaying, 10f));
             Assert.Equal(VideoFormat.FRR_SPHERICAL_SBS | VideoFormat.FRR_SPHERICAL_360, video.VideoFormat);
 
@@ -221,7 +226,7 @@ namespace BriteNex.Tests
 
             Application.Quit();
             Assert.Contains("BoostLight", File.ReadAllText(Path.Combine(_dir, "PlayerPrefs.txt")));
-            Host.Stop();
+            StopHost();
             Shader.SetGlobalFloat("_LightDynamicBoost", 0f);
             Shader.SetGlobalFloat("_MinimalLuminance", 0f);
             Host.Boot();
@@ -326,19 +331,6 @@ namespace BriteNex.Tests
             Click(Field<Toggle>(stereo, "_noStereoToggle"));
             Assert.Equal(VideoFormat.NONE, movie.CurrentVideo.VideoFormat);
             Assert.Equal((0f, 0.5f), (screen.GetFloat("_IsTopDown"), screen.GetFloat("_Ratio")));
-        }
-
-        [Fact]
-        public void AChangeOfSceneryStartedElsewhereClosesTheBarsOpenPanelAsItStarts()
-        {
-            Watch();
-            Click(Field<Button>(Bar, "_buttonVolume"));
-            Click(Field<Button>(Screen, "_settingsButton"));
-            Click(Field<Toggle>(Screen.GetComponentInChildren<VideoFormatSettingsBehaviour>(), "_180Toggle"));
-            Assert.True(Player.RunUntil(() => SceneryManager.Instance.CurrentScenery == Scenery.ONEEIGHTY, 5f));
-            Assert.False(SceneManager.GetSceneByName("180").isLoaded);
-            Assert.False(Bar.HasPanelOpen);
-            Assert.True(Player.RunUntil(() => Loaded(Scenery.ONEEIGHTY) && Movies.IsPlaying, 10f));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace BriteNex.Tests
             }
             finally
             {
-                Host.Stop();
+                TestSupport.StopHost();
                 File.Delete(path);
             }
         }

@@ -39,7 +39,7 @@ namespace BriteNex.Tests
 
         static void Stop()
         {
-            Host.Stop();
+            StopHost();
             PlayerPrefs.DeleteKey(FacebookDataSource.PLAYER_PREF_FB_ACCESS_TOKEN);
         }
 
@@ -123,7 +123,7 @@ namespace BriteNex.Tests
                     Assert.Contains("\"message\":\"Hi, would you like to join me ?\"", held);
                     Assert.Contains("\"uid\":\"1001\"", held);
                     ClickUserPanel();
-                    Host.Stop();
+                    StopHost();
 
                     // Bruno signs in on his own device, where Alice's room is open.
                     var users = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "users.json"))).AsArray();

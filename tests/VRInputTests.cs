@@ -416,8 +416,8 @@ namespace BriteNex.Tests
                 VRScene.Press(b => Vive(EVRButtonId.k_EButton_ApplicationMenu, b));
                 Assert.Equal(1, s.Target.Backs);
 
-                // The local avatar's hands stay and raise the index finger while the trigger is up.
-                typeof(AppManager).GetProperty("VrPlatform").SetValue(null, VRPlatform.HTC_VIVE);
+                // On the Vive that the program detects as it starts, the local avatar's hands stay and raise the index finger while the trigger is up.
+                new GameObject("AppManager").AddComponent<AppManager>();
                 var body = new GameObject("LocalAvatar", typeof(Animator));
                 var hands = body.AddComponent<BRITENEX.App.Avatars.HandsAnimator>();
                 hands.IsMine = true;
@@ -427,12 +427,11 @@ namespace BriteNex.Tests
                 Player.Frame();
                 Assert.Equal(0, hands.AnimationMask & 8);
                 Vive(EVRButtonId.k_EButton_Axis1, false);
-                typeof(AppManager).GetProperty("VrPlatform").SetValue(null, VRPlatform.NONE);
             }
         }
 
         [Fact]
-        public void RiftPicksTheTouchControllersThenTheXboxPadThenTheRemote()
+        public void RiftPicksTheTouchControllersThenTheXboxPad()
         {
             using (var s = Rift(OVRInput.Controller.Touch | OVRInput.Controller.Remote, "Xbox One"))
                 Assert.Equal("OculusTouchInputModule", s.Module);

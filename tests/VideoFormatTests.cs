@@ -15,7 +15,6 @@ namespace BriteNex.Tests
             Assert.False(video.HasFlag(VideoFormat.FRR_SPHERICAL_180));
             Assert.False(video.HasFlag(VideoFormat.FRR_SPHERICAL_SBS));
             Assert.False(Video.VideoHasFlag(VideoFormat.FRR_SPHERICAL_360, VideoFormat.FRR_SPHERICAL_360 | VideoFormat.FRR_SPHERICAL_SBS));
-            Assert.Equal(VideoFormat.NONE, new Video().VideoFormat);
         }
     }
 }

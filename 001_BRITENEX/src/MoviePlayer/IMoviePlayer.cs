@@ -37,6 +37,5 @@ namespace BRITENEX.MoviePlayer
         void SetSubtitles(int subsId);
         void SetTrack(int id);
         void ReleasePlayer();
-        void Shutdown();
     }
 }

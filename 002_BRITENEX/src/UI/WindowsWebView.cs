@@ -271,7 +271,7 @@ namespace BRITENEX.UI
                     _webView.TriggerTextInputBlur();
                     break;
                 case WebViewEventType.ClosedWindow:
-                    // The state pop is sent to the UI queue. It only happens if the browser state
+                    // The state pop is sent to the MainThread queue. It only happens if the browser state
                     // is still on top, so a close that arrives after the user has already left
                     // does nothing.
                     ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>

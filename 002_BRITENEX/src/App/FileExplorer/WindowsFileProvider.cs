@@ -36,8 +36,8 @@ namespace BRITENEX.App.FileExplorer
 
             DirectoryInfo desktopDirectory = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify));
 
-            // The Desktop entry is added only when that folder exists; GetFolderPath can return an
-            // empty path.
+            // The Desktop entry is added only when that folder exists; GetFolderPath does not check
+            // it.
             if (desktopDirectory.Exists)
             {
                 Debug.Log("[WindowsFileProvider] Folder Desktop : " + desktopDirectory.Name);

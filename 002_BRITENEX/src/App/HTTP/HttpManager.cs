@@ -109,8 +109,7 @@ namespace BRITENEX.App.HTTP
         private void AsyncHandleOnRequestFinishedCallback<T>(HTTPRequest request, HTTPResponse response,
             Action<T> successCallback, Action<string> errorCallback)
         {
-            // Parsing happens on the EditMode queue, and every result is posted back to the main
-            // thread.
+            // Parsing happens on the MainThread queue, and every result is queued there again.
             Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
             {
                 // Types are matched exactly with typeof, so a subclass such as JSONObject falls
@@ -164,8 +163,7 @@ namespace BRITENEX.App.HTTP
                 }
                 else if (typeof(T) == typeof(Texture2D))
                 {
-                    // Creating a Texture2D is a Unity call, which must run on the main thread, so
-                    // decoding is moved there instead of staying on the EditMode queue.
+                    // Creating a Texture2D is a Unity call, which must run on the main thread.
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
                         var responseNode = response.DataAsTexture2D;

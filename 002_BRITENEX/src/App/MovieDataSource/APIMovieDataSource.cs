@@ -33,14 +33,7 @@ namespace BRITENEX.App.MovieDataSource {
       string url = GetApiUrl() + MovieListEndpoint + Arguments;
 
       Action<JSONNode> successRequestCallback = (jsonResponse) => {
-        List<Movie> movies;
-        try {
-          movies = DeserializeMovieListJSON(jsonResponse);
-        } catch (Exception e) {
-          errorCallback?.Invoke("Failed to parse response ! " + e.Message);
-          return;
-        }
-        successCallback?.Invoke(movies);
+        successCallback?.Invoke(DeserializeMovieListJSON(jsonResponse));
       };
 
       Singleton<HttpManager>.Instance.SendRequest<JSONNode>(HTTPMethods.Get,

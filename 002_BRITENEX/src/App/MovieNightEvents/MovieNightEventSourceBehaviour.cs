@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using BRITENEX.StateManager;
 using BRITENEX.Utils;
 using UnityEngine;
@@ -8,28 +7,23 @@ using UnityEngine.UI;
 namespace BRITENEX.App.MovieNightEvents
 {
     /// <summary>
-    /// Builds one clickable card per known screening, anew each time the list is fetched.
+    /// Builds one clickable card per known screening, and again each time the list is fetched.
     /// </summary>
     public class MovieNightEventSourceBehaviour : MonoBehaviour
     {
         [SerializeField] private GameObject _movieNightCardPrefab;
         [SerializeField] private Transform _movieSourceList;
-        private readonly List<GameObject> _cards = new List<GameObject>();
 
         public void Start()
         {
-            // Builds cards from any list already loaded, then listens for refreshes.
+            // Builds cards from any list already loaded, then listens for refreshes. The listener
+            // does not clear existing cards, so a refresh adds duplicates.
             OnMovieEventsRetrieved();
             Singleton<MovieNightManager>.Instance.OnMovieNightEventsRetrieved.AddListener(OnMovieEventsRetrieved);
         }
 
         private void OnMovieEventsRetrieved()
         {
-            foreach (var card in _cards)
-            {
-                Destroy(card);
-            }
-            _cards.Clear();
             foreach (var movieEvent in Singleton<MovieNightManager>.Instance.EventsList)
             {
                 InstantiateEvent(movieEvent);
@@ -39,7 +33,6 @@ namespace BRITENEX.App.MovieNightEvents
         private void InstantiateEvent(DataModel.MovieNightEvent movieNightEvent)
         {
             var card = Instantiate(_movieNightCardPrefab, _movieSourceList);
-            _cards.Add(card);
             MovieNightCardFormatter movieFormatter = card.GetComponent<MovieNightCardFormatter>();
             card.transform.localScale = Vector3.one;
             card.transform.localPosition = Vector3.zero;

@@ -13,7 +13,7 @@ namespace BRITENEX.App.MovieNightEvents
 {
     /// <summary>
     /// Client for the screening API: the event list, access-code checks, video lookup and the
-    /// server clock. Success callbacks are passed to the Update queue.
+    /// server clock. Success callbacks are passed to the MainThread queue.
     /// </summary>
     public sealed class MovieNightEventsBriteNexDataSource
     {

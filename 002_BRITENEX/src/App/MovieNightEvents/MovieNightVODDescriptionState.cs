@@ -271,7 +271,7 @@ namespace BRITENEX.App.MovieNightEvents
         }
 
         /// <summary>
-        /// Formats seconds as French days, hours and minutes; negative input gives an empty string.
+        /// Formats seconds as French days and hours; negative input gives an empty string.
         /// </summary>
         private string FormatCountdown(long countDown)
         {
@@ -321,15 +321,6 @@ namespace BRITENEX.App.MovieNightEvents
                 countDownStr.Append(" heure");
 
                 if (time.Hours > 1)
-                {
-                    countDownStr.Append("s");
-                }
-
-                countDownStr.Append(" et ");
-                countDownStr.Append(time.Minutes.ToString("D2"));
-                countDownStr.Append(" minute");
-
-                if (time.Minutes > 1)
                 {
                     countDownStr.Append("s");
                 }

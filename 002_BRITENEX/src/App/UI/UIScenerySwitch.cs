@@ -104,8 +104,6 @@ namespace BRITENEX.App.UI
             // Called when scenery loading starts
             CameraManager.Instance.CameraFader.OnFadeFinished.AddListener(() =>
             {
-                // A listener is added for every pick and none is ever removed here, so earlier
-                // picks load their scenery again when a later fade finishes.
                 SceneryManager.Instance.LoadScenery(item.Scenery);
             });
             CameraManager.Instance.CameraFader.IsVisible = true;

@@ -10,8 +10,6 @@ namespace BRITENEX.App.UserDataSource
     /// </summary>
     public interface IUserDataSource
     {
-        bool IsAuthenticating();
-
         IEnumerator Authenticate(Action<User> successCallback, Action<UserDataError> errorCallback);
 
         IEnumerator Refresh(Action<User> successCallback, Action<UserDataError> errorCallback);
