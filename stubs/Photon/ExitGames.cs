@@ -1,8 +1,8 @@
-// Stand-in for ExitGames.Client.Photon (Photon3Unity3D): Hashtable, custom type registration and a wire format that Photon calls serialize with.
+// Stand-in for ExitGames.Client.Photon (Photon3Unity3D): Hashtable, custom type registration and the byte form of sent values.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace ExitGames.Client.Photon
@@ -10,143 +10,107 @@ namespace ExitGames.Client.Photon
     public delegate byte[] SerializeMethod(object customObject);
     public delegate object DeserializeMethod(byte[] serializedCustomObject);
 
+    // A missing key reads as null: the program looks custom properties up that way.
     public class Hashtable : Dictionary<object, object>
     {
-        public Hashtable() { }
-        public Hashtable(int x) : base(x) { }
-
         public new object this[object key]
         {
-            get { object v; return key != null && TryGetValue(key, out v) ? v : null; }
+            get { return key != null && TryGetValue(key, out var value) ? value : null; }
             set { base[key] = value; }
         }
 
-        public new IEnumerator<DictionaryEntry> GetEnumerator()
+        // Sets custom properties: each key takes its new value, and a null value removes the key.
+        internal void Apply(Hashtable changes)
         {
-            foreach (var kv in (Dictionary<object, object>)this) yield return new DictionaryEntry(kv.Key, kv.Value);
+            foreach (var change in changes.ToList())
+                if (change.Value == null) Remove(change.Key);
+                else base[change.Key] = change.Value;
         }
-
-        public override string ToString() => this.ToStringFull();
     }
 
     public class PhotonPeer
     {
         public static bool RegisterType(Type customType, byte code, SerializeMethod serializeMethod, DeserializeMethod constructor)
-            => Protocol.TryRegisterType(customType, code, serializeMethod, constructor);
+        {
+            Protocol.Register(customType, code, serializeMethod, constructor);
+            return true;
+        }
     }
 
-    // Values are written self-described: a type descriptor, then the payload. Unsupported types throw, as Photon does.
+    // What one client sends another: null, bool, int, long, float, string, Vector3, Quaternion, object[] and the registered types,
+    // each written as its kind and its content. Other values cannot be sent and throw.
     public static class Protocol
     {
-        class Custom { public Type Type; public byte Code; public SerializeMethod Ser; public DeserializeMethod De; }
-        static readonly Dictionary<Type, Custom> byType = new Dictionary<Type, Custom>();
-        static readonly Dictionary<byte, Custom> byCode = new Dictionary<byte, Custom>();
-        static readonly Type[] Types = { typeof(object), typeof(bool), typeof(byte), typeof(short), typeof(int), typeof(long), typeof(float), typeof(double), typeof(string), typeof(Hashtable) };
-        const string Tags = "Oobkilfdsh";
+        enum Kind : byte { Null, Bool, Int, Long, Float, Text, Vector, Rotation, List, Registered }
 
-        static Protocol()
+        static readonly Dictionary<Type, (byte Code, SerializeMethod Write)> _writers = new Dictionary<Type, (byte, SerializeMethod)>();
+        static readonly Dictionary<byte, DeserializeMethod> _readers = new Dictionary<byte, DeserializeMethod>();
+
+        internal static void Register(Type type, byte code, SerializeMethod write, DeserializeMethod read)
         {
-            TryRegisterType(typeof(Vector2), (byte)'W', o => { var v = (Vector2)o; return Floats(v.x, v.y); }, b => { var f = Floats(b); return new Vector2(f[0], f[1]); });
-            TryRegisterType(typeof(Vector3), (byte)'V', o => { var v = (Vector3)o; return Floats(v.x, v.y, v.z); }, b => { var f = Floats(b); return new Vector3(f[0], f[1], f[2]); });
-            TryRegisterType(typeof(Quaternion), (byte)'Q', o => { var q = (Quaternion)o; return Floats(q.w, q.x, q.y, q.z); }, b => { var f = Floats(b); return new Quaternion(f[1], f[2], f[3], f[0]); });
-            TryRegisterType(typeof(PhotonPlayer), (byte)'P', o => BitConverter.GetBytes(((PhotonPlayer)o).ID), b => PhotonPlayer.Find(BitConverter.ToInt32(b, 0)));
-        }
-
-        static byte[] Floats(params float[] f) { var b = new byte[f.Length * 4]; Buffer.BlockCopy(f, 0, b, 0, b.Length); return b; }
-        static float[] Floats(byte[] b) { var f = new float[b.Length / 4]; Buffer.BlockCopy(b, 0, f, 0, b.Length); return f; }
-
-        internal static bool TryRegisterType(Type type, byte code, SerializeMethod ser, DeserializeMethod de)
-        {
-            if (byType.ContainsKey(type) || byCode.ContainsKey(code)) return false;
-            byType[type] = byCode[code] = new Custom { Type = type, Code = code, Ser = ser, De = de };
-            return true;
+            _writers[type] = (code, write);
+            _readers[code] = read;
         }
 
         public static byte[] Serialize(object obj)
         {
-            var ms = new MemoryStream();
-            Write(new BinaryWriter(ms), obj);
-            return ms.ToArray();
+            var bytes = new MemoryStream();
+            Write(new BinaryWriter(bytes), obj);
+            return bytes.ToArray();
         }
 
         public static object Deserialize(byte[] serializedData) => Read(new BinaryReader(new MemoryStream(serializedData)));
 
-        static void Write(BinaryWriter w, object o)
+        static void Write(BinaryWriter to, object value)
         {
-            if (o == null) { w.Write((byte)'*'); return; }
-            WriteType(w, o.GetType());
-            Type t = o.GetType();
-            Custom c;
-            if (t.IsArray) { var a = (Array)o; w.Write(a.Length); foreach (var e in a) Write(w, e); }
-            else if (o is IDictionary d) { w.Write(d.Count); foreach (DictionaryEntry e in d) { Write(w, e.Key); Write(w, e.Value); } }
-            else if (byType.TryGetValue(t, out c)) { var b = c.Ser(o); w.Write(b.Length); w.Write(b); }
-            else if (o is bool) w.Write((bool)o);
-            else if (o is byte) w.Write((byte)o);
-            else if (o is short) w.Write((short)o);
-            else if (o is int) w.Write((int)o);
-            else if (o is long) w.Write((long)o);
-            else if (o is float) w.Write((float)o);
-            else if (o is double) w.Write((double)o);
-            else if (o is string) w.Write((string)o);
-            else throw new InvalidDataException("cannot serialize(): " + t);
+            switch (value)
+            {
+                case null: to.Write((byte)Kind.Null); break;
+                case bool b: to.Write((byte)Kind.Bool); to.Write(b); break;
+                case int i: to.Write((byte)Kind.Int); to.Write(i); break;
+                case long l: to.Write((byte)Kind.Long); to.Write(l); break;
+                case float f: to.Write((byte)Kind.Float); to.Write(f); break;
+                case string s: to.Write((byte)Kind.Text); to.Write(s); break;
+                case Vector3 v: to.Write((byte)Kind.Vector); to.Write(v.x); to.Write(v.y); to.Write(v.z); break;
+                case Quaternion q: to.Write((byte)Kind.Rotation); to.Write(q.x); to.Write(q.y); to.Write(q.z); to.Write(q.w); break;
+                case object[] list:
+                    to.Write((byte)Kind.List);
+                    to.Write(list.Length);
+                    foreach (var item in list) Write(to, item);
+                    break;
+                default:
+                    if (!_writers.TryGetValue(value.GetType(), out var registered)) throw new InvalidDataException("a " + value.GetType() + " cannot be sent: its type is not registered");
+                    var bytes = registered.Write(value);
+                    to.Write((byte)Kind.Registered);
+                    to.Write(registered.Code);
+                    to.Write(bytes.Length);
+                    to.Write(bytes);
+                    break;
+            }
         }
 
-        static void WriteType(BinaryWriter w, Type t)
+        static object Read(BinaryReader from)
         {
-            Custom c;
-            if (t.IsArray && t.GetArrayRank() == 1) { w.Write((byte)'y'); WriteType(w, t.GetElementType()); }
-            else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            switch ((Kind)from.ReadByte())
             {
-                w.Write((byte)'D');
-                foreach (var a in t.GetGenericArguments()) WriteType(w, a);
+                case Kind.Null: return null;
+                case Kind.Bool: return from.ReadBoolean();
+                case Kind.Int: return from.ReadInt32();
+                case Kind.Long: return from.ReadInt64();
+                case Kind.Float: return from.ReadSingle();
+                case Kind.Text: return from.ReadString();
+                case Kind.Vector: return new Vector3(from.ReadSingle(), from.ReadSingle(), from.ReadSingle());
+                case Kind.Rotation: return new Quaternion(from.ReadSingle(), from.ReadSingle(), from.ReadSingle(), from.ReadSingle());
+                case Kind.List:
+                    var list = new object[from.ReadInt32()];
+                    for (int i = 0; i < list.Length; i++) list[i] = Read(from);
+                    return list;
+                default:
+                    byte code = from.ReadByte();
+                    var bytes = from.ReadBytes(from.ReadInt32());
+                    if (!_readers.TryGetValue(code, out var read)) throw new InvalidDataException("no type is registered with code " + code);
+                    return read(bytes);
             }
-            else if (byType.TryGetValue(t, out c)) { w.Write((byte)'c'); w.Write(c.Code); }
-            else if (Array.IndexOf(Types, t) >= 0) w.Write((byte)Tags[Array.IndexOf(Types, t)]);
-            else throw new InvalidDataException("cannot serialize(): " + t);
-        }
-
-        static object Read(BinaryReader r)
-        {
-            byte tag = r.ReadByte();
-            if (tag == '*') return null;
-            Type t = ReadType(r, tag);
-            Custom c;
-            if (t.IsArray)
-            {
-                var a = Array.CreateInstance(t.GetElementType(), r.ReadInt32());
-                for (int i = 0; i < a.Length; i++) a.SetValue(Read(r), i);
-                return a;
-            }
-            if (typeof(IDictionary).IsAssignableFrom(t))
-            {
-                var d = (IDictionary)Activator.CreateInstance(t);
-                for (int n = r.ReadInt32(); n > 0; n--) { var k = Read(r); d[k] = Read(r); }
-                return d;
-            }
-            if (byType.TryGetValue(t, out c)) return c.De(r.ReadBytes(r.ReadInt32()));
-            switch (Tags[Array.IndexOf(Types, t)])
-            {
-                case 'o': return r.ReadBoolean();
-                case 'b': return r.ReadByte();
-                case 'k': return r.ReadInt16();
-                case 'i': return r.ReadInt32();
-                case 'l': return r.ReadInt64();
-                case 'f': return r.ReadSingle();
-                case 'd': return r.ReadDouble();
-                case 's': return r.ReadString();
-            }
-            throw new InvalidDataException("cannot deserialize(): " + t);
-        }
-
-        static Type ReadType(BinaryReader r, byte tag)
-        {
-            Custom c;
-            if (tag == 'y') return ReadType(r, r.ReadByte()).MakeArrayType();
-            if (tag == 'D') { var k = ReadType(r, r.ReadByte()); return typeof(Dictionary<,>).MakeGenericType(k, ReadType(r, r.ReadByte())); }
-            if (tag == 'c') { byte code = r.ReadByte(); if (byCode.TryGetValue(code, out c)) return c.Type; throw new InvalidDataException("cannot deserialize(): custom type " + code + " is not registered"); }
-            int i = Tags.IndexOf((char)tag);
-            if (i < 0) throw new InvalidDataException("cannot deserialize(): type tag " + tag);
-            return Types[i];
         }
     }
 }

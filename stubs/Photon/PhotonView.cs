@@ -1,69 +1,42 @@
-// Stand-in for Photon PUN (classic): Photon.MonoBehaviour, Photon.PunBehaviour (the callbacks this stand-in raises) and PhotonView.
+// Stand-in for Photon PUN (classic): Photon.MonoBehaviour, Photon.PunBehaviour and PhotonView.
 using UnityEngine;
-using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Photon
 {
     public class MonoBehaviour : UnityEngine.MonoBehaviour
     {
-        public PhotonView photonView => PhotonView.Get(this);
+        public PhotonView photonView => GetComponent<PhotonView>();
     }
 
-    public class PunBehaviour : MonoBehaviour
-    {
-        public virtual void OnConnectedToPhoton() { }
-        public virtual void OnLeftRoom() { }
-        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
-        public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
-        public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
-        public virtual void OnCreatedRoom() { }
-        public virtual void OnJoinedLobby() { }
-        public virtual void OnDisconnectedFromPhoton() { }
-        public virtual void OnPhotonInstantiate(PhotonMessageInfo info) { }
-        public virtual void OnReceivedRoomListUpdate() { }
-        public virtual void OnJoinedRoom() { }
-        public virtual void OnPhotonPlayerConnected(PhotonPlayer newPlayer) { }
-        public virtual void OnPhotonPlayerDisconnected(PhotonPlayer otherPlayer) { }
-        public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
-        public virtual void OnConnectedToMaster() { }
-        public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) { }
-        public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps) { }
-    }
+    // The program's players derive from it; PhotonNetwork's callbacks reach them by name, as any MonoBehaviour.
+    public class PunBehaviour : MonoBehaviour { }
 }
 
-public class PhotonView : Photon.MonoBehaviour
+// What names a networked object on every client: its view ID, which also tells the owner.
+public class PhotonView : MonoBehaviour
 {
-    int viewIdField;
+    internal const int IdsPerOwner = 1000;
+
+    int _viewId;
     public int ownerId;
-    public byte group;
-    internal bool isRuntimeInstantiated;
-    internal GameObject instantiatedRoot;
 
-    public object[] instantiationData { get; set; }
+    public object[] instantiationData { get; internal set; }
 
-    // The owner is the view ID's thousands; setting an ID registers the view so RPCs and PhotonView.Find reach it.
+    // The owner's player ID is the view ID's thousands. A view with an ID receives RPCs and streams.
     public int viewID
     {
-        get { return viewIdField; }
+        get { return _viewId; }
         set
         {
             PhotonNetwork.Unregister(this);
-            viewIdField = value;
-            ownerId = value / PhotonNetwork.MAX_VIEW_IDS;
+            _viewId = value;
+            ownerId = value / IdsPerOwner;
             PhotonNetwork.Register(this);
         }
     }
 
-    public int CreatorActorNr => viewIdField / PhotonNetwork.MAX_VIEW_IDS;
-    public bool isSceneView => CreatorActorNr == 0;
-    public PhotonPlayer owner => PhotonPlayer.Find(ownerId);
-    public bool isOwnerActive => ownerId != 0 && owner != null;
-    public bool isMine => ownerId == PhotonNetwork.player.ID || (!isOwnerActive && PhotonNetwork.isMasterClient);
-
-    public void RPC(string methodName, PhotonTargets target, params object[] parameters) { PhotonNetwork.RPC(this, methodName, target, false, parameters); }
-
-    public static PhotonView Get(Component component) => component.GetComponent<PhotonView>();
-    public static PhotonView Find(int viewID) => PhotonNetwork.GetView(viewID);
+    public PhotonPlayer owner => PhotonNetwork.FindPlayer(ownerId);
+    public bool isMine => ownerId == PhotonNetwork.player.ID;
 
     void OnDestroy() { PhotonNetwork.Unregister(this); }
 }

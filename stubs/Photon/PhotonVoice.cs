@@ -4,41 +4,42 @@ using VoiceState = ExitGames.Client.Photon.LoadBalancing.ClientState;
 
 namespace ExitGames.Client.Photon.LoadBalancing
 {
-    public enum ClientState { Uninitialized, PeerCreated, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver, ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver, QueuedComingFromGameserver, Disconnecting, Disconnected, ConnectedToMaster, ConnectingToNameServer, ConnectedToNameServer, DisconnectingFromNameServer, Authenticating }
+    // The voice client's states that this stand-in goes through.
+    public enum ClientState { Disconnected, ConnectingToMasterserver, Joined, Disconnecting }
 }
 
-public class PhotonVoiceNetwork : MonoBehaviour
+public static class PhotonVoiceNetwork
 {
-    static VoiceState state = VoiceState.Disconnected;
+    static VoiceState _state = VoiceState.Disconnected;
 
-    public static VoiceState ClientState => state;
+    public static VoiceState ClientState => _state;
 
-    // Joins the voice room of the current PUN room on a later frame, then tells the recorders' objects (OnJoinedVoiceRoom).
+    // Joins the voice room of the current room on a later frame, then calls OnJoinedVoiceRoom on the recorders' objects.
     public static bool Connect()
     {
-        if (state != VoiceState.Disconnected) return false;
-        state = VoiceState.ConnectingToMasterserver;
-        PhotonNetwork.Enqueue(() =>
+        if (_state != VoiceState.Disconnected) return false;
+        _state = VoiceState.ConnectingToMasterserver;
+        PhotonNetwork.Later(() =>
         {
-            if (state != VoiceState.ConnectingToMasterserver) return;
-            if (!PhotonNetwork.inRoom) { state = VoiceState.Disconnected; return; }
-            state = VoiceState.Joined;
-            foreach (var recorder in FindObjectsOfType<PhotonVoiceRecorder>()) PhotonNetwork.SendTo(recorder.gameObject, "OnJoinedVoiceRoom");
+            if (_state != VoiceState.ConnectingToMasterserver) return;
+            _state = PhotonNetwork.inRoom ? VoiceState.Joined : VoiceState.Disconnected;
+            if (_state != VoiceState.Joined) return;
+            foreach (var recorder in Object.FindObjectsOfType<PhotonVoiceRecorder>())
+                foreach (var behaviour in recorder.GetComponents<MonoBehaviour>()) Engine.Call(behaviour, "OnJoinedVoiceRoom");
         });
         return true;
     }
 
     public static void Disconnect()
     {
-        if (state == VoiceState.Disconnected) return;
-        state = VoiceState.Disconnecting;
-        PhotonNetwork.Enqueue(() => state = VoiceState.Disconnected);
+        if (_state == VoiceState.Disconnected) return;
+        _state = VoiceState.Disconnecting;
+        PhotonNetwork.Later(() => _state = VoiceState.Disconnected);
     }
 
-    internal static void Reset() { state = VoiceState.Disconnected; }
+    internal static void Reset() { _state = VoiceState.Disconnected; }
 }
 
-[DisallowMultipleComponent]
 public class PhotonVoiceRecorder : Photon.MonoBehaviour
 {
     public bool Transmit { get; set; }
