@@ -141,6 +141,10 @@ namespace BriteNex.Tests
             StateManager.Instance.PushState(UISceneManager.Instance.PlayerState);
             Player.RunFor(0.5f);
             Assert.Equal(("--:--:--", "--:--:--", ""), (Field<Text>(Screen, "_positionInfo").text, Field<Text>(Screen, "_durationInfo").text, Field<Text>(Screen, "_title").text));
+            // The room hears each play, pause and seek once, however often the player was opened.
+            var listeners = typeof(UnityEngine.Events.UnityEventBase).GetProperty("Listeners", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.All(new UnityEngine.Events.UnityEventBase[] { Screen.OnPlayClicked, Screen.OnPauseClicked, Screen.OnSeekCliked },
+                e => Assert.Single(((Delegate[])listeners.GetValue(e)).Where(d => d.Target is NetworkController)));
         }
 
         [Fact]
