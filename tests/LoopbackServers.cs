@@ -15,7 +15,7 @@ namespace BriteNex.Tests
     sealed class LoopbackServers : IDisposable
     {
         public static readonly string[] Hosts = { "api.jalsavex.fr", "cdn.jalsavex.fr", "api.videocatalog.example", "api.movienight.example",
-            "api.invitations.example", "api.theaterapp.example", "graph.facebook.com", "www.facebook.com", "m.facebook.com" };
+            "api.invitations.example", "api.theaterapp.example", "graph.facebook.com", "www.facebook.com", "m.facebook.com", "media.example" };
 
         public static string RepoRoot([CallerFilePath] string file = "") => Path.GetDirectoryName(Path.GetDirectoryName(file));
 

@@ -344,12 +344,9 @@ namespace BriteNex.Tests
         [Fact]
         public void TheStadiumPlaysItsDemoMatchWhenNoMovieIsLoaded()
         {
-            BRITENEX.MoviePlayer.Error error = null;
-            Movies.OnErrorEvent.AddListener(e => error = e);
             Pick(Scenery.STADIUM);
-            Assert.True(Player.RunUntil(() => error != null && Loaded(Scenery.STADIUM), 15f));
-            Assert.Equal("https://media.example/stadium/match.mp4", Movies.GetCurrentMovie().CurrentVideo.URL);
-            Assert.Contains("media.example", error.Message);
+            Assert.True(Player.RunUntil(() => Loaded(Scenery.STADIUM) && Movies.IsLoaded && Movies.IsPlaying, 15f));
+            Assert.Equal(("https://media.example/stadium/match.mp4", 5400000u), (Movies.GetCurrentMovie().CurrentVideo.URL, Movies.Duration));
         }
     }
 }

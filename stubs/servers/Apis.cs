@@ -1,4 +1,4 @@
-// Loopback replacement for the outside web APIs: the trailer, catalogue, screening, invitation, sign-in and image APIs, answering from the data folder.
+// Loopback replacement for the outside web APIs: the trailer, catalogue, screening, invitation, sign-in, image and media APIs, answering from the data folder.
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -61,6 +61,7 @@ public class Apis
                     "api.theaterapp.example" => TokenService(req),
                     "graph.facebook.com" => Graph(req),
                     "www.facebook.com" or "m.facebook.com" => Dialog(req),
+                    "media.example" => FileAt("media/" + string.Join('/', req.Seg)),
                     _ => null
                 }) ?? FileAt(string.Join('/', req.Seg)) ?? Error(404, "Not found");
         }
