@@ -81,16 +81,22 @@ namespace BriteNex.Tests
             return picker;
         }
 
-        // The user picks a movie of two audio tracks and English subtitles: the player screen opens, the room dims, the movie
-        // plays; a click on the screen shows the menu again.
-        Movie Watch()
+        // The user picks a movie of two audio tracks and English subtitles (streamed, as a screening: French subtitles too, and a
+        // video of the same URL per language): the player screen opens, the room dims, the movie plays; a click on the screen shows the menu again.
+        Movie Watch(bool streamed = false)
         {
-            string mp4 = Mp4.Write(1920, 1080, 60000, "English", "Français"), vtt = Path.Combine(_dir, "English.vtt");
+            string mp4 = Mp4.Write(1920, 1080, 60000, "English", "Français"), vtt = Path.Combine(_dir, "English.vtt"), fr = Path.Combine(_dir, "Français.vtt");
             File.Move(mp4, mp4 = Path.Combine(_dir, Path.GetFileName(mp4)));
             File.WriteAllText(vtt, "WEBVTT\n\n1\n00:00:10.000 --> 00:00:40.000\nGood evening.\n\n00:00:50.000 --> 00:00:58.000\nThe show\nbegins.\n");
-            var movie = new Movie { Title = "Argo", IsLocal = true, LocalPath = mp4 };
+            var movie = new Movie { Title = "Argo", IsLocal = !streamed, LocalPath = mp4 };
             movie.Videos.Add(new Video { ID = 0, URL = mp4 });
             movie.Subtitles.Add(new Subtitle { SubtitleURL = vtt, Text = "English" });
+            if (streamed)
+            {
+                File.WriteAllText(fr, "WEBVTT\n\n00:00:10.000 --> 00:00:40.000\nBonsoir.\n\n00:00:50.000 --> 00:00:58.000\nLe spectacle commence.\n");
+                movie.Videos.Add(new Video { ID = 1, URL = mp4, LanguageCode = "Français" });
+                movie.Subtitles.Add(new Subtitle { SubtitleURL = fr, Text = "Français" });
+            }
             UISceneManager.Instance.PlayerState.Movie = movie;
             StateManager.Instance.PushState(UISceneManager.Instance.PlayerState);
             Assert.True(Player.RunUntil(() => Movies.IsLoaded && Movies.IsPlaying, 20f));
@@ -174,6 +180,24 @@ namespace BriteNex.Tests
             Seek(52000);
             Player.RunFor(1f);
             Assert.Equal("", line.text);
+        }
+
+        [Fact]
+        public void TheChosenSubtitlesGoOnAfterTheStreamsAudioLanguageChanges()
+        {
+            Movie movie = Watch(streamed: true);
+            Click(Field<Button>(Screen, "_languageButton"));
+            var line = Object.FindObjectOfType<UISubtitlesHandler>().GetComponentInChildren<Text>();
+            Click(Tile(Field<UIGrid>(Screen.SubtitlesManager, "_subList").Items[2]));
+            Seek(15000);
+            Assert.True(Player.RunUntil(() => line.text == "Bonsoir.", 5f));
+
+            // The stream is opened again in French; the French subtitles stay chosen.
+            Click(Tile(Field<UIGrid>(Screen.AudioChannelsManager, "_trackList").Items[1]));
+            Assert.Equal(1, movie.CurrentTrackID);
+            Player.RunFor(0.5f);
+            Seek(51000);
+            Assert.True(Player.RunUntil(() => line.text == "Le spectacle commence.", 5f));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ enum { MAXT = 16, NAMELEN = 128 };
 
 static struct {
     cb_t cb; dbg_t dbg;
-    int open, playing, when_ready, w, h;
+    int open, playing, when_ready, ready_due, w, h;
     double pos, dur, t0; /* ms; while playing, position is pos + (now - t0) */
     int n[4], active[4]; char names[4][MAXT][NAMELEN];
     struct cue { double s, e; char text[512]; } *cues[MAXT]; /* caption tracks' WebVTT cues (ms) */
@@ -30,6 +30,8 @@ static void dbg(const char *fmt, ...) {
     if (P.dbg) P.dbg(b);
 }
 static void tick(void) {
+    /* READY comes on the first poll after the open call has returned, as a player's does; playback starts with it when asked. */
+    if (P.open && P.ready_due) { P.ready_due = 0; raise_evt(READY, 0, ""); if (P.when_ready && !P.playing) { P.playing = 1; P.t0 = now_ms(); } }
     if (P.open && P.playing && P.pos + now_ms() - P.t0 >= P.dur) { P.pos = P.dur; P.playing = 0; raise_evt(ENDED, 0, ""); }
     /* The active caption track's line is sent (as SUBTITLES_LOADED's message) when it changes; "" clears it. */
     int t = P.active[3], k = -1; double now = cur();
@@ -181,8 +183,7 @@ int Player_OpenVideoURL(const uint16_t *url16) {
     P.open = 1;
     raise_evt(LOADED, 0, "");
     raise_evt(SIZE_CHANGED, 0, "");
-    raise_evt(READY, 0, "");
-    if (P.when_ready && P.open && !P.playing) { P.playing = 1; P.t0 = now_ms(); }
+    P.ready_due = 1;
     return 0;
 }
 
