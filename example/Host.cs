@@ -75,7 +75,7 @@ public static class Host
             Laser(wands.right); } }).ToArray(),
         ["Webview"] = new[] { new Obj("WebView", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(WebView), typeof(WebViewState)) },
         ["Intro"] = new[] { new Obj("Intro", typeof(IntroSceneBehaviour)) },
-        ["UI"] = new[] { new Obj("UI", typeof(RectTransform), typeof(CanvasGroup), typeof(UISceneManager)) { Children = new[] {
+        ["UI"] = new[] { new Obj("UI", typeof(RectTransform), typeof(CanvasGroup), typeof(CustomCurvedUI.CustomCurvedUISettings), typeof(UISceneManager)) { Children = new[] {
             new Obj("VisibilityHandler"),
             Sources(State(typeof(UIMovieSourceManager), typeof(MovieSourceState))),
             Catalog(State(typeof(Image), typeof(MovieListState))),

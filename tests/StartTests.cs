@@ -1,10 +1,19 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BRITENEX.App.Managers;
 using BRITENEX.App.SceneryManagement;
 using BRITENEX.App.States;
+using BRITENEX.App.UI;
+using BRITENEX.Controls;
+using BRITENEX.Controls.Modules;
 using BRITENEX.DataModel;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
+using static BriteNex.Tests.TestSupport;
 
 namespace BriteNex.Tests
 {
@@ -46,6 +55,38 @@ namespace BriteNex.Tests
                 Host.Stop();
                 File.Delete(path);
             }
+        }
+
+        // A phone: the control panel starts whole (its Java calls answered by blank objects), a catalogue shows every card,
+        // the Cardboard toggle turns on gaze, and no exception is logged on the way.
+        [Fact]
+        public void OnAPhoneTheMenuShowsEveryCardAndTheCardboardToggleTurnsOnGaze()
+        {
+            var exceptions = new List<string>();
+            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", "Android");
+            Player.Reset();
+            using (new LoopbackServers())
+                try
+                {
+                    Host.Boot();
+                    Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
+                    Application.logMessageReceived += log;
+                    var ui = UISceneManager.Instance;
+                    ui.MovieSourceState.transform.Find("3D").GetComponent<Button>().onClick.Invoke();
+                    var cards = Field<UIList>(ui.MovieListState, "_list3D");
+                    Assert.True(Player.RunUntil(() => cards.Items.Count == 2 && cards.Items.All(c => c.GameObject), 20f));
+                    ExecuteEvents.Execute(Field<Toggle>(ui.UIControl, "_cardboardToggle").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+                    Player.RunFor(0.5f);
+                    Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
+                    Assert.Empty(exceptions);
+                }
+                finally
+                {
+                    Application.logMessageReceived -= log;
+                    Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", null);
+                    Host.Stop();
+                }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the Android Java bridge (plain: no Java VM here, calls return defaults) and AOT.
+// Stand-in for the Unity engine: the Android Java bridge (plain: no Java VM here; object results are blank Java objects, others defaults) and AOT.
 using System;
 
 namespace UnityEngine
@@ -9,9 +9,10 @@ namespace UnityEngine
     {
         public AndroidJavaObject(string className, params object[] args) { }
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) => default(T);
-        public T Get<T>(string fieldName) => default(T);
-        public T GetStatic<T>(string fieldName) => default(T);
+        public T Call<T>(string methodName, params object[] args) => Blank<T>();
+        public T Get<T>(string fieldName) => Blank<T>();
+        public T GetStatic<T>(string fieldName) => Blank<T>();
+        static T Blank<T>() => typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("java.lang.Object") : default(T);
         public IntPtr GetRawObject() => IntPtr.Zero;
         public IntPtr GetRawClass() => IntPtr.Zero;
         public void Dispose() { }
