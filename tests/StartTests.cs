@@ -52,7 +52,7 @@ namespace BriteNex.Tests
             }
             finally
             {
-                TestSupport.StopHost();
+                StopHost();
                 File.Delete(path);
             }
         }
@@ -85,7 +85,7 @@ namespace BriteNex.Tests
                 {
                     Application.logMessageReceived -= log;
                     Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", null);
-                    Host.Stop();
+                    StopHost();
                 }
         }
     }
