@@ -4,80 +4,56 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public struct AnimatorStateInfo
-    {
-        internal int _hash; internal float _start, _time;
-        public bool IsName(string name) => Animator.StringToHash(name) == _hash;
-        public int shortNameHash => _hash;
-        public float normalizedTime => _start + _time;
-    }
+    public struct AnimatorStateInfo { }
+    /// <summary>Its hooks are never raised: no animator controller is evaluated.</summary>
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
-    /// <summary>Keeps parameters and the state last played; no controller asset is evaluated.</summary>
+    /// <summary>Takes parameters and states and plays nothing: no animator controller is evaluated.</summary>
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, object> _params = new Dictionary<int, object>();
-        (int hash, float start, float at) _state;
-        public static int StringToHash(string name) { unchecked { int h = 17; foreach (var ch in name ?? "") h = h * 31 + ch; return h; } }
-        public bool fireEvents { get; set; } = true;
-        public float speed { get; set; } = 1f;
-        public bool hasBoundPlayables { get; internal set; }
-        T Get<T>(string name) => _params.TryGetValue(StringToHash(name), out var v) && v is T t ? t : default(T);
-        public void SetFloat(string name, float v) => _params[StringToHash(name)] = v;
-        public float GetFloat(string name) => Get<float>(name);
-        public void SetBool(string name, bool v) => _params[StringToHash(name)] = v;
-        public bool GetBool(string name) => Get<bool>(name);
-        public void SetInteger(string name, int v) => _params[StringToHash(name)] = v;
-        public int GetInteger(string name) => Get<int>(name);
-        public void SetTrigger(string name) => _params[StringToHash(name)] = true;
-        public void ResetTrigger(string name) => _params[StringToHash(name)] = false;
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => _state = (StringToHash(stateName), float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime, Time.time);
-        /// <summary>The state last played; its time runs as if the clip lasted one second.</summary>
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) => new AnimatorStateInfo { _hash = _state.hash, _start = _state.start, _time = (Time.time - _state.at) * speed };
+        public bool fireEvents { get; set; }
+        public void SetFloat(string name, float value) { }
+        public void SetBool(string name, bool value) { }
+        public void SetInteger(string name, int value) { }
+        public void SetTrigger(string name) { }
+        public void Play(string stateName, int layer, float normalizedTime) { }
     }
 
-    /// <summary>Particle system: play state only, nothing is simulated.</summary>
+    /// <summary>Nothing is simulated.</summary>
     public class ParticleSystem : Component
     {
-        bool _playing, _paused;
-        public bool isPlaying => _playing && !_paused;
-        public bool isPaused => _paused;
-        public bool isStopped => !_playing;
-        public void Play(bool withChildren = true) { _playing = true; _paused = false; }
-        public void Pause(bool withChildren = true) { if (_playing) _paused = true; }
-        public void Stop(bool withChildren = true) { _playing = false; _paused = false; }
+        public void Play() { }
+        public void Pause() { }
+        public void Stop() { }
     }
 }
 
 namespace UnityEngine.Playables
 {
-    public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
+    public enum DirectorUpdateMode { GameTime }
     public interface IPlayable { PlayableHandle GetHandle(); }
-    public struct PlayableHandle { internal object _data; public bool IsValid() => _data != null; }
+    public struct PlayableHandle { internal object Job; }
+
+    /// <summary>While a graph plays, each of its animation jobs runs once a frame, after Update, if its animator is live and enabled.</summary>
     public struct PlayableGraph
     {
-        internal class Data { public string name; public bool playing, destroyed; public DirectorUpdateMode mode; public readonly List<(Animator animator, object job)> outputs = new List<(Animator, object)>(); }
-        internal Data _d;
-        internal static readonly List<Data> Playing = new List<Data>();
-        public static PlayableGraph Create(string name) => new PlayableGraph { _d = new Data { name = name } };
-        public bool IsValid() => _d != null && !_d.destroyed;
-        public bool IsPlaying() => IsValid() && _d.playing;
-        public void SetTimeUpdateMode(DirectorUpdateMode mode) => _d.mode = mode;
-        public void Play() { if (!IsValid() || _d.playing) return; _d.playing = true; Playing.Add(_d); }
-        public void Stop() { if (_d == null) return; _d.playing = false; Playing.Remove(_d); }
-        public void Destroy() { Stop(); if (_d != null) _d.destroyed = true; }
-        public void Evaluate(float deltaTime = 0f) => Run(_d);
-        /// <summary>Runs the animation jobs of every playing graph on live, active animators (after Update, as the engine's animation step).</summary>
-        internal static void Tick() { foreach (var d in Playing.ToArray()) if (d.mode != DirectorUpdateMode.Manual) Run(d); }
-        static void Run(Data d)
+        internal sealed class Jobs : List<(Animator animator, Experimental.Animations.IAnimationJob job)> { public bool playing, destroyed; }
+        internal Jobs _jobs;
+        static readonly List<Jobs> Playing = new List<Jobs>();
+        public static PlayableGraph Create(string name) => new PlayableGraph { _jobs = new Jobs() };
+        public void SetTimeUpdateMode(DirectorUpdateMode mode) { }
+        public void Play() { if (_jobs == null || _jobs.destroyed || _jobs.playing) return; _jobs.playing = true; Playing.Add(_jobs); }
+        public void Destroy() { if (_jobs == null) return; _jobs.playing = false; _jobs.destroyed = true; Playing.Remove(_jobs); }
+        internal static void Tick()
         {
-            foreach (var (animator, job) in d.outputs.ToArray())
-                if (animator != null && animator.isActiveAndEnabled && job is Experimental.Animations.IAnimationJob j)
-                    try { j.ProcessRootMotion(default(Experimental.Animations.AnimationStream)); j.ProcessAnimation(default(Experimental.Animations.AnimationStream)); }
-                    catch (Exception e) { Debug.LogException(e, animator); }
+            foreach (var jobs in Playing.ToArray())
+                foreach (var (animator, job) in jobs.ToArray())
+                    if (animator != null && animator.isActiveAndEnabled)
+                        try { job.ProcessRootMotion(default(Experimental.Animations.AnimationStream)); job.ProcessAnimation(default(Experimental.Animations.AnimationStream)); }
+                        catch (Exception e) { Debug.LogException(e, animator); }
         }
     }
 }
@@ -87,14 +63,14 @@ namespace UnityEngine.Animations
     using UnityEngine.Playables;
     public struct AnimationPlayableOutput
     {
-        PlayableGraph _g; Animator _animator;
-        public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target) => new AnimationPlayableOutput { _g = graph, _animator = target };
+        PlayableGraph _graph; Animator _animator;
+        public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target) => new AnimationPlayableOutput { _graph = graph, _animator = target };
+        /// <summary>The animator's job becomes the playable's (one job per animator).</summary>
         public void SetSourcePlayable<T>(T playable) where T : struct, IPlayable
         {
-            var data = playable.GetHandle()._data;
-            var target = _animator; _g._d.outputs.RemoveAll(o => o.animator == (object)target);
-            _g._d.outputs.Add((_animator, data));
-            if (_animator != null) _animator.hasBoundPlayables = true;
+            var animator = _animator;
+            _graph._jobs.RemoveAll(j => j.animator == (object)animator);
+            if (playable.GetHandle().Job is Experimental.Animations.IAnimationJob job) _graph._jobs.Add((animator, job));
         }
     }
 }
@@ -104,31 +80,29 @@ namespace UnityEngine.Experimental.Animations
     using UnityEngine.Playables;
     public struct AnimationStream { }
     public interface IAnimationJob { void ProcessAnimation(AnimationStream stream); void ProcessRootMotion(AnimationStream stream); }
+    /// <summary>Reads and writes the bound transform directly.</summary>
     public struct TransformStreamHandle
     {
-        internal Transform _t;
-        public Vector3 GetPosition(AnimationStream s) => _t.position;
-        public void SetPosition(AnimationStream s, Vector3 p) => _t.position = p;
-        public Quaternion GetRotation(AnimationStream s) => _t.rotation;
-        public void SetRotation(AnimationStream s, Quaternion r) => _t.rotation = r;
+        internal Transform _transform;
+        public Vector3 GetPosition(AnimationStream stream) => _transform.position;
+        public Quaternion GetRotation(AnimationStream stream) => _transform.rotation;
+        public void SetRotation(AnimationStream stream, Quaternion rotation) => _transform.rotation = rotation;
     }
     public struct TransformSceneHandle
     {
-        internal Transform _t;
-        public Vector3 GetPosition(AnimationStream s) => _t.position;
-        public Quaternion GetRotation(AnimationStream s) => _t.rotation;
+        internal Transform _transform;
+        public Vector3 GetPosition(AnimationStream stream) => _transform.position;
     }
     public static class AnimatorJobExtensions
     {
-        public static TransformStreamHandle BindStreamTransform(this Animator animator, Transform transform) => new TransformStreamHandle { _t = transform };
-        public static TransformSceneHandle BindSceneTransform(this Animator animator, Transform transform) => new TransformSceneHandle { _t = transform };
+        public static TransformStreamHandle BindStreamTransform(this Animator animator, Transform transform) => new TransformStreamHandle { _transform = transform };
+        public static TransformSceneHandle BindSceneTransform(this Animator animator, Transform transform) => new TransformSceneHandle { _transform = transform };
     }
     public struct AnimationScriptPlayable : IPlayable
     {
-        PlayableHandle _h;
-        public PlayableHandle GetHandle() => _h;
+        PlayableHandle _handle;
+        public PlayableHandle GetHandle() => _handle;
         public static AnimationScriptPlayable Create<T>(PlayableGraph graph, T jobData, int inputCount = 0) where T : struct, IAnimationJob
-            => new AnimationScriptPlayable { _h = new PlayableHandle { _data = jobData } };
-        public bool IsValid() => _h.IsValid();
+            => new AnimationScriptPlayable { _handle = new PlayableHandle { Job = jobData } };
     }
 }

@@ -24,7 +24,7 @@ namespace UnityEngine
                 var all = Engine.Behaviours();
                 foreach (var b in all) if (Object.Alive(b) && b._onEnabled && !b._started) { b._started = true; Engine.Call(b, "Start"); }
                 Time.inFixedTimeStep = true;
-                try { Engine.Run(all, "FixedUpdate"); Physics.Step(); }
+                try { Engine.Run(all, "FixedUpdate"); }
                 finally { Time.inFixedTimeStep = false; }
                 Engine.Run(all, "Update");
                 Coroutines.Resume(Coroutine.Phase.Frame);
@@ -60,45 +60,31 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Frame time: game time advances by the frame's length, but by no more than a third of a second per frame.</summary>
     public static class Time
     {
+        const float LongestFrame = 1f / 3f;
+        static float _frameDelta;
         public static float time { get; private set; }
-        static float _delta;
-        public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : _delta;
+        public static float deltaTime => inFixedTimeStep ? fixedDeltaTime : _frameDelta;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float timeScale { get; set; } = 1f;
+        public static float fixedDeltaTime => 0.02f;
+        public static float timeScale => 1f;
         internal static bool inFixedTimeStep;
         internal static void Advance(float dt)
         {
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
-            _delta = Mathf.Min(dt, maximumDeltaTime) * timeScale; time += _delta;
+            _frameDelta = Mathf.Min(dt, LongestFrame); time += _frameDelta;
         }
     }
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float _until;
-        public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> _p; public WaitUntil(Func<bool> predicate) { _p = predicate; } public override bool keepWaiting => !_p(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> _p; public WaitWhile(Func<bool> predicate) { _p = predicate; } public override bool keepWaiting => _p(); }
+    public sealed class WaitForSeconds : YieldInstruction { internal readonly float Seconds; public WaitForSeconds(float seconds) { Seconds = seconds; } }
 
     public sealed class Coroutine : YieldInstruction
     {
@@ -114,8 +100,8 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
-            if (owner._destroyed || !owner._go._activeState) { Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!"); return null; }
+            if (routine == null) throw new NullReferenceException("StartCoroutine: no routine given");
+            if (owner._destroyed || !owner._go._activeState) { Debug.LogError($"StartCoroutine on {owner}: its GameObject is not active, the coroutine does not run"); return null; }
             var co = new Coroutine { owner = owner, root = routine };
             co.stack.Push(routine); All.Add(co);
             Step(co);
@@ -137,7 +123,7 @@ namespace UnityEngine
                 var y = top.Current; co.wait = y; co.phase = Coroutine.Phase.Frame; co.readyFrame = Time.frameCount + 1;
                 switch (y)
                 {
-                    case WaitForSeconds w: co.until = Time.time + w.m_Seconds; return;
+                    case WaitForSeconds w: co.until = Time.time + w.Seconds; return;
                     case WaitForEndOfFrame _: co.phase = Coroutine.Phase.EndOfFrame; co.readyFrame = Player.InFrame ? Time.frameCount : Time.frameCount + 1; return;
                     case IEnumerator e: co.stack.Push(e); continue;
                     default: return;
@@ -203,7 +189,8 @@ namespace UnityEngine
             foreach (var b in Behaviours()) if (Object.Alive(b)) { var m = FindMethod(b.GetType(), name, 1) ?? FindMethod(b.GetType(), name, 0); if (m != null) Call(b, m, m.GetParameters().Length == 1 ? new[] { arg } : null); }
         }
 
-        internal static Component AddComponent(GameObject go, Type type, bool fill)
+        /// <summary>Adds the components it requires first, then the component with its scene data, then runs Awake and OnEnable if the object is active.</summary>
+        internal static Component AddComponent(GameObject go, Type type)
         {
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError($"AddComponent: '{type.Name}' is not a concrete Component type"); return null; }
             if (typeof(Transform).IsAssignableFrom(type))
@@ -211,13 +198,12 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(go._transform)) return go._transform;
                 return ReplaceTransform(go, (Transform)Activator.CreateInstance(type, true));
             }
-            if (fill)
-                foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                    foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                        if (t != null && go.GetComponent(t) == null) AddComponent(go, t, true);
+            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in rc.Types)
+                    if (go.GetComponent(t) == null) AddComponent(go, t);
             var c = (Component)Activator.CreateInstance(type, true);
             c._go = go; go._components.Add(c);
-            if (fill) SceneData.Fill(c, go);
+            SceneData.Fill(c, go);
             if (go._activeState) Activate(c);
             return c;
         }
@@ -295,7 +281,7 @@ namespace UnityEngine
                 go._transform._parent?._children.Remove(go._transform);
                 foreach (var g in all) { g._destroyed = true; foreach (var c in g._components) c._destroyed = true; }
             }
-            else if (obj is Transform) Debug.LogError("Destroying the transform component is not allowed.");
+            else if (obj is Transform) Debug.LogError($"Destroy({obj}): a Transform goes only with its GameObject");
             else if (obj is Component c)
             {
                 Deactivate(c);
@@ -305,16 +291,17 @@ namespace UnityEngine
             else { obj._destroyed = true; Call(obj, "OnDestroy"); }
         }
 
-        internal static IEnumerable<Object> Find(Type type, bool includeInactive)
+        /// <summary>Live, active objects of the type (GameObjects or components).</summary>
+        internal static IEnumerable<Object> Find(Type type)
         {
-            var objs = includeInactive ? Objects.Where(g => !g._destroyed).ToArray() : Live();
+            var objs = Live();
             if (type == typeof(GameObject)) return objs;
             return objs.SelectMany(g => g._components).Where(c => !c._destroyed && type.IsInstanceOfType(c)).Cast<Object>().ToArray();
         }
 
         internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
         {
-            if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (!Object.Alive(original)) throw new ArgumentException("Instantiate: the original is null or destroyed");
             var src = original as GameObject ?? (original as Component)?._go;
             if (src == null) { var a = original.CloneAsset(); a.name = original.name + "(Clone)"; return a; }
             var map = new Dictionary<object, object>();
@@ -408,7 +395,7 @@ namespace UnityEngine
             if (ft == typeof(GameObject)) return owner == null ? null : Child(owner, name, null);
             if (typeof(Component).IsAssignableFrom(ft))
             {
-                if (!Engine.IsStandIn(ft)) { var live = Engine.Find(ft, false).FirstOrDefault(); if (live != null) return live; }
+                if (!Engine.IsStandIn(ft)) { var live = Engine.Find(ft).FirstOrDefault(); if (live != null) return live; }
                 if (ft.IsAbstract || _filling.Contains(ft) || owner == null) return null;
                 if (typeof(Transform).IsAssignableFrom(ft)) return Child(owner, name, ft)._transform;
                 return Child(owner, name, null).AddComponent(ft);

@@ -1,22 +1,15 @@
-// Stand-in for the Unity engine: UnityEngine.Assertions, UnityEngine.Networking and UnityEngine.PlayerLoop (the code imports these).
-using System;
-
+// Stand-in for the Unity engine: UnityEngine.Assertions (the code only sets raiseExceptions), UnityEngine.Networking and UnityEngine.PlayerLoop (imported, nothing called).
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception { public AssertionException(string message) : base(message) { } }
     public static class Assert
     {
-        public static bool raiseExceptions = false;
-        public static void IsTrue(bool condition, string message = null) { if (condition) return; if (raiseExceptions) throw new AssertionException(message ?? "Value was False"); Debug.LogAssertion(message ?? "Value was False"); }
+        public static bool raiseExceptions;
     }
 }
 
 namespace UnityEngine.Networking
 {
-    public static class UnityWebRequest
-    {
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s ?? "");
-    }
+    public static class UnityWebRequest { }
 }
 
 namespace UnityEngine.PlayerLoop

@@ -3,49 +3,39 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Object
     {
-        static int _nextId;
-        int _id = ++_nextId;
         internal bool _destroyed;
         string _name = "";
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => _name;
         internal virtual void SetName(string n) => _name = n ?? "";
-        public int GetInstanceID() => _id;
-        internal virtual Object CloneAsset() { var o = (Object)MemberwiseClone(); o._id = ++_nextId; o._destroyed = false; return o; }
+        internal virtual Object CloneAsset() => (Object)MemberwiseClone();
         internal static bool Alive(Object o) => (object)o != null && !o._destroyed;
         public static implicit operator bool(Object o) => Alive(o);
+        /// <summary>A destroyed object compares equal to null, as the code expects.</summary>
         public static bool operator ==(Object a, Object b) => !Alive(a) ? !Alive(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object o) => o == null ? _destroyed : ReferenceEquals(this, o);
-        public override int GetHashCode() => _id;
-        public override string ToString() => $"{name} ({GetType().FullName})";
+        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+        public override string ToString() => $"{GetType().Name} '{name}'";
 
         public static void Destroy(Object obj, float t = 0f) => Engine.Destroy(obj, t);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => SceneManager.DontDestroy(target);
         public static Object Instantiate(Object original) => Engine.Instantiate(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Instantiate(original, parent, instantiateInWorldSpace, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Instantiate(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.Instantiate(original, parent, false, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T), false).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => Engine.Find(type, false).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Engine.Find(type, false).ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().ToArray();
+        public static Object FindObjectOfType(Type type) => Engine.Find(type).FirstOrDefault();
     }
 
     public class Component : Object
@@ -54,23 +44,15 @@ namespace UnityEngine
         internal bool _awoken, _started;
         public GameObject gameObject { get { Check(); return _go; } }
         public Transform transform { get { Check(); return _go._transform; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        internal void Check() { if (_destroyed || _go == null) throw new MissingReferenceException($"The object of type '{GetType().Name}' has been destroyed but you are still trying to access it."); }
+        public string tag { set => gameObject.tag = value; }
+        internal void Check() { if (_destroyed || _go == null) throw new MissingReferenceException($"{GetType().Name} used after it was destroyed"); }
         internal override string GetName() => _go != null ? _go.name : base.GetName();
         internal override void SetName(string n) { if (_go != null) _go.name = n; else base.SetName(n); }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type t) => gameObject.GetComponent(t);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
-        public Component[] GetComponents(Type t) => gameObject.GetComponents(t);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public Component GetComponentInParent(Type t) => gameObject.GetComponentInParent(t);
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -83,7 +65,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, r => r.root == routine);
         public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, r => r == routine);
         public void StopAllCoroutines() => Coroutines.Stop(this, r => true);
     }
@@ -94,7 +75,7 @@ namespace UnityEngine
         internal Transform _transform;
         internal bool _activeSelf = true, _activeState, _asset, _dying;
         internal int _scene;
-        public GameObject() : this("New Game Object") { }
+        public GameObject() : this("GameObject") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -107,22 +88,20 @@ namespace UnityEngine
             _activeState = true;
             foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
-        void Check() { if (_destroyed) throw new MissingReferenceException($"The object of type 'GameObject' has been destroyed but you are still trying to access it."); }
+        void Check() { if (_destroyed) throw new MissingReferenceException($"GameObject '{name}' used after it was destroyed"); }
         public Transform transform { get { Check(); return _transform; } }
         public GameObject gameObject => this;
         public int layer { get; set; }
-        public string tag { get; set; } = "Untagged";
-        public Scene scene => SceneManager.SceneOf(this);
+        public string tag { get; set; } = "";
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy { get { for (var t = _transform; t != null; t = t._parent) { var g = t._go; if (!g._activeSelf || g._destroyed || g._dying || (t._parent == null && g._asset)) return false; } return true; } }
         public void SetActive(bool value) { Check(); if (_activeSelf == value) return; _activeSelf = value; Engine.Refresh(this); }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type) { Check(); return Engine.AddComponent(this, type, true); }
+        public Component AddComponent(Type type) { Check(); return Engine.AddComponent(this, type); }
         public T GetComponent<T>() { var c = GetComponent(typeof(T)); return c == null ? default(T) : (T)(object)c; }
         public Component GetComponent(Type t) { Check(); foreach (var c in _components) if (!c._destroyed && t.IsInstanceOfType(c)) return c; return null; }
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type t) { Check(); return _components.Where(c => !c._destroyed && t.IsInstanceOfType(c)).ToArray(); }
         internal IEnumerable<GameObject> Subtree(bool includeInactive)
         {
@@ -132,18 +111,15 @@ namespace UnityEngine
         }
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => Subtree(includeInactive).SelectMany(g => g.GetComponents(t)).ToArray();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component GetComponentInChildren(Type t, bool includeInactive = false) => GetComponentsInChildren(t, includeInactive).FirstOrDefault();
         public T GetComponentInChildren<T>(bool includeInactive = false) { var c = GetComponentInChildren(typeof(T), includeInactive); return c == null ? default(T) : (T)(object)c; }
-        public Component[] GetComponentsInParent(Type t, bool includeInactive = false)
+        /// <summary>The first component of type T on this object or the nearest active ancestor that has one.</summary>
+        public T GetComponentInParent<T>()
         {
-            var list = new List<Component>();
-            for (var tr = transform; tr != null; tr = tr._parent) if (includeInactive || tr._go.activeInHierarchy) list.AddRange(tr._go.GetComponents(t));
-            return list.ToArray();
+            for (var tr = transform; tr != null; tr = tr._parent)
+                if (tr._go.activeInHierarchy && tr._go.GetComponent(typeof(T)) is Component c) return (T)(object)c;
+            return default(T);
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
-        public Component GetComponentInParent(Type t) => GetComponentsInParent(t).FirstOrDefault();
-        public T GetComponentInParent<T>() { var c = GetComponentInParent(typeof(T)); return c == null ? default(T) : (T)(object)c; }
 
         public static GameObject Find(string name) => Engine.Live().FirstOrDefault(g => g.name == name);
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
@@ -152,10 +128,9 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type t) { var o = (ScriptableObject)Activator.CreateInstance(t, true); SceneData.Fill(o, null); Engine.Call(o, "Awake"); Engine.Call(o, "OnEnable"); return o; }
     }
 
-    public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } public UnityException(string m, Exception inner) : base(m, inner) { } }
-    public class MissingReferenceException : Exception { public MissingReferenceException() { } public MissingReferenceException(string m) : base(m) { } }
+    public class UnityException : Exception { public UnityException(string m) : base(m) { } }
+    public class MissingReferenceException : Exception { public MissingReferenceException(string m) : base(m) { } }
 }

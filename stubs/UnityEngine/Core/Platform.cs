@@ -8,70 +8,43 @@ namespace UnityEngine
 {
     public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    public class PropertyAttribute : Attribute { public int order { get; set; } }
-    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class SpaceAttribute : PropertyAttribute { public readonly float height; public SpaceAttribute() { height = 8; } public SpaceAttribute(float height) { this.height = height; } }
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    public sealed class SpaceAttribute : Attribute { }
+    /// <summary>Components that AddComponent adds first when the object lacks them.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type t0) { m_Type0 = t0; }
-        public RequireComponent(Type t0, Type t1) { m_Type0 = t0; m_Type1 = t1; }
-        public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
+        internal readonly Type[] Types;
+        public RequireComponent(params Type[] types) { Types = types; }
     }
     public sealed class DisallowMultipleComponent : Attribute { }
     public sealed class CreateAssetMenuAttribute : Attribute { public string fileName { get; set; } public string menuName { get; set; } public int order { get; set; } }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-    public interface ILogger { bool logEnabled { get; set; } LogType filterLogType { get; set; } void Log(LogType logType, object message); bool IsLogTypeAllowed(LogType logType); }
-    public class Logger : ILogger
-    {
-        public bool logEnabled { get; set; } = true;
-        public LogType filterLogType { get; set; } = LogType.Log;
-        public bool IsLogTypeAllowed(LogType t) => logEnabled && (t == LogType.Exception || t <= filterLogType);
-        public void Log(LogType logType, object message) => Debug.Write(logType, message);
-    }
+    /// <summary>Log lines go to the console, warnings and errors marked as such.</summary>
     public static class Debug
     {
-        public static ILogger unityLogger { get; } = new Logger();
-        internal static void Write(LogType type, object message, Object context = null)
-        {
-            if (!unityLogger.IsLogTypeAllowed(type)) return;
-            var text = message?.ToString() ?? "Null";
-            Console.WriteLine(type == LogType.Log ? text : $"[{type}] {text}");
-            Application.RaiseLog(text, type == LogType.Exception || type == LogType.Error ? Environment.StackTrace : "", type);
-        }
-        public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message, context);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args), context);
-        public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
-        public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception, context);
-        public static void LogAssertion(object message) => Write(LogType.Assert, message);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) { }
+        static void Write(string kind, object message) => Console.WriteLine(kind == null ? $"{message}" : $"{kind}: {message}");
+        public static void Log(object message) => Write(null, message);
+        public static void LogFormat(string format, params object[] args) => Write(null, string.Format(format, args));
+        public static void LogWarning(object message) => Write("Warning", message);
+        public static void LogError(object message) => Write("Error", message);
+        public static void LogException(Exception exception) => Write("Exception", exception);
+        public static void LogException(Exception exception, Object context) => Write("Exception in " + context, exception);
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
 
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16,
-        WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20, PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32, Lumin = 33
-    }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    [Flags] public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WSAPlayerX64, PS4, XboxOne }
+    public enum NetworkReachability { ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum UserAuthorization { Microphone }
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
         public static event Action quitting;
-        internal static void RaiseLog(string c, string s, LogType t) => logMessageReceived?.Invoke(c, s, t);
+        /// <summary>WindowsPlayer, the desktop target the code supports, unless BRITENEX_PLATFORM names another.</summary>
         public static RuntimePlatform platform => Enum.TryParse(Environment.GetEnvironmentVariable("BRITENEX_PLATFORM"), true, out RuntimePlatform p) ? p : RuntimePlatform.WindowsPlayer;
+        /// <summary>BRITENEX_DATA_PATH, else ~/.britenex; made when missing.</summary>
         public static string persistentDataPath
         {
             get
@@ -83,14 +56,12 @@ namespace UnityEngine
         }
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static string version => "1.0";
         public static string productName => "BriteNex";
-        public static NetworkReachability internetReachability => Enum.TryParse(Environment.GetEnvironmentVariable("BRITENEX_REACHABILITY"), true, out NetworkReachability r) ? r : NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool HasUserAuthorization(UserAuthorization mode) => true;
-        public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
+        /// <summary>Raises OnApplicationQuit and quitting, then destroys every scene object; the frame loop stops.</summary>
+        public static void Quit()
         {
             if (Player.HasQuit) return;
             Engine.Broadcast("OnApplicationQuit", null);
@@ -100,14 +71,12 @@ namespace UnityEngine
         }
     }
 
-    public sealed class SleepTimeout { public const int NeverSleep = -1, SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        /// <summary>Host hook as in the engine: sets the screen size the code sees.</summary>
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
+        public static int width => 1920;
+        public static int height => 1080;
+        public static int sleepTimeout { get; set; }
     }
 
     public static class PlayerPrefs
@@ -151,5 +120,5 @@ namespace UnityEngine
         public static float batteryLevel => -1f;
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
     }
-    public enum BatteryStatus { Unknown, Charging, Discharging, NotCharging, Full }
+    public enum BatteryStatus { Unknown, Charging, Full }
 }

@@ -5,137 +5,104 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum StereoTargetEyeMask { None, Left, Right, Both }
+    public enum StereoTargetEyeMask { Left = 1, Both = 3 }
 
+    /// <summary>A perspective camera with a 60° vertical field of view over the screen (or, with XR on, over the eye texture).</summary>
     public class Camera : Behaviour
     {
-        public static Camera main => Engine.Find(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c._go.tag == "MainCamera");
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public float aspect => (float)pixelWidth / Mathf.Max(1, pixelHeight);
-        public int pixelWidth => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureWidth : Screen.width;    // with XR on, a camera draws the eye texture
-        public int pixelHeight => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureHeight : Screen.height;
+        const float FieldOfView = 60f;
+        public static Camera main => Engine.Find(typeof(Camera)).Cast<Camera>().FirstOrDefault(c => c.enabled && c._go.tag == "MainCamera");
+        public float nearClipPlane => 0.3f;
+        public float farClipPlane => 1000f;
         public int cullingMask { get; set; } = -1;
-        public bool useOcclusionCulling { get; set; } = true;
-        public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
-        Vector2 Half { get { float t = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f); return new Vector2(t * aspect, t); } }
-        /// <summary>Perspective projection: x, y in pixels, z the distance along the view direction.</summary>
+        public bool useOcclusionCulling { get; set; }
+        public StereoTargetEyeMask stereoTargetEye { get; set; }
+        static int Width => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureWidth : Screen.width;
+        static int Height => XR.XRSettings.enabled ? XR.XRSettings.eyeTextureHeight : Screen.height;
+        /// <summary>Half the view's width and height at one unit in front of the camera.</summary>
+        static Vector2 HalfView { get { float h = Mathf.Tan(FieldOfView * Mathf.Deg2Rad / 2f); return new Vector2(h * Width / Mathf.Max(1, Height), h); } }
+        /// <summary>x, y in pixels from the bottom left; z the distance in front of the camera.</summary>
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
-            var l = Vector3.Scale(transform.InverseTransformPoint(p), transform.lossyScale); var h = Half;
-            return new Vector3((l.x / (l.z * h.x) * 0.5f + 0.5f) * pixelWidth, (l.y / (l.z * h.y) * 0.5f + 0.5f) * pixelHeight, l.z);
+            var v = Vector3.Scale(transform.InverseTransformPoint(p), transform.lossyScale); var half = HalfView;
+            return new Vector3((v.x / (v.z * half.x) + 1f) / 2f * Width, (v.y / (v.z * half.y) + 1f) / 2f * Height, v.z);
         }
-        public Vector3 ScreenToWorldPoint(Vector3 p)
+        public Ray ScreenPointToRay(Vector3 p)
         {
-            var h = Half; float nx = p.x / pixelWidth * 2f - 1f, ny = p.y / pixelHeight * 2f - 1f;
-            return transform.position + transform.rotation * new Vector3(nx * h.x * p.z, ny * h.y * p.z, p.z);
+            var half = HalfView; float d = nearClipPlane;
+            var onNearPlane = new Vector3((p.x / Width * 2f - 1f) * half.x * d, (p.y / Height * 2f - 1f) * half.y * d, d);
+            return new Ray(transform.position + transform.rotation * onNearPlane, transform.rotation * onNearPlane);
         }
-        public Ray ScreenPointToRay(Vector3 p) { var near = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)); return new Ray(near, near - transform.position); }
     }
 
+    /// <summary>Vertices and triangles as set; nothing is drawn.</summary>
     public sealed class Mesh : Object
     {
-        Vector3[] _v = new Vector3[0], _n = new Vector3[0]; Vector2[] _uv = new Vector2[0]; int[] _t = new int[0];
-        public Bounds bounds { get; set; }
-        public int vertexCount => _v.Length;
-        public Vector3[] vertices { get => _v.ToArray(); set => _v = value?.ToArray() ?? new Vector3[0]; }
-        public Vector3[] normals { get => _n.ToArray(); set => _n = value?.ToArray() ?? new Vector3[0]; }
-        public Vector2[] uv { get => _uv.ToArray(); set => _uv = value?.ToArray() ?? new Vector2[0]; }
-        public int[] triangles { get => _t.ToArray(); set => _t = value?.ToArray() ?? new int[0]; }
-        public void Clear() { _v = _n = new Vector3[0]; _uv = new Vector2[0]; _t = new int[0]; bounds = default(Bounds); }
-        public void RecalculateBounds()
-        {
-            if (_v.Length == 0) { bounds = default(Bounds); return; }
-            var b = new Bounds(_v[0], Vector3.zero); foreach (var p in _v) b.Encapsulate(p); bounds = b;
-        }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[_v.Length];
-            for (int i = 0; i + 2 < _t.Length; i += 3) { var f = Vector3.Cross(_v[_t[i + 1]] - _v[_t[i]], _v[_t[i + 2]] - _v[_t[i]]); n[_t[i]] += f; n[_t[i + 1]] += f; n[_t[i + 2]] += f; }
-            _n = n.Select(x => x.normalized).ToArray();
-        }
+        Vector3[] _vertices = new Vector3[0]; int[] _triangles = new int[0];
+        public Vector3[] vertices { get => _vertices.ToArray(); set => _vertices = value?.ToArray() ?? new Vector3[0]; }
+        public int[] triangles { get => _triangles.ToArray(); set => _triangles = value?.ToArray() ?? new int[0]; }
     }
 
     public sealed class MeshFilter : Component
     {
         Mesh _mesh;
-        public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
-        public Mesh mesh { get { if (_mesh == null) _mesh = new Mesh(); return _mesh; } set => _mesh = value; }
+        public Mesh mesh { get => _mesh ?? (_mesh = new Mesh()); set => _mesh = value; }
     }
 
     public class Renderer : Component
     {
-        Material[] _mats = new Material[0];
-        readonly HashSet<Material> _owned = new HashSet<Material>();
-        MaterialPropertyBlock _block = new MaterialPropertyBlock();
-        public bool enabled { get; set; } = true;
+        Material[] _materials = new Material[0];
+        bool _ownsFirst;
+        public bool enabled { get; set; }
         public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public Material sharedMaterial { get => _mats.FirstOrDefault(); set { if (_mats.Length == 0) _mats = new Material[1]; _mats[0] = value; } }
-        public Material[] sharedMaterials { get => _mats.ToArray(); set => _mats = value?.ToArray() ?? new Material[0]; }
-        /// <summary>The renderer's own copy of its first material, made on first use, as the engine does.</summary>
+        public string sortingLayerName { get; set; }
+        public Material sharedMaterial { get => _materials.FirstOrDefault(); set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; _ownsFirst = false; } }
+        public Material[] sharedMaterials { get => _materials.ToArray(); set { _materials = value?.ToArray() ?? new Material[0]; _ownsFirst = false; } }
+        /// <summary>This renderer's own copy of its first material, made on first use, so changes to it stay on this renderer.</summary>
         public Material material
         {
             get
             {
-                if (_mats.Length == 0 || _mats[0] == null) sharedMaterial = new Material(Shader.Find("Standard"));
-                if (!_owned.Contains(_mats[0])) { _mats[0] = new Material(_mats[0]) { name = _mats[0].name + " (Instance)" }; _owned.Add(_mats[0]); }
-                return _mats[0];
+                var first = sharedMaterial ?? new Material(Shader.Find("Standard"));
+                if (!_ownsFirst) { sharedMaterial = new Material(first); _ownsFirst = true; }
+                return _materials[0];
             }
             set => sharedMaterial = value;
         }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) => dest.CopyFrom(_block);
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { _block = new MaterialPropertyBlock(); if (properties != null) _block.CopyFrom(properties); }
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
     }
     public class MeshRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer
     {
-        readonly Dictionary<int, float> _weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; }
-        public float GetBlendShapeWeight(int index) => _weights.TryGetValue(index, out var w) ? w : 0f;
-        public void SetBlendShapeWeight(int index, float value) => _weights[index] = value;
+        public void SetBlendShapeWeight(int index, float value) { }
     }
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
+    /// <summary>A line between two points.</summary>
     public class LineRenderer : Renderer
     {
-        Vector3[] _pts = new Vector3[2];
-        public int positionCount { get => _pts.Length; set => Array.Resize(ref _pts, Math.Max(0, value)); }
-        public float widthMultiplier { get; set; } = 1f;
-        public void SetPosition(int index, Vector3 p) => _pts[index] = p;
-        public Vector3 GetPosition(int index) => _pts[index];
+        readonly Vector3[] _points = new Vector3[2];
+        public float widthMultiplier { get; set; }
+        public void SetPosition(int index, Vector3 p) => _points[index] = p;
+        public Vector3 GetPosition(int index) => _points[index];
     }
+    /// <summary>Per-renderer colours; nothing draws them, so they are not kept.</summary>
     public sealed class MaterialPropertyBlock
     {
-        readonly Dictionary<string, object> _p = new Dictionary<string, object>();
-        internal void CopyFrom(MaterialPropertyBlock o) { _p.Clear(); foreach (var kv in o._p) _p[kv.Key] = kv.Value; }
-        public void SetColor(string n, Color v) => _p[n] = v;
-        public void SetColor(int id, Color v) => _p[Shader.NameOf(id)] = v;
-        public Color GetColor(string n) => _p.TryGetValue(n, out var v) ? (Color)v : default(Color);
-        public bool isEmpty => _p.Count == 0;
+        public void SetColor(string name, Color value) { }
     }
-    public sealed class LensFlare : Behaviour { public float brightness { get; set; } = 1f; }
+    public sealed class LensFlare : Behaviour { public float brightness { get; set; } }
 
-    public struct Keyframe { public float time, value; public Keyframe(float time, float value) { this.time = time; this.value = value; } }
-    /// <summary>Curve through its keys with smooth (ease-in-out) segments.</summary>
+    /// <summary>A curve without keys (scene data would hold them): flat at 0.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        public Keyframe[] keys { get; set; }
-        public AnimationCurve() : this(new Keyframe[0]) { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
-        public float Evaluate(float t)
-        {
-            if (keys.Length == 0) return 0f; if (t <= keys[0].time) return keys[0].value;
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= keys[i].time) return Mathf.SmoothStep(keys[i - 1].value, keys[i].value, (t - keys[i - 1].time) / (keys[i].time - keys[i - 1].time));
-            return keys[keys.Length - 1].value;
-        }
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+        public float Evaluate(float time) => 0f;
     }
 
     public static class RenderSettings { public static Material skybox { get; set; } }
@@ -149,5 +116,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
+    /// <summary>The code imports this namespace and calls nothing in it.</summary>
+    public enum GraphicsDeviceType { }
 }

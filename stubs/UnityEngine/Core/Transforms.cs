@@ -25,32 +25,19 @@ namespace UnityEngine
             get => _parent == null ? _lr : _parent.rotation * _lr;
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => _parent == null ? _ls : Vector3.Scale(_parent.lossyScale, _ls);
         public Matrix4x4 localToWorldMatrix => _parent == null ? Matrix4x4.TRS(LP, _lr, _ls) : _parent.localToWorldMatrix * Matrix4x4.TRS(LP, _lr, _ls);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public void Rotate(Vector3 euler, Space space = Space.Self)
-        {
-            var q = Quaternion.Euler(euler);
-            if (space == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
-        }
-        public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-        {
-            if (space == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
+        /// <summary>Turns about the local axis by the angle in degrees.</summary>
+        public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp); }
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];
@@ -99,11 +86,11 @@ namespace UnityEngine
         Vector2 AnchorRef { get { var p = ParentRect; if (p == null) return Vector2.zero; var r = p.rect; return r.min + Vector2.Scale(r.size, _anchorMin + Vector2.Scale(_anchorMax - _anchorMin, _pivot)); } }
         internal override Vector3 LP { get { var a = AnchorRef + _anchored; return new Vector3(a.x, a.y, _lp.z); } set { _anchored = (Vector2)value - AnchorRef; _lp.z = value.z; } }
         public Vector2 anchorMin { get => _anchorMin; set => _anchorMin = value; }
-        public Vector2 anchorMax { get => _anchorMax; set => _anchorMax = value; }
-        public Vector2 anchoredPosition { get => _anchored; set => _anchored = value; }
+        public Vector2 anchorMax { set => _anchorMax = value; }
+        public Vector2 anchoredPosition { set => _anchored = value; }
         public Vector3 anchoredPosition3D { get => new Vector3(_anchored.x, _anchored.y, _lp.z); set { _anchored = value; _lp.z = value.z; } }
         public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
-        public Vector2 pivot { get => _pivot; set => _pivot = value; }
+        public Vector2 pivot { set => _pivot = value; }
         public Rect rect
         {
             get

@@ -1,57 +1,50 @@
 // Stand-in for the Unity engine: UnityEngine.XR (no headset unless BRITENEX_XR_DEVICE names one).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum VRTextureUsage { None, OneEye, TwoEyes }
+    public enum VRTextureUsage { None, TwoEyes }
     public struct RenderTextureDescriptor
     {
-        public int width { get; set; }
-        public int height { get; set; }
         public VRTextureUsage vrUsage { get; set; }
-        public RenderTextureDescriptor(int width, int height) : this() { this.width = width; this.height = height; }
     }
 }
 
 namespace UnityEngine.XR
 {
-    public enum XRNode { LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand, GameController, TrackingReference, HardwareTracker }
-
     public static class XRSettings
     {
-        static string _loaded, _pending; static int _pendingFrame; static bool? _enabled;
+        static string _loaded, _requested; static int _requestFrame; static bool? _enabled;
+        /// <summary>The device last loaded, else BRITENEX_XR_DEVICE, else none ("").</summary>
         public static string loadedDeviceName
         {
             get
             {
-                if (_pending != null && Time.frameCount > _pendingFrame) { _loaded = _pending; _pending = null; _enabled = null; }
+                if (_requested != null && Time.frameCount > _requestFrame) { _loaded = _requested; _requested = null; _enabled = null; }
                 return _loaded ?? Environment.GetEnvironmentVariable("BRITENEX_XR_DEVICE") ?? "";
             }
         }
-        /// <summary>Loads the named device at the start of the next frame, as the engine does; "" or "None" unloads.</summary>
-        internal static void Reset() { _loaded = _pending = null; _enabled = null; }
-        public static void LoadDeviceByName(string deviceName) { _pending = deviceName == "None" ? "" : deviceName ?? ""; _pendingFrame = Time.frameCount; }
+        internal static void Reset() { _loaded = _requested = null; _enabled = null; }
+        /// <summary>The named device is loaded from the next frame on; "" or "None" unloads.</summary>
+        public static void LoadDeviceByName(string deviceName) { _requested = deviceName == "None" ? "" : deviceName ?? ""; _requestFrame = Time.frameCount; }
+        /// <summary>On with a device loaded, unless turned off.</summary>
         public static bool enabled { get => _enabled ?? loadedDeviceName != ""; set => _enabled = value && loadedDeviceName != ""; }
         public static int eyeTextureWidth => enabled ? 1440 : 0;
         public static int eyeTextureHeight => enabled ? 1600 : 0;
-        public static RenderTextureDescriptor eyeTextureDesc => new RenderTextureDescriptor(eyeTextureWidth, eyeTextureHeight) { vrUsage = enabled ? VRTextureUsage.TwoEyes : VRTextureUsage.None };
+        public static RenderTextureDescriptor eyeTextureDesc => new RenderTextureDescriptor { vrUsage = enabled ? VRTextureUsage.TwoEyes : VRTextureUsage.None };
     }
 
     public static class XRDevice
     {
         public static bool isPresent => XRSettings.loadedDeviceName != "";
+        /// <summary>BRITENEX_XR_MODEL, else the device's name.</summary>
         public static string model => isPresent ? Environment.GetEnvironmentVariable("BRITENEX_XR_MODEL") ?? XRSettings.loadedDeviceName : "";
     }
 
-    /// <summary>Tracked poses: identity unless the host or a test sets them with SetLocalPose.</summary>
+    /// <summary>Head tracking: nothing is tracked.</summary>
     public static class InputTracking
     {
-        static readonly Dictionary<XRNode, (Vector3, Quaternion)> _poses = new Dictionary<XRNode, (Vector3, Quaternion)>();
         public static bool disablePositionalTracking { get; set; }
-        public static void SetLocalPose(XRNode node, Vector3 position, Quaternion rotation) => _poses[node] = (position, rotation);
-        public static Vector3 GetLocalPosition(XRNode node) => _poses.TryGetValue(node, out var p) ? p.Item1 : Vector3.zero;
-        public static Quaternion GetLocalRotation(XRNode node) => _poses.TryGetValue(node, out var p) ? p.Item2 : Quaternion.identity;
         public static void Recenter() { }
     }
 }
