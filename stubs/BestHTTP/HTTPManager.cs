@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace BestHTTP
 {
-    public enum HTTPMethods { Get, Head, Post, Put, Delete, Patch }
+    public enum HTTPMethods { Get, Post, Put }
 
-    public enum HTTPRequestStates { Initial, Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
+    public enum HTTPRequestStates { Queued, Processing, Finished, Error, Aborted, ConnectionTimedOut, TimedOut }
 
     public delegate void OnRequestFinishedDelegate(HTTPRequest originalRequest, HTTPResponse response);
 

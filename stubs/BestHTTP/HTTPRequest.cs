@@ -16,12 +16,10 @@ namespace BestHTTP
         public HTTPRequestStates State { get; internal set; }
         public Exception Exception { get; private set; }
         public HTTPResponse Response { get; private set; }
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
-        public TimeSpan ConnectTimeout { get; set; } = TimeSpan.FromSeconds(20);
+        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60), ConnectTimeout = TimeSpan.FromSeconds(20);
 
         readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
         readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
-        readonly CancellationTokenSource _abort = new CancellationTokenSource();
 
         public HTTPRequest(Uri uri, HTTPMethods methodType = HTTPMethods.Get, OnRequestFinishedDelegate callback = null)
         {
@@ -29,8 +27,6 @@ namespace BestHTTP
             MethodType = methodType;
             Callback = callback;
         }
-
-        public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
 
         public void AddHeader(string name, string value) => _headers.Add(new KeyValuePair<string, string>(name, value));
 
@@ -44,17 +40,11 @@ namespace BestHTTP
             return this;
         }
 
-        public void Abort()
-        {
-            if (State < HTTPRequestStates.Finished) _abort.Cancel();
-        }
-
         async Task Run()
         {
             if (!HTTPManager.Dequeue(this)) return;
             HTTPRequestStates state;
             using (var timeout = new CancellationTokenSource(Timeout))
-            using (var token = CancellationTokenSource.CreateLinkedTokenSource(timeout.Token, _abort.Token))
             using (var client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = false, UseCookies = false, ConnectTimeout = ConnectTimeout }))
             {
                 client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
@@ -66,7 +56,7 @@ namespace BestHTTP
                     {
                         CurrentUri = uri;
                         using (var message = Build(uri, method))
-                        using (var res = await client.SendAsync(message, token.Token))
+                        using (var res = await client.SendAsync(message, timeout.Token))
                         {
                             var code = (int)res.StatusCode;
                             if (code >= 300 && code < 400 && res.Headers.Location != null && redirects < 10)
@@ -75,7 +65,7 @@ namespace BestHTTP
                                 if (code == 303 || (code < 303 && method == HTTPMethods.Post)) method = HTTPMethods.Get;
                                 continue;
                             }
-                            var data = await res.Content.ReadAsByteArrayAsync(token.Token);
+                            var data = await res.Content.ReadAsByteArrayAsync(timeout.Token);
                             Response = new HTTPResponse(code, res.ReasonPhrase ?? "", data);
                             state = HTTPRequestStates.Finished;
                             break;
@@ -84,8 +74,7 @@ namespace BestHTTP
                 }
                 catch (Exception e)
                 {
-                    if (_abort.IsCancellationRequested) state = HTTPRequestStates.Aborted;
-                    else if (timeout.IsCancellationRequested) state = HTTPRequestStates.TimedOut;
+                    if (timeout.IsCancellationRequested) state = HTTPRequestStates.TimedOut;
                     else if (IsTimeout(e)) state = HTTPRequestStates.ConnectionTimedOut;
                     else { state = HTTPRequestStates.Error; Exception = e; }
                 }

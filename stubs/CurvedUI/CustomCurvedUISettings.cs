@@ -1,17 +1,13 @@
 // Stand-in for CurvedUI (vendored as CustomCurvedUI): the canvas settings component; no curving is drawn.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace CustomCurvedUI
 {
+    /// <summary>Takes its settings and draws nothing, so it keeps none.</summary>
     public class CustomCurvedUISettings : MonoBehaviour
     {
-        public bool Interactable { get; set; } = true;
-        public bool BlocksRaycasts { get; set; } = true;
-
-        public void SetAllChildrenDirty(bool recalculateCurvedUIVertices = false)
-        {
-            foreach (var g in GetComponentsInChildren<Graphic>()) g.SetAllDirty();
-        }
+        public bool Interactable { set { } }
+        public bool BlocksRaycasts { set { } }
+        public void SetAllChildrenDirty(bool recalculateCurvedUIVertices) { }
     }
 }

@@ -31,8 +31,8 @@ public static class GvrControllerInput
 
 public static class GvrSettings
 {
-    public enum UserPrefsHandedness { Error = -1, Right, Left }
-    public static UserPrefsHandedness Handedness { get; set; } = UserPrefsHandedness.Right; // test hook
+    public enum UserPrefsHandedness { Right, Left }
+    public static UserPrefsHandedness Handedness => UserPrefsHandedness.Right;
 }
 
 public class GvrTrackedController : MonoBehaviour { }
@@ -41,8 +41,7 @@ public class GvrPermissionsRequester
 {
     public class PermissionStatus
     {
-        public PermissionStatus(string name, bool granted) { Name = name; Granted = granted; }
-        public string Name { get; }
+        public PermissionStatus(bool granted) { Granted = granted; }
         public bool Granted { get; }
     }
 
@@ -56,6 +55,6 @@ public class GvrPermissionsRequester
     public void RequestPermissions(string[] permissions, Action<PermissionStatus[]> callback)
     {
         if (UserGrants) GrantedPermissions.UnionWith(permissions);
-        callback?.Invoke(permissions.Select(p => new PermissionStatus(p, IsPermissionGranted(p))).ToArray());
+        callback?.Invoke(permissions.Select(p => new PermissionStatus(IsPermissionGranted(p))).ToArray());
     }
 }

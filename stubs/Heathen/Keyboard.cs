@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace HeathenEngineering.UIX
 {
-    public enum KeyboardState { Normal, Shifted, AltGr }
+    public enum KeyboardState { Normal, Shifted }
 
     public class KeyGlyph
     {
@@ -14,22 +14,23 @@ namespace HeathenEngineering.UIX
 
     public class KeyboardKey
     {
-        public KeyCode keyCode;
+        readonly KeyCode _code;
         public KeyGlyph keyGlyph = new KeyGlyph();
-        public KeyboardKey(KeyCode code, string normal, string shifted)
+        internal KeyboardKey(KeyCode code, string normal, string shifted)
         {
-            keyCode = code;
+            _code = code;
             keyGlyph.normalString = normal;
             keyGlyph.shiftedString = shifted;
         }
-        public KeyCode ToKeyCode() => keyCode;
+        public KeyCode ToKeyCode() => _code;
     }
 
+    /// <summary>Digits, lower-case letters (upper case when shifted), Backspace and a shift key.</summary>
     public class Keyboard : MonoBehaviour
     {
         public bool useShiftToggle;
         public KeyboardState state;
-        public List<KeyboardKey> keys = DefaultKeys();
+        readonly List<KeyboardKey> _keys = DefaultKeys();
 
         public event EventHandler<KeyboardKey> KeyboardKeyPressed;
 
@@ -44,25 +45,22 @@ namespace HeathenEngineering.UIX
         }
 
         // A shift key toggles the shifted state; without useShiftToggle, shift lasts for one key only.
-        public void PressKey(KeyboardKey key)
+        void Press(KeyboardKey key)
         {
-            bool shift = key.keyCode == KeyCode.LeftShift;
+            bool shift = key.ToKeyCode() == KeyCode.LeftShift;
             if (shift) state = state == KeyboardState.Shifted ? KeyboardState.Normal : KeyboardState.Shifted;
             KeyboardKeyPressed?.Invoke(this, key);
             if (!shift && !useShiftToggle && state == KeyboardState.Shifted) state = KeyboardState.Normal;
         }
-
-        public void PressKey(KeyCode code) => PressKey(keys.Find(k => k.keyCode == code) ?? throw new ArgumentException("no key " + code));
 
         // Test hook: presses, for each character, the key showing it ('\b' is Backspace).
         public void Type(string text)
         {
             foreach (char c in text)
             {
-                if (c == '\b') { PressKey(KeyCode.Backspace); continue; }
                 string s = c.ToString();
-                PressKey(keys.Find(k => k.keyGlyph.normalString == s || k.keyGlyph.shiftedString == s)
-                         ?? throw new ArgumentException("no key for '" + c + "'"));
+                Press(_keys.Find(k => c == '\b' ? k.ToKeyCode() == KeyCode.Backspace : k.keyGlyph.normalString == s || k.keyGlyph.shiftedString == s)
+                      ?? throw new ArgumentException("no key for '" + c + "'"));
             }
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Oculus Utilities and Avatar SDK components (OVRManager, OVRHaptics, OVRHapticsClip, OvrAvatar): no headset; haptics are recorded.
+// Stand-in for Oculus Utilities and Avatar SDK components (OVRManager, OVRHaptics, OVRHapticsClip, OvrAvatar): no headset, so haptics go nowhere.
 using UnityEngine;
 
 public class OVRManager : MonoBehaviour
@@ -9,17 +9,15 @@ public class OVRManager : MonoBehaviour
 public class OVRHapticsClip
 {
     public byte[] Samples;
-    public int Count;
     public OVRHapticsClip(int capacity) { Samples = new byte[capacity]; }
-    public OVRHapticsClip(byte[] samples, int count) { Samples = (byte[])samples.Clone(); Count = count; }
+    public OVRHapticsClip(byte[] samples, int count) { Samples = (byte[])samples.Clone(); }
 }
 
 public static class OVRHaptics
 {
     public class Channel
     {
-        public OVRHapticsClip LastClip; // test hook: the clip last played
-        public void Preempt(OVRHapticsClip clip) => LastClip = clip;
+        public void Preempt(OVRHapticsClip clip) { }
     }
 
     public static readonly Channel LeftChannel = new Channel(), RightChannel = new Channel();

@@ -18,8 +18,8 @@ public static class OVRInput
     }
 
     [Flags] public enum Touch { None = 0, PrimaryTouchpad = 1 }
-    [Flags] public enum NearTouch { None = 0, PrimaryIndexTrigger = 1, PrimaryThumbButtons = 2 }
-    public enum Axis2D { None, PrimaryThumbstick, PrimaryTouchpad }
+    [Flags] public enum NearTouch { PrimaryIndexTrigger = 1, PrimaryThumbButtons = 2 }
+    public enum Axis2D { PrimaryThumbstick, PrimaryTouchpad }
 
     // Test-settable state of one controller.
     public class ControllerState
@@ -91,7 +91,7 @@ public static class OVRInput
     {
         foreach (var (s, _) in Matching(c))
         {
-            var v = a == Axis2D.PrimaryThumbstick ? s.Thumbstick : a == Axis2D.PrimaryTouchpad ? s.Touchpad : Vector2.zero;
+            var v = a == Axis2D.PrimaryThumbstick ? s.Thumbstick : s.Touchpad;
             if (v != Vector2.zero) return v;
         }
         return Vector2.zero;

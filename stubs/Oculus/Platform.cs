@@ -8,8 +8,7 @@ namespace Oculus.Platform
 {
     public class Request<T>
     {
-        public Request(ulong requestID) { RequestID = requestID; }
-        public ulong RequestID { get; }
+        public Request(ulong requestID) { }
     }
 
     public static class CAPI

@@ -11,8 +11,7 @@ namespace Valve.VR
 
     public class CVRSystem
     {
-        public int SeatedZeroPoseResets; // test hook: counts the recentres
-        public void ResetSeatedZeroPose() => SeatedZeroPoseResets++;
+        public void ResetSeatedZeroPose() { }
     }
 
     public static class OpenVR

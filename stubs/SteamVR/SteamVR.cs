@@ -6,12 +6,12 @@ using Valve.VR;
 
 public class SteamVR
 {
-    public static bool active; // test hook: true when a SteamVR runtime is running
+    public static bool active => false; // no SteamVR runtime
 }
 
 public class SteamVR_Camera : MonoBehaviour
 {
-    public static float sceneResolutionScale { get; set; } = 1f;
+    public static float sceneResolutionScale { set { } }
 }
 
 public class SteamVR_ControllerManager : MonoBehaviour
@@ -21,7 +21,7 @@ public class SteamVR_ControllerManager : MonoBehaviour
 
 public class SteamVR_TrackedObject : MonoBehaviour
 {
-    public enum EIndex { None = -1, Hmd = 0 } // other tracked devices are (EIndex)n
+    public enum EIndex { Hmd = 0 } // other tracked devices are (EIndex)n
     public EIndex index;
 }
 
@@ -30,22 +30,18 @@ public class SteamVR_TrackedController : MonoBehaviour
     public uint controllerIndex;
 }
 
+// With nothing connected no event is ever sent, so listeners are not kept.
 public static class SteamVR_Events
 {
     public class Event<T>
     {
-        Action<T> _listeners;
-        public void Listen(Action<T> a) => _listeners += a;
-        public void Remove(Action<T> a) => _listeners -= a;
-        public void Send(T arg) => _listeners?.Invoke(arg);
+        public void Listen(Action<T> a) { }
     }
 
     public class Event<T0, T1>
     {
-        Action<T0, T1> _listeners;
-        public void Listen(Action<T0, T1> a) => _listeners += a;
-        public void Remove(Action<T0, T1> a) => _listeners -= a;
-        public void Send(T0 a0, T1 a1) => _listeners?.Invoke(a0, a1);
+        public void Listen(Action<T0, T1> a) { }
+        public void Remove(Action<T0, T1> a) { }
     }
 
     public static readonly Event<int, bool> DeviceConnected = new Event<int, bool>(); // (device index, connected)
@@ -66,18 +62,14 @@ public static class SteamVR_Controller
     // Test hook: Input(i) is the device at tracked index i (0 is the headset); set its Pressed/Touched/Axis.
     public static Device Input(int index)
     {
-        if (!_devices.TryGetValue(index, out var d)) _devices[index] = d = new Device((uint)index);
+        if (!_devices.TryGetValue(index, out var d)) _devices[index] = d = new Device();
         return d;
     }
 
     public class Device
     {
-        public Device(uint i) { index = i; }
-        public uint index { get; private set; }
         public ulong Pressed, Touched;            // test hooks: button masks held / touched (1ul << (int)EVRButtonId)
         public Vector2[] Axis = new Vector2[5];   // test hook: axes k_EButton_Axis0..4
-        public ushort LastHapticPulse;            // test hook: last pulse length asked for
-        public int HapticPulses;
 
         ulong _p, _t, _pp, _pt;
         int _frame = -1;
@@ -97,28 +89,18 @@ public static class SteamVR_Controller
 
         static ulong M(EVRButtonId id) => 1ul << (int)id;
         public bool GetPress(ulong mask) => (P & mask) != 0;
-        public bool GetPressDown(ulong mask) => (P & ~PP & mask) != 0;
-        public bool GetPressUp(ulong mask) => (~P & PP & mask) != 0;
         public bool GetTouch(ulong mask) => (T & mask) != 0;
-        public bool GetTouchDown(ulong mask) => (T & ~PT & mask) != 0;
-        public bool GetTouchUp(ulong mask) => (~T & PT & mask) != 0;
-        public bool GetPress(EVRButtonId id) => GetPress(M(id));
-        public bool GetPressDown(EVRButtonId id) => GetPressDown(M(id));
-        public bool GetPressUp(EVRButtonId id) => GetPressUp(M(id));
+        public bool GetPressDown(EVRButtonId id) => (P & ~PP & M(id)) != 0;
+        public bool GetPressUp(EVRButtonId id) => (~P & PP & M(id)) != 0;
         public bool GetTouch(EVRButtonId id) => GetTouch(M(id));
-        public bool GetTouchDown(EVRButtonId id) => GetTouchDown(M(id));
-        public bool GetTouchUp(EVRButtonId id) => GetTouchUp(M(id));
+        public bool GetTouchUp(EVRButtonId id) => (~T & PT & M(id)) != 0;
 
-        public Vector2 GetAxis(EVRButtonId id = EVRButtonId.k_EButton_Axis0)
+        public Vector2 GetAxis(EVRButtonId id)
         {
             int i = id - EVRButtonId.k_EButton_Axis0;
             return i >= 0 && i < Axis.Length ? Axis[i] : Vector2.zero;
         }
 
-        public void TriggerHapticPulse(ushort durationMicroSec = 500, EVRButtonId id = EVRButtonId.k_EButton_Axis0)
-        {
-            LastHapticPulse = durationMicroSec;
-            HapticPulses++;
-        }
+        public void TriggerHapticPulse(ushort durationMicroSec, EVRButtonId id = EVRButtonId.k_EButton_Axis0) { }
     }
 }
