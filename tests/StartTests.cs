@@ -62,8 +62,7 @@ namespace BriteNex.Tests
         [Fact]
         public void OnAPhoneTheMenuShowsEveryCardAndTheCardboardToggleTurnsOnGaze()
         {
-            var exceptions = new List<string>();
-            Application.LogCallback log = (text, stack, type) => { if (type == LogType.Exception) exceptions.Add(text); };
+            TextWriter console = Console.Out, log = new StringWriter();
             Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", "Android");
             Player.Reset();
             using (new LoopbackServers())
@@ -71,7 +70,7 @@ namespace BriteNex.Tests
                 {
                     Host.Boot();
                     Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
-                    Application.logMessageReceived += log;
+                    Console.SetOut(log);
                     var ui = UISceneManager.Instance;
                     ui.MovieSourceState.transform.Find("3D").GetComponent<Button>().onClick.Invoke();
                     var cards = Field<UIList>(ui.MovieListState, "_list3D");
@@ -79,11 +78,11 @@ namespace BriteNex.Tests
                     ExecuteEvents.Execute(Field<Toggle>(ui.UIControl, "_cardboardToggle").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                     Player.RunFor(0.5f);
                     Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
-                    Assert.Empty(exceptions);
+                    Assert.DoesNotContain("Exception", log.ToString());
                 }
                 finally
                 {
-                    Application.logMessageReceived -= log;
+                    Console.SetOut(console);
                     Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", null);
                     StopHost();
                 }
