@@ -14,188 +14,96 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
-    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
-    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
-    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
 
-    public abstract class AbstractEventData
+    public class BaseEventData
     {
-        protected bool m_Used;
-        public virtual void Reset() { m_Used = false; }
-        public virtual void Use() { m_Used = true; }
-        public virtual bool used { get { return m_Used; } }
+        public BaseEventData(EventSystem eventSystem) { }
+
+        // Nothing marks an event as used, so a reset has nothing to clear.
+        public void Reset() { }
     }
 
-    public class BaseEventData : AbstractEventData
-    {
-        private readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule { get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; } }
-        public GameObject selectedObject
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-            set { m_EventSystem.SetSelectedGameObject(value, this); }
-        }
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveVector = Vector2.zero; moveDir = MoveDirection.None; }
-    }
-
+    // One pointer's state, kept by the input module from frame to frame.
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        private GameObject m_PointerPress;
-        public GameObject pointerEnter;
-        public List<GameObject> hovered = new List<GameObject>();
-        public GameObject lastPress { get; private set; }
+        public GameObject pointerEnter { get; set; }
+        public List<GameObject> hovered { get; } = new List<GameObject>();
+        public GameObject pointerPress { get; set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
+        public bool useDragThreshold { get; set; } = true;
+        public bool dragging { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public bool useDragThreshold { get; set; }
-        public bool dragging { get; set; }
-        public InputButton button { get; set; }
+        public float clickTime { get; set; }
 
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-            eligibleForClick = false;
-            pointerId = -1;
-            useDragThreshold = true;
-        }
-
-        public GameObject pointerPress
-        {
-            get { return m_PointerPress; }
-            set
-            {
-                if (m_PointerPress == value) return;
-                lastPress = m_PointerPress;
-                m_PointerPress = value;
-            }
-        }
-
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module == null ? null : pointerCurrentRaycast.module.eventCamera; } }
-        public Camera pressEventCamera { get { return pointerPressRaycast.module == null ? null : pointerPressRaycast.module.eventCamera; } }
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
-
-        public override string ToString()
-        {
-            return "<b>Position</b>: " + position + "\n<b>delta</b>: " + delta + "\n<b>eligibleForClick</b>: " + eligibleForClick
-                + "\n<b>pointerEnter</b>: " + pointerEnter + "\n<b>pointerPress</b>: " + pointerPress + "\n<b>pointerDrag</b>: " + pointerDrag
-                + "\n<b>Current Raycast:</b>\n" + pointerCurrentRaycast;
-        }
+        public Camera pressEventCamera { get { var raycaster = pointerPressRaycast.module; return raycaster != null ? raycaster.eventCamera : null; } }
     }
 
+    // What one raycaster found under a pointer.
     public struct RaycastResult
     {
-        private GameObject m_GameObject;
-        public GameObject gameObject { get { return m_GameObject; } set { m_GameObject = value; } }
+        public GameObject gameObject { get; set; }
         public BaseRaycaster module;
         public float distance;
         public float index;
-        public int depth;
         public int sortingLayer;
         public int sortingOrder;
         public Vector3 worldPosition;
         public Vector3 worldNormal;
         public Vector2 screenPosition;
-        public int displayIndex;
 
-        public bool isValid { get { return module != null && gameObject != null; } }
-
-        public void Clear()
-        {
-            gameObject = null;
-            module = null;
-            distance = 0;
-            index = 0;
-            depth = 0;
-            sortingLayer = 0;
-            sortingOrder = 0;
-            worldNormal = Vector3.up;
-            worldPosition = Vector3.zero;
-            screenPosition = Vector2.zero;
-        }
-
-        public override string ToString()
-        {
-            if (!isValid) return "";
-            return "Name: " + gameObject + "\nmodule: " + module + "\ndistance: " + distance + "\nindex: " + index + "\ndepth: " + depth
-                + "\nworldNormal: " + worldNormal + "\nworldPosition: " + worldPosition + "\nscreenPosition: " + screenPosition;
-        }
+        public void Clear() { this = new RaycastResult(); }
     }
 
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
-        {
-            var t = data as T;
-            if (t == null) throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data.GetType(), typeof(T)));
-            return t;
-        }
+        static EventFunction<T> Pointer<T>(Action<T, PointerEventData> call) { return (handler, data) => call(handler, (PointerEventData)data); }
 
-        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IScrollHandler> scrollHandler { get; } = (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } = (h, d) => h.OnUpdateSelected(d);
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
-        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, d) => h.OnMove(ValidateEventData<AxisEventData>(d));
-        public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
+        public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = Pointer<IPointerEnterHandler>((h, d) => h.OnPointerEnter(d));
+        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = Pointer<IPointerExitHandler>((h, d) => h.OnPointerExit(d));
+        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = Pointer<IPointerDownHandler>((h, d) => h.OnPointerDown(d));
+        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = Pointer<IPointerUpHandler>((h, d) => h.OnPointerUp(d));
+        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = Pointer<IPointerClickHandler>((h, d) => h.OnPointerClick(d));
+        public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag { get; } = Pointer<IInitializePotentialDragHandler>((h, d) => h.OnInitializePotentialDrag(d));
+        public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = Pointer<IBeginDragHandler>((h, d) => h.OnBeginDrag(d));
+        public static EventFunction<IDragHandler> dragHandler { get; } = Pointer<IDragHandler>((h, d) => h.OnDrag(d));
+        public static EventFunction<IEndDragHandler> endDragHandler { get; } = Pointer<IEndDragHandler>((h, d) => h.OnEndDrag(d));
+        public static EventFunction<IScrollHandler> scrollHandler { get; } = Pointer<IScrollHandler>((h, d) => h.OnScroll(d));
         public static EventFunction<ICancelHandler> cancelHandler { get; } = (h, d) => h.OnCancel(d);
 
-        // The handlers of type T on one GameObject: components that implement T, enabled if they are Behaviours.
-        private static List<T> GetEventList<T>(GameObject go) where T : IEventSystemHandler
+        // The components of an active object that take events of type T (a disabled Behaviour takes none).
+        static List<T> HandlersOn<T>(GameObject target) where T : IEventSystemHandler
         {
-            var results = new List<T>();
-            if (go == null || !go.activeInHierarchy) return results;
-            foreach (var component in go.GetComponents<Component>())
-                if (ShouldSendToComponent<T>(component)) results.Add((T)(object)component);
-            return results;
+            var found = new List<T>();
+            if (target == null || !target.activeInHierarchy) return found;
+            foreach (var component in target.GetComponents<Component>())
+            {
+                if (!(component is T)) continue;
+                var behaviour = component as Behaviour;
+                if (behaviour == null || behaviour.isActiveAndEnabled) found.Add((T)(object)component);
+            }
+            return found;
         }
 
-        private static bool ShouldSendToComponent<T>(Component component) where T : IEventSystemHandler
-        {
-            if (!(component is T)) return false;
-            var behaviour = component as Behaviour;
-            return behaviour == null || behaviour.isActiveAndEnabled;
-        }
-
+        // Calls every handler of T on the target; a handler's exception is logged and the others still run.
         public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
         {
-            var handlers = GetEventList<T>(target);
+            var handlers = HandlersOn<T>(target);
             foreach (var handler in handlers)
             {
                 try { functor(handler, eventData); }
@@ -204,24 +112,19 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
+        // Sends the event to the first object from root upwards that takes it, and returns that object.
         public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
         {
-            if (root == null) return null;
-            for (var t = root.transform; t != null; t = t.parent)
-                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
-            return null;
+            var receiver = GetEventHandler<T>(root);
+            if (receiver != null) Execute(receiver, eventData, callbackFunction);
+            return receiver;
         }
 
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            return GetEventList<T>(go).Count != 0;
-        }
-
+        // The first object from root upwards with a handler of T.
         public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
         {
-            if (root == null) return null;
-            for (var t = root.transform; t != null; t = t.parent)
-                if (CanHandleEvent<T>(t.gameObject)) return t.gameObject;
+            for (var t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (HandlersOn<T>(t.gameObject).Count > 0) return t.gameObject;
             return null;
         }
     }
