@@ -8,10 +8,6 @@ namespace UnityEngine
     public enum TextureFormat { RGB24, RGBA32, ARGB32 }
     public enum TextureWrapMode { Clamp }
     public enum FilterMode { Bilinear }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
 
     internal static class Assets
     {
@@ -120,7 +116,6 @@ namespace UnityEngine
         internal override Object CloneAsset() { var m = (Material)base.CloneAsset(); m._properties = new Dictionary<string, object>(_properties); return m; }
     }
 
-    public sealed class Font : Object { }
 
     public sealed class AudioClip : Object
     {

@@ -33,7 +33,6 @@ namespace UnityEngine
         /// <summary>Eases from 'from' to 'to' with the cubic 3t² - 2t³ (t clamped to 0..1).</summary>
         public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); return Lerp(from, to, t * t * (3f - 2f * t)); }
         /// <summary>Equal within a millionth of the larger magnitude (or exactly, for values near zero).</summary>
-        public static bool Approximately(float a, float b) => Math.Abs(a - b) <= 1e-6f * Math.Max(Math.Abs(a), Math.Abs(b));
     }
 
     public struct Vector2 : IEquatable<Vector2>
@@ -43,10 +42,10 @@ namespace UnityEngine
         public float this[int i] { get => i == 0 ? x : y; set { if (i == 0) x = value; else y = value; } }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
-        public static Vector2 up => new Vector2(0, 1);
         public static Vector2 down => new Vector2(0, -1);
         public static Vector2 left => new Vector2(-1, 0);
         public static Vector2 right => new Vector2(1, 0);
+        public static Vector2 up => new Vector2(0, 1);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector2 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
@@ -271,7 +270,6 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public class RectOffset { }
 
     public struct Ray
     {
