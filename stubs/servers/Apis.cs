@@ -349,7 +349,7 @@ public class Apis
         {
             string back = r.Arg("redirect_uri");
             if (r.Arg("response_type") != "token" || string.IsNullOrEmpty(back) || string.IsNullOrEmpty(r.Arg("client_id")))
-                return Error(400, "Invalid OAuth request");
+                return Error(400, "Invalid sign-in request");
             string userId = (string)Load("users.json")[0]["id"];
             return Redirect(back + "#access_token=" + NewToken(userId) + "&expires_in=5183999");
         }
@@ -376,7 +376,7 @@ public class Apis
         JsonNode User(string id) => users.FirstOrDefault(u => (string)u["id"] == id);
         if (r.Seg is [var pictureOf, "picture"])
             return User(pictureOf) is JsonNode pu ? FileAt((string)pu["picture"]) : Error(404, "Unknown user");
-        if (!_tokens.TryGetValue(r.Arg("access_token") ?? "", out var me)) return Error(401, "Invalid OAuth access token");
+        if (!_tokens.TryGetValue(r.Arg("access_token") ?? "", out var me)) return Error(401, "Invalid access token: signed out or never given");
         var fields = (r.Arg("fields") ?? "id,name").Split(',');
         JsonObject Fields(JsonNode u)
         {

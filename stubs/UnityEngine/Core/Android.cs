@@ -18,17 +18,10 @@ namespace UnityEngine
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject { public AndroidJavaClass(string className) : base(className) { } }
-    public class AndroidJavaProxy
-    {
-        public AndroidJavaProxy(string javaInterface) { }
-        public virtual AndroidJavaObject Invoke(string methodName, object[] args)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            if (m == null) throw new Exception($"No such proxy method: {GetType()}.{methodName}");
-            return m.Invoke(this, args) as AndroidJavaObject;
-        }
-    }
-    public struct jvalue { public bool z; public sbyte b; public char c; public short s; public int i; public long j; public float f; public double d; public IntPtr l; }
+    /// <summary>A Java interface that C# answers; with no Java VM nothing calls it here.</summary>
+    public class AndroidJavaProxy { public AndroidJavaProxy(string javaInterface) { } }
+    /// <summary>An argument of a raw JNI call: only the object reference is passed.</summary>
+    public struct jvalue { public IntPtr l; }
     public static class AndroidJNI
     {
         public static IntPtr GetMethodID(IntPtr clazz, string name, string sig) => IntPtr.Zero;
