@@ -11,7 +11,6 @@ using BRITENEX.App.MovieDataSource;
 using BRITENEX.App.States;
 using BRITENEX.App.UI;
 using BRITENEX.App.VideoDetection;
-using BRITENEX.Controls;
 using BRITENEX.DataModel;
 using BRITENEX.Utils;
 using UnityEngine;
