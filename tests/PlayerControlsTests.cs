@@ -367,6 +367,8 @@ namespace BriteNex.Tests
             Pick(Scenery.STADIUM);
             Assert.True(Player.RunUntil(() => Loaded(Scenery.STADIUM) && Movies.IsLoaded && Movies.IsPlaying, 15f));
             Assert.Equal(("https://media.example/stadium/match.mp4", 5400000u), (Movies.GetCurrentMovie().CurrentVideo.URL, Movies.Duration));
+            PhotonRemote.Join("Fan");
+            Assert.True(Player.RunUntil(() => PhotonVoiceNetwork.ClientState == ExitGames.Client.Photon.LoadBalancing.ClientState.Joined, 2f));
         }
     }
 }

@@ -77,12 +77,17 @@ namespace BriteNex.Tests
                     ExecuteEvents.Execute(Field<Toggle>(ui.UIControl, "_cardboardToggle").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
                     Player.RunFor(0.5f);
                     Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
+                    Player.Pause(true);
+                    Player.Pause(false);
+                    Player.RunFor(0.5f);
+                    Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
                     Assert.DoesNotContain("Exception", log.ToString());
                 }
                 finally
                 {
                     Console.SetOut(console);
                     Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", null);
+                    PlayerPrefs.DeleteKey("BRITENEX.VRStartMode");
                     StopHost();
                 }
         }

@@ -497,10 +497,12 @@ namespace BRITENEX.App.UI
 			UpdateToggleVr(mode);
 
 			// The listener is added after this line, so restoring the saved mode does not call
-			// SetVrEnabled. The listener also never writes the preference back.
+			// SetVrEnabled. The listener saves the user's choice.
 			_cardboardToggle.isOn = mode;
 
 			_cardboardToggle.onValueChanged.AddListener(delegate {
+				PlayerPrefs.SetInt(PLAYER_PREF_VRSTARTMODE, _cardboardToggle.isOn ? 1 : 0);
+				PlayerPrefs.Save();
 				MobilePlatformBehaviour controller = FindObjectOfType<MobilePlatformBehaviour>();
 				// The icon only changes when a MobilePlatformBehaviour exists, so without one the
 				// toggle moves but the icon keeps its old sprite.

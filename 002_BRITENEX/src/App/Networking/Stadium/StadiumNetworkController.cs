@@ -24,9 +24,9 @@ namespace BRITENEX.App.Networking.Stadium
             }
 
             // Connects voice only in a room with someone else present and while the voice client
-            // reports Disconnecting.
+            // reports Disconnected.
             if (PhotonNetwork.inRoom && PhotonNetwork.otherPlayers.Length > 0 &&
-                PhotonVoiceNetwork.ClientState == ExitGames.Client.Photon.LoadBalancing.ClientState.Disconnecting)
+                PhotonVoiceNetwork.ClientState == ExitGames.Client.Photon.LoadBalancing.ClientState.Disconnected)
             {
                 PhotonVoiceNetwork.Connect();
             }
