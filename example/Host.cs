@@ -73,7 +73,7 @@ public static class Host
             var wands = g.GetComponent<SteamVR_ControllerManager>();
             foreach (var (wand, i) in new[] { (wands.left, 1), (wands.right, 2) }) { wand.AddComponent<SteamVR_TrackedController>().controllerIndex = (uint)i; wand.AddComponent<SteamVR_TrackedObject>().index = (SteamVR_TrackedObject.EIndex)i; }
             Laser(wands.right); } }).ToArray(),
-        ["Webview"] = new[] { new Obj("WebView", typeof(RectTransform), typeof(CanvasGroup), typeof(Image), typeof(WebView), typeof(WebViewState)) },
+        ["Webview"] = new[] { new Obj("WebView", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(Image), typeof(WebView), typeof(WebViewState)) },
         ["Intro"] = new[] { new Obj("Intro", typeof(IntroSceneBehaviour)) },
         ["UI"] = new[] { new Obj("UI", typeof(RectTransform), typeof(CanvasGroup), typeof(CustomCurvedUI.CustomCurvedUISettings), typeof(UISceneManager)) { Children = new[] {
             new Obj("VisibilityHandler"),

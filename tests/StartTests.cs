@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using BRITENEX.App.Managers;
+using BRITENEX.App.Networking;
 using BRITENEX.App.SceneryManagement;
 using BRITENEX.App.States;
 using BRITENEX.App.UI;
@@ -13,6 +14,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static BriteNex.Tests.TestSupport;
+using Object = UnityEngine.Object;
 
 namespace BriteNex.Tests
 {
@@ -56,13 +58,13 @@ namespace BriteNex.Tests
             }
         }
 
-        // A phone: the control panel starts whole (its Java calls answered by blank objects), a catalogue shows every card,
-        // the Cardboard toggle turns on gaze, and no exception is logged on the way.
-        [Fact]
-        public void OnAPhoneTheMenuShowsEveryCardAndTheCardboardToggleTurnsOnGaze()
+        // The program on a phone with that VR device (none: Cardboard or touch), booted to the menu; then the job, with no exception
+        // logged on its way.
+        static void OnAPhone(string device, Action<UISceneManager> job)
         {
             TextWriter console = Console.Out, log = new StringWriter();
             Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", "Android");
+            Environment.SetEnvironmentVariable("BRITENEX_XR_DEVICE", device);
             Player.Reset();
             using (new LoopbackServers())
                 try
@@ -70,26 +72,65 @@ namespace BriteNex.Tests
                     Host.Boot();
                     Assert.True(Player.RunUntil(() => Host.MenuState != null, 60f));
                     Console.SetOut(log);
-                    var ui = UISceneManager.Instance;
-                    ui.MovieSourceState.transform.Find("3D").GetComponent<Button>().onClick.Invoke();
-                    var cards = Field<UIList>(ui.MovieListState, "_list3D");
-                    Assert.True(Player.RunUntil(() => cards.Items.Count == 2 && cards.Items.All(c => c.GameObject), 20f));
-                    ExecuteEvents.Execute(Field<Toggle>(ui.UIControl, "_cardboardToggle").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-                    Player.RunFor(0.5f);
-                    Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
-                    Player.Pause(true);
-                    Player.Pause(false);
-                    Player.RunFor(0.5f);
-                    Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
+                    job(UISceneManager.Instance);
                     Assert.DoesNotContain("Exception", log.ToString());
                 }
                 finally
                 {
                     Console.SetOut(console);
                     Environment.SetEnvironmentVariable("BRITENEX_PLATFORM", null);
+                    Environment.SetEnvironmentVariable("BRITENEX_XR_DEVICE", null);
                     PlayerPrefs.DeleteKey("BRITENEX.VRStartMode");
                     StopHost();
                 }
         }
+
+        // The control panel starts whole (its other Java calls answered by blank objects), a catalogue shows every card, the
+        // Cardboard toggle turns on gaze, which it keeps when the phone wakes.
+        [Fact]
+        public void OnAPhoneTheMenuShowsEveryCardAndTheCardboardToggleTurnsOnGaze() => OnAPhone(null, ui =>
+        {
+            ui.MovieSourceState.transform.Find("3D").GetComponent<Button>().onClick.Invoke();
+            var cards = Field<UIList>(ui.MovieListState, "_list3D");
+            Assert.True(Player.RunUntil(() => cards.Items.Count == 2 && cards.Items.All(c => c.GameObject), 20f));
+            ExecuteEvents.Execute(Field<Toggle>(ui.UIControl, "_cardboardToggle").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+            Player.RunFor(0.5f);
+            Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
+            Player.Pause(true);
+            Player.Pause(false);
+            Player.RunFor(0.5f);
+            Assert.IsType<CardboardGazeInputModule>(VRInputManager.CurrentInputModule);
+        });
+
+        // Gear VR: a trailer from its card plays on the phone's player, and signing in goes through the phone's browser.
+        [Fact]
+        public void OnAGearVrPhoneATrailerPlaysAndSignInGoesThroughThePhonesBrowser() => OnAPhone("oculus", ui =>
+        {
+            ui.MovieSourceState.transform.Find("Trailers").GetComponent<Button>().onClick.Invoke();
+            var cards = Field<UIList>(ui.MovieListState, "_listLatest");
+            Assert.True(Player.RunUntil(() => cards.Items.Count > 0 && cards.Items[0].GameObject, 20f));
+            cards.Items[0].GameObject.GetComponent<Button>().onClick.Invoke();
+            var watch = Field<Button>(ui.MovieDescriptionStateState, "_watchButton");
+            Assert.True(Player.RunUntil(() => watch.interactable, 10f));
+            watch.onClick.Invoke();
+            var movies = MoviePlayerManager.Instance;
+            Assert.True(Player.RunUntil(() => movies.IsLoaded && movies.IsPlaying, 10f));
+            System.Threading.Thread.Sleep(500);
+            // Pause and play read the position afresh; the pause holds it.
+            movies.Pause();
+            movies.Play();
+            Player.Frame();
+            uint held = movies.CurrentPosition;
+            Assert.InRange(held, 400u, movies.Duration);
+            movies.Pause();
+            System.Threading.Thread.Sleep(500);
+            movies.Play();
+            Player.Frame();
+            Assert.InRange(movies.CurrentPosition, held, held + 200);
+
+            Field<GameObject>(Object.FindObjectOfType<UIUserPanel>(), "_popUpPanel").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Player.RunUntil(() => NetworkManager.Instance.IsFBAuthenticated, 20f));
+            Assert.Equal("Alice Martin", Field<Text>(Object.FindObjectOfType<UIUserPanel>(), "_userName").text);
+        });
     }
 }
