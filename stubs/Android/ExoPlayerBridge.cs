@@ -94,8 +94,7 @@ namespace com.jalsavex.vr.unity
 
         static void OnNative(int evt, int code, string msg)
         {
-            var listener = _current?._listener;
-            if (listener == null) return;
+            var listener = _current._listener;
             switch ((Native)evt)
             {
                 case Native.Loaded: listener.Call("onPlayerReady", true); break;
