@@ -103,6 +103,9 @@ namespace BriteNex.Tests
 
         static string Texts(Component c) => string.Join("|", c.GetComponentsInChildren<Text>(true).Select(t => t.text));
 
+        // The listeners on a button's click, as the engine's event keeps them.
+        static Delegate[] Listeners(Button b) => (Delegate[])typeof(UnityEngine.Events.UnityEventBase).GetProperty("Listeners", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(b.onClick);
+
         [Fact]
         public void ScreeningsAppearAsCardsAndOpenTheirDescription()
         {
@@ -115,6 +118,11 @@ namespace BriteNex.Tests
                     ClickCard(1);
                     Assert.Equal("Argo — live screening", Part<Text>("_title").text);
                     Assert.Matches(@"^<b>[A-Z]\w+ \d\d \w+ à \d\dh\d\d</b>\nWatch Argo together", Part<Text>("_synopsis").text);
+
+                    // Opened again, its watch button has one listener.
+                    StateManager.Instance.PopState();
+                    ClickCard(1);
+                    Assert.Single(Listeners(Part<Button>("_watchButton")));
                 }
                 finally { Stop(); }
         }
@@ -210,6 +218,28 @@ namespace BriteNex.Tests
         }
 
         [Fact]
+        public void ALiveShowingThatFailsToLoadShowsItsErrorAndLeavesThePlayer()
+        {
+            // A copy of the data whose showing links a file that is not there.
+            var events = JsonNode.Parse(File.ReadAllText(Path.Combine(LoopbackServers.RepoRoot(), "example", "data", "events.json"))).AsArray();
+            events[0]["duration"] = 600;
+            events[0]["video"]["url"] = "media/none.mp4";
+            string data = DataWith(("events.json", events.ToJsonString()));
+            using (var servers = new LoopbackServers(data))
+                try
+                {
+                    BeforeStart(servers, -30);
+                    Boot();
+                    string code = Issue(servers, 1);
+                    OpenCodeScreen(1);
+                    Submit(code);
+                    Assert.True(RealTimeUntil(() => PopupManager.Instance.IsShowingPopup && Texts(PopupManager.Instance).StartsWith("Error"), 10f));
+                    Assert.IsNotType<PlayerState>(StateManager.Instance.CurrentState);
+                }
+                finally { Stop(); Directory.Delete(data, true); }
+        }
+
+        [Fact]
         public void AViewerWhoWaitedSeesTheLightsGoOffThenTheShowingFromItsStart()
         {
             using (var servers = new LoopbackServers())
@@ -274,6 +304,7 @@ namespace BriteNex.Tests
                     Submit(code);
                     Assert.True(RealTimeUntil(() => StateManager.Instance.CurrentState is MovieNightVODDescriptionState, 5f));
                     Assert.True(Part<Button>("_watchButton").interactable && Part<Button>("_watchButton").gameObject.activeSelf);
+                    Assert.Single(Listeners(Part<Button>("_watchButton")));
                 }
                 finally { Stop(); Directory.Delete(data, true); }
         }

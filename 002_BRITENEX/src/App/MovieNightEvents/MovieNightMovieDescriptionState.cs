@@ -62,8 +62,8 @@ namespace BRITENEX.App.MovieNightEvents
             _title.text = MovieNightEvent.TitleFull;
             AddSynopsis();
 
-            // Each activation adds another listener and none is removed here, so after
-            // reactivation one click runs the push once per activation.
+            // The listener of an earlier activation goes, so one click pushes once.
+            _watchButton.onClick.RemoveAllListeners();
             _watchButton.onClick.AddListener(() =>
             {
                 StateManager.StateManager stateManager = StateManager.StateManager.Instance;

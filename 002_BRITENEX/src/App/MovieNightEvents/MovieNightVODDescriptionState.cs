@@ -81,6 +81,8 @@ namespace BRITENEX.App.MovieNightEvents
                 _screenManager.GetComponent<MeshRenderer>().enabled = true;
             }
 
+            // The listener of an earlier activation goes, so one press requests the video once.
+            _watchButton.onClick.RemoveAllListeners();
             _watchButton.onClick.AddListener(() =>
             {
                 // Android requests Widevine; every other platform requests PlayReady.

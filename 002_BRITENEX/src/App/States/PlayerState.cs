@@ -188,7 +188,8 @@ namespace BRITENEX.App.States
 				null, "OK"
 			);
 			// Pops right after showing the error popup, so the popup is seen on the previous
-			// screen.
+			// screen; the flag lets the pop through even for live showings.
+			_canPopState = true;
 			StateManager.StateManager.Instance.PopState();
 		}
 	}
