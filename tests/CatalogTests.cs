@@ -87,8 +87,11 @@ namespace BriteNex.Tests
         [Fact]
         public void ThePagerTurnsTheListAPageAtATime()
         {
+            // Page 2's posters come from a server that answers when the test says.
+            var held = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            held.Start();
             string data = DataWith(("sbs.json", "[" + string.Join(",", Enumerable.Range(1, 9).Select(i =>
-                "{ \"id\": " + i + ", \"title\": \"M" + i + "\", \"poster_url\": \"images/sbs-1.png\", \"video_url\": \"media/sbs.mp4\", \"display_type\": \"2d\" }")) + "]"));
+                "{ \"id\": " + i + ", \"title\": \"M" + i + "\", \"poster_url\": \"" + (i < 8 ? "images/sbs-1.png" : "http://" + held.LocalEndpoint + "/sbs-1.png") + "\", \"video_url\": \"media/sbs.mp4\", \"display_type\": \"2d\" }")) + "]"));
             using (new LoopbackServers(data))
             {
                 var cards = Browse("3D", "_list3D");
@@ -101,7 +104,22 @@ namespace BriteNex.Tests
                 Player.RunFor(2);
                 Assert.Equal(("2 <color=\"#666666\">/ 2</color>", false, true), (((Text)Field<object>(pager, "_pageNumberLabel")).text, next.gameObject.activeSelf, ((Button)Field<object>(pager, "_previousButton")).gameObject.activeSelf));
                 Assert.Equal("-------11", string.Concat(cards.Items.Select(c => c.GameObject ? "1" : "-")));
+
+                // Back before page 2's posters came, which then come: each card shows its own poster.
+                ((Button)Field<object>(pager, "_previousButton")).onClick.Invoke();
+                Player.RunFor(2);
+                byte[] png = File.ReadAllBytes(Path.Combine(Data, "images", "sbs-1.png"));
+                for (int i = 0; i < 2; i++)
+                    using (var client = held.AcceptTcpClient())
+                    {
+                        client.GetStream().Read(new byte[4096]);
+                        client.GetStream().Write(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + png.Length + "\r\nConnection: close\r\n\r\n").Concat(png).ToArray());
+                    }
+                Until(() => false, 1);
+                foreach (var card in cards.Items.Where(c => c.GameObject))
+                    Assert.Same(((Movie)card.DataContext).Poster, card.GameObject.GetComponent<Image>().sprite.texture);
             }
+            held.Stop();
             Directory.Delete(data, true);
         }
 

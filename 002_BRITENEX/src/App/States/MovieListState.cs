@@ -169,6 +169,13 @@ namespace BRITENEX.App.States
 
 					Singleton<ImageManager>.Instance.LoadImageResource(imageResource, (texture) =>
 					{
+						// A card detached before the download ended leaves its old prefab, maybe
+						// another card's now, as it is.
+						if (!GameObject || GameObject.GetComponent<Image>() != imagePoster)
+						{
+							return;
+						}
+
 						// On iPhone the whole texture is used; elsewhere it is cropped to the
 						// expected size.
 						Rect imageRect = Application.platform == RuntimePlatform.IPhonePlayer
@@ -183,6 +190,11 @@ namespace BRITENEX.App.States
 						ParentBehaviour.StartCoroutine(FadeIn());
 					}, () =>
 					{
+						if (!GameObject || GameObject.GetComponent<Image>() != imagePoster)
+						{
+							return;
+						}
+
 						// Back to NotLoaded so a later ReloadImage can try again.
 						UpdateEmptyCover(true);
 						_loadingState = MovieCardLoadingState.NotLoaded;
