@@ -25,6 +25,10 @@ namespace BriteNex.Tests
         {
             Player.Reset();
             string path = Mp4.Write(640, 360, 60000);
+            // A local time of about 15 h, which the status bar shows on the 24-hour clock.
+            int offset = (15 - DateTime.UtcNow.Hour + 24) % 24;
+            Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 14 ? 24 - offset : -offset).ToString("+0;-0"));
+            TimeZoneInfo.ClearCachedData();
             Host.Boot();
             try
             {
@@ -32,6 +36,7 @@ namespace BriteNex.Tests
                 Assert.IsType<MovieSourceState>(Host.MenuState);
                 Assert.Equal(Scenery.THEATER, SceneryManager.Instance.CurrentScenery);
                 Assert.True(PhotonNetwork.room.IsVisible);
+                Assert.Matches(@"^1[56]:\d\d$", Field<Text>(Object.FindObjectOfType<UIPhonePanel>(), "_hour").text);
 
                 var movie = new Movie { IsLocal = true, LocalPath = path, CurrentTrackID = 0 };
                 movie.Videos.Add(new Video { ID = 0, URL = path });
@@ -53,6 +58,8 @@ namespace BriteNex.Tests
             }
             finally
             {
+                Environment.SetEnvironmentVariable("TZ", null);
+                TimeZoneInfo.ClearCachedData();
                 StopHost();
                 File.Delete(path);
             }

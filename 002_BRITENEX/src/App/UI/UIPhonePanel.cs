@@ -23,7 +23,7 @@ namespace BRITENEX.App.UI
         /// </summary>
         private const string DATE_FORMAT = "{0} {1:dd}/{1:MM}";
         private const string DAY_NAME_FORMAT = "{0:ddd}";
-        private const string HOUR_FORMAT = "{0:hh:mm}";
+        private const string HOUR_FORMAT = "{0:HH:mm}";
         private const string BATTERY_PERCENTAGE_FORMAT = "{0} %";
 
         private const string SIGNAL_FIELD = "signal";
@@ -182,7 +182,7 @@ namespace BRITENEX.App.UI
             while (true)
             {
                 var dt = DateTime.Now;
-                // "hh" is the 12-hour clock with no AM/PM, so 14:05 shows as "02:05".
+                // "HH" is the 24-hour clock, so 14:05 shows as "14:05".
                 _hour.text = string.Format(_cultureInfo, HOUR_FORMAT, dt);
                 yield return wait;
             }
