@@ -184,9 +184,8 @@ namespace BRITENEX.App.UI
         public void SetReferenceTransform(Transform target)
         {
             SetReferencePosition(target.position);
-            // Rotation.y is a quaternion component, not an angle in degrees, and it is added to
-            // the current rotation rather than replacing it.
-            transform.Rotate(Vector3.up, target.rotation.y);
+            // The UI takes the target's heading (its yaw in degrees), whatever it faced before.
+            transform.rotation = Quaternion.Euler(0f, target.rotation.eulerAngles.y, 0f);
         }
 
         public void SetReferencePosition(Vector3 position)
@@ -230,12 +229,18 @@ namespace BRITENEX.App.UI
 
         public void OnMovieLoaded()
         {
-            PlayerState.MoviePlayer.PopulateData(MoviePlayerManager.Instance.GetCurrentMovie());
+            if (PlayerState.MoviePlayer != null)
+            {
+                PlayerState.MoviePlayer.PopulateData(MoviePlayerManager.Instance.GetCurrentMovie());
+            }
         }
 
         public void OnMovieStop()
         {
-            PlayerState.MoviePlayer.ClearData();
+            if (PlayerState.MoviePlayer != null)
+            {
+                PlayerState.MoviePlayer.ClearData();
+            }
         }
 
         public void OnPause()
