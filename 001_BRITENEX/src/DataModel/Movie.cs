@@ -35,14 +35,13 @@ namespace BRITENEX.DataModel
         public int CurrentSubsID { get; set;}
         public int CurrentTrackID { get; set; }
         /// <summary>
-        /// Returns an empty string only when ReleaseDate is exactly midnight today; the
-        /// constructor's MinValue default gives "1".
+        /// Returns an empty string when ReleaseDate is unknown, the constructor's MinValue default.
         /// </summary>
         public string ReleaseYear
         {
             get
             {
-                if (ReleaseDate == System.DateTime.Today)
+                if (ReleaseDate == System.DateTime.MinValue)
                 {
                     return "";
                 }

@@ -222,13 +222,13 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
 
             try
             {
-                // An unparsable or missing date falls back to today instead of failing the whole
+                // An unparsable or missing date is left unknown instead of failing the whole
                 // movie.
                 movie.ReleaseDate = Convert.ToDateTime(movieData["release_date"].ToString().Replace("\"", string.Empty));
             }
             catch
             {
-                movie.ReleaseDate = DateTime.Today;
+                movie.ReleaseDate = DateTime.MinValue;
             }
 
             // Assumes a "genres" array is always present. If it is missing, the loop throws.
