@@ -292,5 +292,27 @@ namespace BriteNex.Tests
                 Assert.True(Until(() => failed, 10));
             }
         }
+
+        // Once a poster is loaded or has failed, the image service keeps nothing of it.
+        [Fact]
+        public void LoadedAndFailedPostersAreNotKeptByTheImageService()
+        {
+            using (new LoopbackServers())
+            {
+                int ended = 0;
+                WeakReference Load(string url)
+                {
+                    var poster = new ImageResource { URL = url, ExpectedWidth = 10, ExpectedHeight = 10 };
+                    Singleton<ImageManager>.Instance.LoadImageResource(poster, t => ended++, () => ended++);
+                    return new WeakReference(poster);
+                }
+                var posters = new[] { Load("http://api.videocatalog.example/images/sbs-1.png"), Load("http://api.videocatalog.example/images/none.png") };
+                Assert.True(Until(() => ended == 2, 10));
+                Player.RunFor(0.5f);
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.DoesNotContain(posters, p => p.IsAlive);
+            }
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace BRITENEX.App.ImageManagement
 {
     public class ImageManager : Singleton<ImageManager>
     {
-        private Queue<ImageResourceRequest> _qWaitingForUnwrap = new Queue<ImageResourceRequest>();
+        private List<ImageResourceRequest> _qWaitingForUnwrap = new List<ImageResourceRequest>();
         private readonly object _lockWaitingQueueObject = new object();
 
         public ImageManager()
@@ -109,7 +109,7 @@ namespace BRITENEX.App.ImageManagement
 
             lock (_lockWaitingQueueObject)
             {
-                _qWaitingForUnwrap.Enqueue(request);
+                _qWaitingForUnwrap.Add(request);
             }
         }
 
@@ -143,6 +143,10 @@ namespace BRITENEX.App.ImageManagement
                 {
                     Debug.LogError("[ImageManager] RetrieveFromURL(): Failed to retrieve Image : " +
                                    request.ImageResource.URL);
+                    lock (_lockWaitingQueueObject)
+                    {
+                        _qWaitingForUnwrap.Remove(request);
+                    }
                     if (request.FailedCallback != null)
                         request.FailedCallback();
                 });
@@ -150,6 +154,11 @@ namespace BRITENEX.App.ImageManagement
 
         private void UnwrapImage(ImageResourceRequest request)
         {
+            lock (_lockWaitingQueueObject)
+            {
+                _qWaitingForUnwrap.Remove(request);
+            }
+
             // Null or empty data ends in FailedCallback and never reaches texture loading.
             if (request.ImageResource.RawData == null || request.ImageResource.RawData.Length == 0)
             {
