@@ -132,5 +132,16 @@ namespace BriteNex.Tests
             Assert.True(Player.RunUntil(() => NetworkManager.Instance.IsFBAuthenticated, 20f));
             Assert.Equal("Alice Martin", Field<Text>(Object.FindObjectOfType<UIUserPanel>(), "_userName").text);
         });
+
+        // Daydream: signing in opens a web view without the phone's browser, which asks for the computer; back leaves it.
+        [Fact]
+        public void OnADaydreamPhoneSignInAsksForTheComputer() => OnAPhone("daydream", ui =>
+        {
+            Field<GameObject>(Object.FindObjectOfType<UIUserPanel>(), "_popUpPanel").GetComponent<Button>().onClick.Invoke();
+            var popup = Object.FindObjectOfType<PopupManager>();
+            Assert.True(Player.RunUntil(() => Field<Text>(popup, "_message").text.Contains("login to Facebook from your computer"), 10f));
+            Player.RunFor(0.5f);
+            BRITENEX.StateManager.StateManager.Instance.PopState();
+        });
     }
 }

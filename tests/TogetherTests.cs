@@ -12,7 +12,9 @@ using BRITENEX.App.States;
 using BRITENEX.App.UI;
 using BRITENEX.App.UserDataSource;
 using BRITENEX.App.UserDataSource.Facebook;
+using BRITENEX.Controls;
 using BRITENEX.DataModel;
+using BRITENEX.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -92,6 +94,29 @@ namespace BriteNex.Tests
 
                     SignInWithFacebook();
                     Assert.Equal(2, Net.User.Friends.Count);
+                }
+                finally
+                {
+                    Stop();
+                }
+            }
+        }
+
+        // A finger that swipes 20 units up the sign-in page, as the touch module reports it, scrolls the page by half that.
+        [Fact]
+        public void ASwipeOnTheSignInPageScrollsItByHalfTheFingersTravel()
+        {
+            using (new LoopbackServers())
+            {
+                Boot();
+                try
+                {
+                    SignInWithFacebook();
+                    var page = Field<WebView>(WebViewState.Instance, "_webView");
+                    page.OnBeginTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, Vector3.zero));
+                    page.OnPanTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, new Vector3(0, 10, 0)));
+                    page.OnPanTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, new Vector3(0, 20, 0)));
+                    Assert.Equal(10, page.GetContentOffset().y);
                 }
                 finally
                 {
@@ -243,6 +268,32 @@ namespace BriteNex.Tests
                     var popup = Object.FindObjectOfType<PopupManager>();
                     Assert.True(Player.RunUntil(() => Field<Text>(popup, "_message").text == "Unable to get user picture", 20f));
                     Assert.False(Net.IsFBAuthenticated);
+                    Assert.Equal(guest, Net.User.FullName);
+                    Assert.IsType<MovieSourceState>(States.Instance.CurrentState);
+                }
+                finally
+                {
+                    Stop();
+                    Directory.Delete(data, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void DecliningTheFacebookDialogEndsSignInWithAnErrorAndTheGuestStays()
+        {
+            var users = JsonNode.Parse(File.ReadAllText(Path.Combine(LoopbackServers.RepoRoot(), "example", "data", "users.json")));
+            users[0]["declines"] = true;
+            string data = DataWith(("users.json", users.ToJsonString()));
+            using (new LoopbackServers(data))
+            {
+                Boot();
+                try
+                {
+                    string guest = Net.User.FullName;
+                    ClickUserPanel();
+                    var popup = Object.FindObjectOfType<PopupManager>();
+                    Assert.True(Player.RunUntil(() => Field<Text>(popup, "_message").text == "Login was cancelled or denied", 20f));
                     Assert.Equal(guest, Net.User.FullName);
                     Assert.IsType<MovieSourceState>(States.Instance.CurrentState);
                 }

@@ -350,8 +350,10 @@ public class Apis
             string back = r.Arg("redirect_uri");
             if (r.Arg("response_type") != "token" || string.IsNullOrEmpty(back) || string.IsNullOrEmpty(r.Arg("client_id")))
                 return Error(400, "Invalid sign-in request");
-            string userId = (string)Load("users.json")[0]["id"];
-            return Redirect(back + "#access_token=" + NewToken(userId) + "&expires_in=5183999");
+            var user = Load("users.json")[0];
+            // A user who declines is sent back with an error and no token, as on pressing Cancel.
+            if ((bool?)user["declines"] == true) return Redirect(back + "?error=access_denied&error_reason=user_denied#_=_");
+            return Redirect(back + "#access_token=" + NewToken((string)user["id"]) + "&expires_in=5183999");
         }
         if (r.Is("GET") && r.Seg is ["logout.php"])
         {

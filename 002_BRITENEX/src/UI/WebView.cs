@@ -145,6 +145,10 @@ namespace BRITENEX.UI
 
         public void Update ()
         {
+            if (_webViewImpl == null)
+            {
+                return;
+            }
             _webViewImpl.Render();
             // Back navigation needs the pointer over the panel, so Escape pressed elsewhere leaves
             // the page as it is.
@@ -158,7 +162,7 @@ namespace BRITENEX.UI
         {
             // On mobile the engine is asked each frame for its current texture. A new pointer
             // rebinds the Unity texture, and zero leaves the old binding in place.
-            if (Application.platform != RuntimePlatform.OSXEditor && Application.platform != RuntimePlatform.OSXPlayer && Application.platform != RuntimePlatform.WindowsPlayer && Application.platform != RuntimePlatform.WindowsEditor)
+            if (_webViewImpl != null && Application.platform != RuntimePlatform.OSXEditor && Application.platform != RuntimePlatform.OSXPlayer && Application.platform != RuntimePlatform.WindowsPlayer && Application.platform != RuntimePlatform.WindowsEditor)
             {
                 IntPtr nativeTexPtr = _webViewImpl.GetNativeTexturePtr();
                 if (nativeTexPtr == IntPtr.Zero)
@@ -205,6 +209,10 @@ namespace BRITENEX.UI
 
         public void LoadURL(string url)
         {
+            if (_webViewImpl == null)
+            {
+                return;
+            }
             // Every stored header is passed again before each load, so edits to Headers apply from
             // the next LoadURL on.
             foreach (string key in _headers.Keys)
@@ -317,7 +325,7 @@ namespace BRITENEX.UI
         /// <summary>
         /// Cookies is rebuilt from the engine's raw string before PageLoaded fires, so handlers see
         /// this page's cookies. "a=1;b" gives a→1 and b→empty, and only the text between the first
-        /// and second '=' becomes the value.
+        /// and second '=' becomes the value. A repeated name keeps its last value.
         /// </summary>
         public void TriggerPageLoaded()
         {
@@ -329,11 +337,11 @@ namespace BRITENEX.UI
                 string[] cookie = rawItemCookie.Split ('=');
                 if (cookie.Length > 1)
                 {
-                    _cookies.Add (cookie [0], cookie [1]);
+                    _cookies [cookie [0]] = cookie [1];
                 }
                 else
                 {
-                    _cookies.Add (rawItemCookie, string.Empty);
+                    _cookies [rawItemCookie] = string.Empty;
                 }
             }
             if (PageLoaded != null) PageLoaded ();
@@ -375,12 +383,16 @@ namespace BRITENEX.UI
         public void OnPanTouchPad(TouchPadArgs args)
         {
             // Only vertical movement scrolls, at half the touchpad delta measured from the
-            // position saved at touch start or pan end. For example, a 20-unit move adds 10 to
-            // offset y.
+            // position saved at touch start, at the last touch pan or at pan end. For example, a
+            // 20-unit move adds 10 to offset y.
             Vector3 movement = args.currentPosition - _lastTouchPosition;
             Vector2 currentOffset = _webViewImpl.GetContentOffset();
             currentOffset.y += movement.y * 0.5f;
             _webViewImpl.SetContentOffset(currentOffset, false);
+            // A touch pan carries the finger's position, so the next one is measured from here. A
+            // stick pan carries the stick's tilt, which scrolls again on every event.
+            if (args.gestureType == TouchPadGestureType.PAN)
+                _lastTouchPosition = args.currentPosition;
             TriggerScrollChanged();
         }
 

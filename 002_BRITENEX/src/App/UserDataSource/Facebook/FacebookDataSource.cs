@@ -490,12 +490,16 @@ namespace BRITENEX.App.UserDataSource.Facebook
 
             var queryParams = ParseQueryString(fragment);
 
-            // Having no token usually means login was cancelled or denied. Cookies are cleared so
-            // the next attempt starts a fresh login.
+            // Having no token usually means login was cancelled or denied, which ends the sign-in
+            // with an error. Cookies are cleared so the next attempt starts a fresh login.
             if (!queryParams.ContainsKey(PARAM_ACCESS_TOKEN) || !queryParams.ContainsKey(PARAM_EXPIRES_IN))
             {
                 Debug.LogWarning("[FacebookDataSource] OnWebPageLoaded(): FB Access token not found");
 
+                if (_errorCallback != null)
+                    _errorCallback(UserDataError.Create("Facebook error", "Login was cancelled or denied"));
+
+                _loadState = FacebookState.Error;
                 WebViewState.Instance.ClearCookies();
 
                 ThreadActionDispatcher.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
