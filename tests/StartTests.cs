@@ -112,8 +112,14 @@ namespace BriteNex.Tests
             cards.Items[0].GameObject.GetComponent<Button>().onClick.Invoke();
             var watch = Field<Button>(ui.MovieDescriptionStateState, "_watchButton");
             Assert.True(Player.RunUntil(() => watch.interactable, 10f));
-            watch.onClick.Invoke();
             var movies = MoviePlayerManager.Instance;
+            bool loading = false;
+            movies.OnMovieStartLoadingEvent.AddListener(() => loading = true);
+            watch.onClick.Invoke();
+            // The phone sleeps as the trailer starts loading; woken, it plays the trailer.
+            Assert.True(Player.RunUntil(() => loading, 10f));
+            Player.Pause(true);
+            Player.Pause(false);
             Assert.True(Player.RunUntil(() => movies.IsLoaded && movies.IsPlaying, 10f));
             System.Threading.Thread.Sleep(500);
             // Pause and play read the position afresh; the pause holds it.

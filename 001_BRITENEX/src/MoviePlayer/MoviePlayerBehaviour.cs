@@ -192,7 +192,7 @@ namespace BRITENEX.MoviePlayer {
 		}
 
 		/// <summary>
-		/// Losing app focus pauses playback, which stops every coroutine. Regaining focus always
+		/// Losing app focus pauses playback, which stops the position poller. Regaining focus always
 		/// plays, even if the user had paused.
 		/// </summary>
 		void OnApplicationPause(bool wasPaused) {
@@ -249,7 +249,7 @@ namespace BRITENEX.MoviePlayer {
 
 		private void OnMovieLoaded() {
 			// Guards against a repeated load notification re-running the setup below. The flag is
-			// cleared only in ReleasePlayer.
+			// cleared in ReleasePlayer and when LoadMovie starts a new load.
 			if (IsLoaded) {
 				return;
 			}
@@ -434,6 +434,7 @@ namespace BRITENEX.MoviePlayer {
 				OnErrorEvent?.Invoke(new Error("0", "Failed to create the media player. Please contact us..."));
 				return;
 			}
+			IsLoaded = false;
 			StartCoroutine(_movieplayerImpl.LoadMovie(movie));
 			// The position is stored after the load coroutine has already started. OnMovieLoaded
 			// would read the old value if the load completed during its first synchronous step.
@@ -458,10 +459,12 @@ namespace BRITENEX.MoviePlayer {
 			if (!IsPlaying) {
 				OnPauseEvent?.Invoke();
 			}
-			// This stops every coroutine on the component, not only the position poller. That
-			// includes a load started by LoadMovie and the Android GL setup started in Awake.
-			// Clearing the handle lets Play or OnMovieLoaded start a fresh poller later.
-			StopAllCoroutines();
+			// Only the position poller stops, so a load started by LoadMovie and the Android GL
+			// setup started in Awake go on. Clearing the handle lets Play or OnMovieLoaded start a
+			// fresh poller later.
+			if (_cUpdateInfos != null) {
+				StopCoroutine(_cUpdateInfos);
+			}
 			_cUpdateInfos = null;
 		}
 
@@ -569,10 +572,11 @@ namespace BRITENEX.MoviePlayer {
 		}
 
 		public void ReleasePlayer() {
-			// Releasing is a no-op before the first successful load. This keeps OnDestroy and
-			// OnApplicationQuit from running Stop and raising stop events twice after the movie
-			// has ended.
+			// While nothing is loaded (a load in progress or failed, or the movie already released)
+			// only the native player is released. This keeps OnDestroy and OnApplicationQuit from
+			// running Stop and raising stop events twice after the movie has ended.
 			if (IsLoaded == false) {
+				_movieplayerImpl?.ReleasePlayer();
 				return;
 			}
 			
@@ -592,8 +596,8 @@ namespace BRITENEX.MoviePlayer {
 
 		/// <summary>
 		/// Polls the position every 0.5 s and reports it through OnSeekEvent, which is also raised
-		/// for user seeks. Any exception from the player ends the loop for good until a later Play,
-		/// seek or load starts it again. Apple players also pull subtitles here.
+		/// for user seeks. A poll that throws is logged and skipped; the next one is made 0.5 s
+		/// later. Apple players also pull subtitles here.
 		/// </summary>
 		IEnumerator UpdateInfos() {
 			while (true) {
@@ -604,7 +608,6 @@ namespace BRITENEX.MoviePlayer {
 				}
 				catch (Exception e) {
 					CustomDebug.Trace(e.Message, CustomDebug.DebugFormat.LOG);
-					yield break;
 				}
 				if (Application.platform.Equals(RuntimePlatform.IPhonePlayer)) {
 					(_movieplayerImpl as IOSMoviePlayer).UpdateSubtitles();

@@ -130,7 +130,7 @@ namespace BRITENEX.MoviePlayer
             if (Application.platform == RuntimePlatform.WindowsEditor)
             {
                 NativeDebugCallbackDelegate method_nativeDebugcallback = new NativeDebugCallbackDelegate(CallBackDebugNative);
-                _handleNativeDebugCallback = System.Runtime.InteropServices.GCHandle.Alloc(method_nativeDebugcallback, GCHandleType.Pinned);
+                _handleNativeDebugCallback = System.Runtime.InteropServices.GCHandle.Alloc(method_nativeDebugcallback);
                 _intptr_NativeDebugCallback_delegate = Marshal.GetFunctionPointerForDelegate(method_nativeDebugcallback);
                 Player_SetDebugCallBack(_intptr_NativeDebugCallback_delegate);
             }
@@ -166,6 +166,8 @@ namespace BRITENEX.MoviePlayer
             {
                 _currentMovie = movie;
             }
+            // A movie still open is stopped first, so its end is not raised over the new one.
+            ReleasePlayer();
             _isReleased = false;
             CustomDebug.Trace(string.Format("Load new movie : {0}", _currentMovie.CurrentVideo.URL), CustomDebug.DebugFormat.LOG);
             // Set before opening the URL, so playback starts by itself once the player is ready.
