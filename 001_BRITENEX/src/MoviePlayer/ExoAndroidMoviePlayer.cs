@@ -157,7 +157,8 @@ namespace BRITENEX.MoviePlayer
 			CustomDebug.Trace("[ExoAndroidMoviePlayer] Try load media ...");
 
 			// The first load creates the player and attaches the surface. Later loads reuse the
-			// same surface and only release, set the URL and prepare again.
+			// same surface and only release, set the URL and prepare again; after Shutdown reset
+			// the surface, they attach the new one as the first load does.
 			if (_mediaPlayer == null)
 			{
 				CreateMediaPlayer();
@@ -173,7 +174,8 @@ namespace BRITENEX.MoviePlayer
 			{
 				ReleasePlayer();
 				SetUrl();
-				PreparePlayer();
+				if (_androidSurface == IntPtr.Zero) SetSurface();
+				else PreparePlayer();
 			}
 		}
 

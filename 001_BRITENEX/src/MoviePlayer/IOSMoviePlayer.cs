@@ -278,14 +278,14 @@ namespace BRITENEX.MoviePlayer
         {
             if (_subtitleItems != null)
             {
-                _subtitleItems.Clear();
+                lock (_events) _subtitleItems.Clear();
             }
             StopVideo();
         }
 
         public void SeekToPosition(uint time)
         {
-            Seek(time);
+            Seek(time / 1000.0);
         }
 
         /// <summary>
@@ -325,7 +325,9 @@ namespace BRITENEX.MoviePlayer
         /// </summary>
         public void UpdateSubtitles()
         {
-            SubtitleItem current = GetCurrentSubtitle();
+            SubtitleItem current;
+            // The same lock as CallBackNative, which refills the list on SUBTITLES_LOADED.
+            lock (_events) current = GetCurrentSubtitle();
 
             if (current != null)
             {
@@ -360,7 +362,8 @@ namespace BRITENEX.MoviePlayer
         }
 
         /// <summary>
-        /// A negative id is stored as CurrentSubsID but opens nothing.
+        /// A negative id is stored as CurrentSubsID, opens nothing and clears the captions. An id
+        /// past the list is ignored.
         /// </summary>
         public void SetSubtitles(int id)
         {
@@ -369,11 +372,15 @@ namespace BRITENEX.MoviePlayer
             if (id < _currentMovie.Subtitles.Count)
                 _currentMovie.CurrentSubsID = id;
 
-            if (id >= 0)
+            if (id >= 0 && id < _currentMovie.Subtitles.Count)
             {
                 // Loads asynchronously. SUBTITLES_LOADED later fills the list through
                 // LoadSubtitles.
                 OpenSubtitleURL(_currentMovie.Subtitles[id].SubtitleURL, _currentMovie.Subtitles[id].Text);
+            }
+            else if (id < 0)
+            {
+                lock (_events) _subtitleItems.Clear();
             }
         }
         #endregion
@@ -423,6 +430,12 @@ namespace BRITENEX.MoviePlayer
                         CustomDebug.Trace("[iOSMoviePlayer] SEEK_ENDED");
                         if (instance.MovieSeekEnded != null)
                             instance._events.Add(new IOSEvent(instance.MovieSeekEnded));
+                        break;
+                    case (int)PlayBackEvents.ERROR:
+                        CustomDebug.Trace("[iOSMoviePlayer] ERROR");
+                        Action<Error> movieError = instance.MovieError;
+                        if (movieError != null)
+                            instance._events.Add(new IOSEvent(() => movieError(new Error(errorCode.ToString(), errorMsg))));
                         break;
                     case (int)PlayBackEvents.VIDEO_SIZE_CHANGED:
                         CustomDebug.Trace("[iOSMoviePlayer] VIDEO_SIZE_CHANGED");

@@ -39,6 +39,10 @@ namespace BRITENEX.MoviePlayer
         public delegate void NativeCallbackDelegate(int evt, int errorCode, String errorMsg);
 
         private IntPtr _functPtrNativeCallbackDelegate;
+        /// <summary>
+        /// Kept so the delegate behind the pointer given to the plugin is not collected.
+        /// </summary>
+        private NativeCallbackDelegate _nativeDelegate;
 
         #endregion
 
@@ -168,8 +172,8 @@ namespace BRITENEX.MoviePlayer
             instance = this;
             _events = new List<MacOSEvent>();
             // Set player bridge
-            NativeCallbackDelegate nativeDelegate = CallBackNative;
-            this._functPtrNativeCallbackDelegate = Marshal.GetFunctionPointerForDelegate(nativeDelegate);
+            _nativeDelegate = CallBackNative;
+            this._functPtrNativeCallbackDelegate = Marshal.GetFunctionPointerForDelegate(_nativeDelegate);
 
             SetPlayerCallBack(_functPtrNativeCallbackDelegate);
         }
@@ -284,14 +288,18 @@ namespace BRITENEX.MoviePlayer
             PlayVideo();
         }
 
+        /// <summary>
+        /// Captions are cleared too, so none of this film shows over the next one.
+        /// </summary>
         public void ReleasePlayer()
         {
+            lock (_events) _subtitleItems.Clear();
             StopVideo();
         }
 
         public void SeekToPosition(uint time)
         {
-            Seek(time);
+            Seek(time / 1000.0);
         }
 
         public void SetTexturePtr(IntPtr texturePtr)
@@ -335,7 +343,9 @@ namespace BRITENEX.MoviePlayer
         /// </summary>
         public void UpdateSubtitles()
         {
-            SubtitleItem current = GetCurrentSubtitle();
+            SubtitleItem current;
+            // The same lock as CallBackNative, which refills the list on SUBTITLES_LOADED.
+            lock (_events) current = GetCurrentSubtitle();
 
             if (current != null)
             {
@@ -371,7 +381,8 @@ namespace BRITENEX.MoviePlayer
         }
 
         /// <summary>
-        /// A negative id is stored as CurrentSubsID but opens nothing.
+        /// A negative id is stored as CurrentSubsID, opens nothing and clears the captions. An id
+        /// past the list is ignored.
         /// </summary>
         public void SetSubtitles(int id)
         {
@@ -380,11 +391,15 @@ namespace BRITENEX.MoviePlayer
             if (id < _currentMovie.Subtitles.Count)
                 _currentMovie.CurrentSubsID = id;
 
-            if (id >= 0)
+            if (id >= 0 && id < _currentMovie.Subtitles.Count)
             {
                 // Loads asynchronously. The plugin later raises SUBTITLES_LOADED, which fills the
                 // list through LoadSubtitles.
                 OpenSubtitleURL(_currentMovie.Subtitles[id].SubtitleURL, _currentMovie.Subtitles[id].Text);
+            }
+            else if (id < 0)
+            {
+                lock (_events) _subtitleItems.Clear();
             }
         }
 
@@ -435,6 +450,12 @@ namespace BRITENEX.MoviePlayer
                         CustomDebug.Trace("[MacOSMoviePlayer] SEEK_ENDED");
                         if (instance.MovieSeekEnded != null)
                             instance._events.Add(new MacOSEvent(instance.MovieSeekEnded));
+                        break;
+                    case (int)PlayBackEvents.ERROR:
+                        CustomDebug.Trace("[MacOSMoviePlayer] ERROR");
+                        Action<Error> movieError = instance.MovieError;
+                        if (movieError != null)
+                            instance._events.Add(new MacOSEvent(() => movieError(new Error(errorCode.ToString(), errorMsg))));
                         break;
                     case (int)PlayBackEvents.VIDEO_SIZE_CHANGED:
                         CustomDebug.Trace("[MacOSMoviePlayer] VIDEO_SIZE_CHANGED");
