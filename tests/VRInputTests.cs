@@ -37,6 +37,14 @@ namespace BriteNex.Tests
         public void OnEndDrag(PointerEventData e) => Ends++;
     }
 
+    /// <summary>A probe that takes presses (a button or a web view) and counts their releases.</summary>
+    public class PressProbe : Probe, IPointerDownHandler, IPointerUpHandler
+    {
+        public int Ups;
+        public void OnPointerDown(PointerEventData e) { }
+        public void OnPointerUp(PointerEventData e) => Ups++;
+    }
+
     /// <summary>
     /// One platform's scene: the camera rig (eye camera, reticle), the event system with the platform's components, a target
     /// 3 m ahead (box collider, horizontal ScrollRect, probe) on top of the back-button stack. Set the platform first (Env).
@@ -126,6 +134,33 @@ namespace BriteNex.Tests
             VRScene.Env("Android", "");
             PlayerPrefs.SetInt("BRITENEX.VRStartMode", vr ? 1 : 0);
             return new VRScene(typeof(MobilePlatformBehaviour));
+        }
+
+        /// <summary>
+        /// Two items 2 m ahead that take presses: presses on the first and releases over the second, then presses on it
+        /// again and releases over nothing.
+        /// </summary>
+        static PressProbe[] PressOnOneReleaseElsewhere(Action<bool> press, Action<Vector3?> aim)
+        {
+            var items = new[] { -0.7f, 0.7f }.Select(x =>
+            {
+                var item = new GameObject("Item");
+                item.transform.position = new Vector3(x, 0, 2);
+                item.AddComponent<BoxCollider>();
+                return item.AddComponent<PressProbe>();
+            }).ToArray();
+            foreach (var to in new[] { items[1].transform.position, (Vector3?)null })
+            {
+                aim(items[0].transform.position);
+                Player.RunFor(0.03f);
+                press(true);
+                Player.RunFor(0.03f);
+                aim(to);
+                Player.RunFor(0.03f);
+                press(false);
+                Player.RunFor(0.03f);
+            }
+            return items;
         }
 
         [Fact]
@@ -229,6 +264,9 @@ namespace BriteNex.Tests
                 Assert.Equal(1, s.Target.Clicks);
                 VRScene.Press(Escape);
                 Assert.Equal(1, s.Target.Backs);
+
+                var items = PressOnOneReleaseElsewhere(b => Touchpad(OVRInput.Controller.Touchpad, b ? Vector2.zero : (Vector2?)null), at => VRScene.Aim(s.Eye.transform, at));
+                Assert.Equal(new[] { 2, 0, 0 }, new[] { items[0].Ups, items[1].Ups, items[1].Clicks });
             }
         }
 
@@ -258,6 +296,30 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x != 0);
                 VRScene.Press(Escape);
                 Assert.Equal(1, s.Target.Backs);
+
+                // Released over another item, then over nothing: the first item gets its pointer-up, nothing is clicked.
+                Action<bool> trigger = b => remoteState.Buttons = b ? OVRInput.Button.PrimaryIndexTrigger : OVRInput.Button.None;
+                Action<Vector3?> aim = at => remoteState.Rotation = at.HasValue ? Quaternion.LookRotation(at.Value - remote.position) : Quaternion.Euler(0, 90, 0);
+                var items = PressOnOneReleaseElsewhere(trigger, aim);
+                Assert.Equal(new[] { 3, 0 }, new[] { items[0].Ups, items[1].Clicks });
+
+                // A drag that leaves every object ends there, once.
+                var list = new GameObject("List").AddComponent<DragProbe>();
+                items[0].transform.SetParent(list.transform, true);
+                aim(items[0].transform.position);
+                Player.RunFor(0.03f);
+                trigger(true);
+                Player.RunFor(0.03f);
+                aim(items[0].transform.position + new Vector3(0.2f, 0, 0));
+                Player.RunFor(0.03f);
+                aim(null);
+                Player.RunFor(0.03f);
+                trigger(false);
+                Player.RunFor(0.03f);
+                int drags = list.Drags;
+                Player.RunFor(0.1f);
+                Assert.True(drags > 0);
+                Assert.Equal(new[] { drags, 1 }, new[] { list.Drags, list.Ends });
             }
         }
 
@@ -284,6 +346,8 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x != 0);
                 VRScene.Press(b => GvrControllerInput.AppButton = b);
                 Assert.Equal(1, s.Target.Backs);
+
+                Assert.Equal(0, PressOnOneReleaseElsewhere(b => GvrControllerInput.ClickButton = b, at => VRScene.Aim(pointer, at))[1].Clicks);
             }
         }
 
@@ -331,6 +395,9 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x != 0);
                 VRScene.Press(b => Buttons(OVRInput.Controller.RTouch, OVRInput.Button.Two, b));
                 Assert.Equal(1, s.Target.Backs);
+
+                var items = PressOnOneReleaseElsewhere(b => Buttons(OVRInput.Controller.RTouch, OVRInput.Button.PrimaryIndexTrigger, b), at => VRScene.Aim(hand, at));
+                Assert.Equal(new[] { 2, 0, 0 }, new[] { items[0].Ups, items[1].Ups, items[1].Clicks });
             }
         }
 
@@ -348,6 +415,9 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x < 0);
                 VRScene.Press(Escape);
                 Assert.Equal(1, s.Target.Backs);
+
+                var items = PressOnOneReleaseElsewhere(b => Buttons(OVRInput.Controller.Remote, OVRInput.Button.One, b), at => VRScene.Aim(s.Eye.transform, at));
+                Assert.Equal(new[] { 2, 0, 0 }, new[] { items[0].Ups, items[1].Ups, items[1].Clicks });
             }
         }
 
@@ -366,6 +436,9 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x < 0);
                 VRScene.Press(Escape);
                 Assert.Equal(1, s.Target.Backs);
+
+                var items = PressOnOneReleaseElsewhere(b => Input.SetButton("Submit", b), at => VRScene.Aim(s.Eye.transform, at));
+                Assert.Equal(new[] { 2, 0, 0 }, new[] { items[0].Ups, items[1].Ups, items[1].Clicks });
             }
         }
 
@@ -415,6 +488,9 @@ namespace BriteNex.Tests
                 Assert.True(s.Scroll.Offset.x != 0);
                 VRScene.Press(b => Vive(EVRButtonId.k_EButton_ApplicationMenu, b));
                 Assert.Equal(1, s.Target.Backs);
+
+                var items = PressOnOneReleaseElsewhere(b => Vive(EVRButtonId.k_EButton_Axis1, b), at => VRScene.Aim(wand, at));
+                Assert.Equal(new[] { 2, 0, 0 }, new[] { items[0].Ups, items[1].Ups, items[1].Clicks });
 
                 // On the Vive that the program detects as it starts, the local avatar's hands stay and raise the index finger while the trigger is up.
                 new GameObject("AppManager").AddComponent<AppManager>();
@@ -510,6 +586,19 @@ namespace BriteNex.Tests
                 Player.Frame();
                 Assert.True(list.Drags > 0);
                 Assert.Equal(new[] { 1, 1 }, new[] { itemProbe.Clicks, list.Ends });
+
+                // A drag that leaves every object and is released there ends once, and no drag follows.
+                press(true);
+                Player.RunFor(0.1f);
+                pointer.rotation *= Quaternion.Euler(0, 5, 0);
+                Player.RunFor(0.1f);
+                VRScene.Aim(pointer, null);
+                Player.RunFor(0.1f);
+                press(false);
+                Player.Frame();
+                int drags = list.Drags;
+                Player.RunFor(0.1f);
+                Assert.Equal(new[] { drags, 2 }, new[] { list.Drags, list.Ends });
             }
         }
 

@@ -115,9 +115,10 @@ namespace BRITENEX.Controls.Modules
 			else if (OVRInput.GetUp(OVRInput.Touch.PrimaryTouchpad))
 			{
 				ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
-				// A click needs release within 0.33 s and a touch still Stationary, so a swipe or
-				// long hold does not also click.
-				if (_pointerData.eligibleForClick && (Time.unscaledTime - _pointerData.clickTime < SHORT_CLICK_TIME) && _currentTouchPhase == TouchPhase.Stationary)
+				// A click needs release within 0.33 s, a touch still Stationary and the pressed object
+				// under the gaze, so a swipe, a long hold or a look away does not also click.
+				if (_pointerData.eligibleForClick && (Time.unscaledTime - _pointerData.clickTime < SHORT_CLICK_TIME) && _currentTouchPhase == TouchPhase.Stationary
+					&& ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(IOAobj))
 				{
 					ExecuteEvents.ExecuteHierarchy(IOAobj, _pointerData, ExecuteEvents.pointerClickHandler);
 				}

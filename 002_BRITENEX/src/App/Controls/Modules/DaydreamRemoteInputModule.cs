@@ -194,7 +194,8 @@ namespace BRITENEX.App.Controls.Modules
       if (GvrControllerInput.ClickButtonUp)
       {
         ExecuteEvents.Execute(pointerEventData.pointerPress, pointerEventData, ExecuteEvents.pointerUpHandler);
-        if (_pointerData.eligibleForClick)
+        // Only the pressed object is clicked, if it is still under the pointer.
+        if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointerEventData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(pointerEventData.pointerEnter))
         {
           ExecuteEvents.ExecuteHierarchy(pointerEventData.pointerEnter, pointerEventData, ExecuteEvents.pointerClickHandler);
         }

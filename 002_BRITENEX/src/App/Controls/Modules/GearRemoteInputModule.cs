@@ -204,15 +204,12 @@ namespace BRITENEX.App.Controls.Modules
         }
 
         private void ProcessInput() {
-            // Presses and releases are ignored while the pointer is over nothing. A release away
-            // from any object therefore sends no pointer-up and leaves the press state set.
-            if (_pointerData.pointerEnter == null) {
-                return;
-            }
-
+            // Presses are ignored while the pointer is over nothing. A release there still sends
+            // pointer-up to the pressed object and ends the drag.
             // Clicking the touch pad and pulling the trigger act the same.
-            if (OVRInput.GetDown(OVRInput.Button.PrimaryTouchpad, OVRInput.Controller.Active) ||
-                OVRInput.GetDown(OVRInput.Button.PrimaryIndexTrigger, OVRInput.Controller.Active)) {
+            if (_pointerData.pointerEnter != null &&
+                (OVRInput.GetDown(OVRInput.Button.PrimaryTouchpad, OVRInput.Controller.Active) ||
+                 OVRInput.GetDown(OVRInput.Button.PrimaryIndexTrigger, OVRInput.Controller.Active))) {
                 _pointerData.clickTime = Time.unscaledTime;
                 _pointerData.eligibleForClick = true;
                 _pointerData.pressPosition = _pointerData.position;
@@ -227,11 +224,11 @@ namespace BRITENEX.App.Controls.Modules
             }
             else if (OVRInput.GetUp(OVRInput.Button.PrimaryTouchpad, OVRInput.Controller.Active) ||
                      OVRInput.GetUp(OVRInput.Button.PrimaryIndexTrigger, OVRInput.Controller.Active)) {
-                // Pointer-up goes to the pressed object, but the click goes to whatever is
-                // currently hovered. Releasing over a different object can therefore click that
-                // object.
+                // Pointer-up goes to the pressed object, and the click to the hovered object only
+                // when it is the one that was pressed.
                 ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
-                if (_pointerData.eligibleForClick) {
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) ==
+                    ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerEnter)) {
                     ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
                 }
                 ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
@@ -266,6 +263,8 @@ namespace BRITENEX.App.Controls.Modules
             _pointerData.pointerEnter = null;
             _selectedGameObject = null;
             ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
+            _pointerData.dragging = false;
+            _pointerData.pointerDrag = null;
             eventSystem.SetSelectedGameObject(null);
         }
 

@@ -81,10 +81,10 @@ namespace BRITENEX.App.Controls.Modules
         public override void Process()
         {
             base.Process();
-            // With nothing under the reticle, the whole frame is skipped, including press and
-            // release handling.
+            // With nothing under the reticle, the whole frame is skipped, except a release of the
+            // select button, which still reaches the pressed object.
             GameObject gameObject = _pointerData.pointerCurrentRaycast.gameObject;
-            if (gameObject == null)
+            if (gameObject == null && !OVRInput.GetUp(OVRInput.Button.One, OVRInput.Controller.Active))
             {
                 return;
             }
@@ -108,9 +108,9 @@ namespace BRITENEX.App.Controls.Modules
             else if (OVRInput.GetUp(OVRInput.Button.One, OVRInput.Controller.Active))
             {
                 ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
-                if (_pointerData.eligibleForClick)
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(gameObject))
                 {
-                    // The click targets the current hit, not the pressed object.
+                    // The click targets the current hit, only when it is the pressed object.
                     ExecuteEvents.ExecuteHierarchy(gameObject, _pointerData, ExecuteEvents.pointerClickHandler);
                 }
                 _pointerData.eligibleForClick = false;

@@ -171,10 +171,11 @@ namespace BRITENEX.App.Controls.Modules
 
         private void ProcessInput()
         {
-            // With nothing under the laser, all press state is dropped so a later release cannot
-            // click.
+            // With nothing under the laser, the pressed object is released and all press state is
+            // dropped so a later release cannot click.
             if (_pointerData.pointerEnter == null)
             {
+                ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
                 _pointerData.eligibleForClick = false;
                 _pointerData.pointerPress = null;
                 _pointerData.pointerPressRaycast.Clear();
@@ -230,10 +231,10 @@ namespace BRITENEX.App.Controls.Modules
             // Trigger released this frame
             else if (OVRInput.GetUp(OVRInput.Button.PrimaryIndexTrigger, ActiveController))
             {
-                // Up and click go to whatever is under the laser at release, not only to the
-                // object that was pressed.
-                ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerUpHandler);
-                if (_pointerData.eligibleForClick)
+                // Up goes to the pressed object, and the click to what is under the laser at
+                // release only when it is the object that was pressed.
+                ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerEnter))
                     ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
 
                 // End Drag
@@ -309,6 +310,8 @@ namespace BRITENEX.App.Controls.Modules
             if (_pointerData.pointerDrag != null)
             {
                 ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
+                _pointerData.dragging = false;
+                _pointerData.pointerDrag = null;
             }
         }
 

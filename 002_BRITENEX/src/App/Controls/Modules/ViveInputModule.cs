@@ -431,11 +431,20 @@ namespace BRITENEX.App.Controls.Modules
             if (_pointerData.pointerEnter == null)
             {
                 // Clearing press state when nothing is hovered stops a trigger release elsewhere
-                // from clicking the old target.
+                // from clicking the old target; the pressed object is released first.
+                ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
                 _pointerData.eligibleForClick = false;
                 _pointerData.pointerPress = null;
                 _pointerData.pointerPressRaycast.Clear();
                 _pointerData.clickTime = 0f;
+                // A trigger release over nothing still ends the drag.
+                if (_pointerData.pointerDrag != null && _device.GetPressUp(triggerButton))
+                {
+                    if (_pointerData.dragging)
+                        ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
+                    _pointerData.dragging = false;
+                    _pointerData.pointerDrag = null;
+                }
                 return;
             }
 
@@ -470,11 +479,11 @@ namespace BRITENEX.App.Controls.Modules
             // User pressed up on the trigger button
             else if (_device.GetPressUp(triggerButton))
             {
-                // execute pointer up handler
-                ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerUpHandler);
+                // execute pointer up handler on the pressed object
+                ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
 
-                // execute pointer click handler
-                if (_pointerData.eligibleForClick)
+                // execute pointer click handler if the hovered object is the one pressed
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerEnter))
                     ExecuteEvents.ExecuteHierarchy(_pointerData.pointerEnter, _pointerData, ExecuteEvents.pointerClickHandler);
                 if (_pointerData.dragging)
                     ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);

@@ -139,8 +139,8 @@ namespace BRITENEX.App.Controls.Modules
             // Unless we're doing a raycast over nothing, bail
             GameObject currentOverGo = _pointerData.pointerCurrentRaycast.gameObject;
             // With nothing under the reticle, presses and stick input are not handled at all this
-            // frame.
-            if (currentOverGo == null)
+            // frame; a release still reaches the pressed object.
+            if (currentOverGo == null && !Input.GetButtonUp(m_SubmitButton))
             {
                 return;
             }
@@ -172,9 +172,9 @@ namespace BRITENEX.App.Controls.Modules
                 // release
                 ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
 
-                // Click fires only if the press began with this module, so a release alone never
-                // clicks.
-                if (_pointerData.eligibleForClick)
+                // Click fires only if the press began with this module on the object under the
+                // reticle, so a release alone or over another object never clicks.
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(currentOverGo))
                 {
                     ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerClickHandler);
                 }
