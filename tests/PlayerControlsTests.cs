@@ -232,6 +232,22 @@ namespace BriteNex.Tests
             Assert.False(SceneManager.GetSceneByName("360").isLoaded);
         }
 
+        // The room starts a second surround movie while the first plays: it plays in the scenery already shown.
+        [Theory]
+        [InlineData(VideoFormat.FRR_SPHERICAL_360, Scenery.THREESIXTY)]
+        [InlineData(VideoFormat.FRR_SPHERICAL_180, Scenery.ONEEIGHTY)]
+        public void ASecondSurroundMovieFromTheRoomPlaysInItsScenery(VideoFormat format, Scenery scenery)
+        {
+            Movie[] movies = Enumerable.Range(0, 2).Select(i => new Movie { IsLocal = true, LocalPath = Mp4.Write(3840, 1920, 60000) }).ToArray();
+            foreach (var m in movies) m.Videos.Add(new Video { ID = 0, URL = m.LocalPath, VideoFormat = format });
+            Movies.LoadMovie(movies[0]);
+            Assert.True(Player.RunUntil(() => Loaded(scenery) && Movies.IsLoaded && Movies.IsPlaying, 20f));
+            Movies.LoadMovie(movies[1]);
+            Assert.True(Player.RunUntil(() => Movies.GetCurrentMovie() == movies[1] && Movies.IsPlaying, 10f));
+            Assert.True(Loaded(scenery));
+            foreach (var m in movies) File.Delete(m.LocalPath);
+        }
+
         [Fact]
         public void TunesTheRoomLightsWhichAreSavedOnQuitAndReadBackAtTheNextStart()
         {
@@ -266,6 +282,9 @@ namespace BriteNex.Tests
         [Fact]
         public void SwitchesTheSceneryBehindTheFaderAndTheMovieGoesOn()
         {
+            // Disabled and enabled again, the manager forwards each event of the player once.
+            Movies.enabled = false;
+            Movies.enabled = true;
             Watch();
             int pauses = 0;
             Movies.OnPauseEvent.AddListener(() => pauses++);
@@ -274,6 +293,17 @@ namespace BriteNex.Tests
             Assert.False(SceneManager.GetSceneByName("Theater").isLoaded);
             Assert.Equal(1, pauses);
             Assert.True(Movies.IsPlaying);
+        }
+
+        [Fact]
+        public void ASceneryAskedForWhileAnotherLoadsTakesItsPlace()
+        {
+            SceneryManager.Instance.LoadScenery(Scenery.BEACH);
+            Player.Frame();
+            SceneryManager.Instance.LoadScenery(Scenery.VOID);
+            Assert.True(Player.RunUntil(() => SceneManager.GetSceneByName("Void").isLoaded, 5f));
+            Player.RunFor(0.5f);
+            Assert.IsType<VoidSceneryBehaviour>(Assert.Single(Object.FindObjectsOfType<SceneryBehaviour>()));
         }
 
         [Fact]
@@ -290,8 +320,11 @@ namespace BriteNex.Tests
             Click(taken);
             Assert.False(Object.FindObjectOfType<CameraFader>().IsVisible);
 
+            // The menu turns to face the way the new seat faces.
+            seat.transform.rotation = Quaternion.Euler(0f, 30f, 0f);
             Click(seat);
             Assert.True(Player.RunUntil(() => network.LocalPlayer.Seat == seat && UISceneManager.Instance.IsVisible && !Object.FindObjectOfType<CameraFader>().IsVisible, 5f));
+            Assert.Equal(30f, UISceneManager.Instance.transform.rotation.eulerAngles.y, 3);
             Assert.False(seat.AuthorizedSeat);
             Assert.False(seat.GetComponent<BoxCollider>().enabled);
 

@@ -228,6 +228,23 @@ namespace BriteNex.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ABeardedAvatarWhoseHairIsAPlainMeshTakesItsLook()
+        {
+            var avatar = new GameObject("Bot");
+            Transform body = avatar.transform;
+            foreach (var node in new[] { "Avatar", "Body", "PolyAv" }) { var g = new GameObject(node); g.transform.SetParent(body, false); body = g.transform; }
+            foreach (var node in new[] { "Beard", "Hair" }) new GameObject(node, typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(body, false);
+            var look = avatar.AddComponent<BRITENEX.App.Avatars.AvatarRandomizer>();
+            var meshes = Field<BRITENEX.App.Avatars.AvatarMeshesSet>(look, "_meshesSet");
+            meshes.BeardMeshes = meshes.HairMeshes = new[] { new BRITENEX.App.Avatars.AvatarMeshesSet.MeshWithTexture() };
+            Field<global::App.ColorDuoPalette>(look, "_colorPaletteHair").Palette = new[] { new global::App.ColorDuoPalette.ColorDuo() };
+            look.Randomize(42);
+            Object.Destroy(avatar);
+            Player.Frame();
+        }
+
         [Fact]
         public void AProfilePictureThatFailsEndsFacebookSignInWithAnErrorAndTheGuestStays()
         {
@@ -309,6 +326,9 @@ namespace BriteNex.Tests
                 Assert.True(Player.RunUntil(() => avatar.Seat != null, 1f));
                 Assert.Equal(1, avatar.Seat.ID);
 
+                // The guest's moves are no seat change of the local player.
+                int seatChanges = 0;
+                net.OnSeatChanged.AddListener(() => seatChanges++);
                 PhotonRemote.Rpc(guest, avatar.photonView, "RequestSeat", 0);
                 Player.RunFor(0.1f);
                 Assert.Contains(sent, s => s.Name == "ResponseMasterClient" && (int)s.Data[0] == guest.ID && (int)s.Data[1] == -1);
@@ -317,12 +337,18 @@ namespace BriteNex.Tests
                 Assert.True(Player.RunUntil(() => avatar.Seat == free, 1f));
                 Assert.Equal(free.ID, ((Dictionary<int, int>)PhotonNetwork.room.CustomProperties["PlayersMap"])[guest.ID]);
                 Assert.True(Object.FindObjectsOfType<Seat>().Single(s => s.ID == 1).AuthorizedSeat);
+                Assert.Equal(0, seatChanges);
 
                 // In a room whose master never answers, the request is repeated for the time limit, then the room is left.
                 PhotonRemote.OpenRoom("silent", new RoomOptions { IsVisible = false, MaxPlayers = 4 });
                 Net.SendAcceptInvitation(new Invitation { Room = "silent" });
                 Assert.True(Player.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.Name == "silent", 10f));
                 sent.Clear();
+                // Meanwhile the master seats itself: that answer is not the one awaited.
+                var master = PhotonNetwork.otherPlayers.Single();
+                var masterAvatar = PhotonRemote.Instantiate(master, Man, Vector3.zero, Quaternion.identity, new object[] { 3 }).GetComponent<NetworkPlayer>();
+                Player.Frame();
+                PhotonRemote.Rpc(master, masterAvatar.photonView, "ResponseMasterClient", master.ID, 1);
                 Assert.True(Player.RunUntil(() => !PhotonNetwork.inRoom, 10f));
                 Assert.InRange(sent.Count(s => s.Name == "RequestSpawnSeat"), 4, 6);
             }

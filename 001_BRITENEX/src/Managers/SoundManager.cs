@@ -47,7 +47,10 @@ namespace BRITENEX.Managers
                     this.enabled = false;
                     return;
                 }
+                // The listeners move from the previous player to the new one.
+                if (isActiveAndEnabled) OnDisable();
                 _moviePlayerBhv = value;
+                if (isActiveAndEnabled) OnEnable();
             }
         }
 

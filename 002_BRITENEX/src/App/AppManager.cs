@@ -186,6 +186,11 @@ namespace BRITENEX.App
             {
                 RequestGVRPermission(ANDROID_BLUETOOTH_PERMISSION, callbackAction);
             }
+            else
+            {
+                if (callbackAction != null)
+                    callbackAction(true);
+            }
         }
 
         // GVR SPECIFIC ---------------------------------------------------------

@@ -85,7 +85,7 @@ public class AvatarRandomizer : MonoBehaviour
             // pick from the hair palette.
             if (propertyBlockToApply != null && tHair != null)
             {
-                tHair.GetComponent<SkinnedMeshRenderer>().SetPropertyBlock(propertyBlockToApply);
+                tHair.GetComponent<Renderer>().SetPropertyBlock(propertyBlockToApply);
             }
             else
             {

@@ -168,7 +168,22 @@ namespace BRITENEX.App.Managers
             if (_moviePlayerBhv)
             {
                 // UNLINK EVENTS
-                _moviePlayerBhv.OnMovieStartLoadingEvent.RemoveAllListeners();
+                _moviePlayerBhv.OnMovieStartLoadingEvent.RemoveListener(OnMovieStartLoading);
+                _moviePlayerBhv.OnMovieLoadedEvent.RemoveListener(OnMovieLoaded);
+                _moviePlayerBhv.OnMovieReadyEvent.RemoveListener(OnMovieReady);
+                _moviePlayerBhv.OnMovieBufferingEvent.RemoveListener(OnMovieBuffering);
+                _moviePlayerBhv.OnMovieStopEvent.RemoveListener(OnMovieStop);
+                _moviePlayerBhv.OnPauseEvent.RemoveListener(OnPause);
+                _moviePlayerBhv.OnPlayEvent.RemoveListener(OnPlay);
+                _moviePlayerBhv.OnSeekEvent.RemoveListener(OnSeek);
+                _moviePlayerBhv.OnSeekEndedEvent.RemoveListener(OnSeekEnded);
+                _moviePlayerBhv.OnDurationEvent.RemoveListener(OnDuration);
+                _moviePlayerBhv.OnSubtitleEvent.RemoveListener(OnSubtitle);
+                _moviePlayerBhv.OnClearSubtitlesEvent.RemoveListener(OnClearSubtitles);
+                _moviePlayerBhv.OnErrorEvent.RemoveListener(OnError);
+                _moviePlayerBhv.OnLanguageChangedEvent.RemoveListener(OnLanguageChanged);
+                _moviePlayerBhv.OnSubtitlesChangedEvent.RemoveListener(OnSubtitlesChanged);
+                _moviePlayerBhv.OnVideoChangedEvent.RemoveListener(OnVideoChanged);
             }
         }
 
@@ -405,9 +420,9 @@ namespace BRITENEX.App.Managers
         /// </summary>
         public void SwtichTo360Playback(System.Action callback = null)
         {
-            // Does nothing when already in 360 mode, so the fade and scene load happen once per
+            // Only calls back when already in 360 mode, so the fade and scene load happen once per
             // switch.
-            if (_is360Video) { return; }
+            if (_is360Video) { if (callback != null) { callback(); } return; }
             _is360Video = true;
             _is180Video = false;
             Singleton<UISceneManager>.Instance.IsVisible = false;
@@ -438,7 +453,7 @@ namespace BRITENEX.App.Managers
 
         public void SwitchTo180Playback(System.Action callback = null)
         {
-            if (_is180Video) { return; }
+            if (_is180Video) { if (callback != null) { callback(); } return; }
             _is180Video = true;
             _is360Video = false;
             Singleton<UISceneManager>.Instance.IsVisible = false;

@@ -41,7 +41,9 @@ namespace BRITENEX.App.Managers
                 _isRunning = value;
 
                 if (_isRunning)
-                    _mainParticleSystem.Play();
+                {
+                    if (!_isPaused) _mainParticleSystem.Play();
+                }
                 else
                 {
                     // Play before Stop, so that Stop also takes effect on a system that was

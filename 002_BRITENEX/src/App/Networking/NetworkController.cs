@@ -655,9 +655,12 @@ namespace BRITENEX.App.Networking
 
         private void OnPlayerChangedHisSeat(NetworkPlayer player, int seatId)
         {
-            // A seat response ends the pending WaitForSpawnSeat retries. It also stops any other
-            // coroutine running on this component.
-            StopAllCoroutines();
+            // A seat response for the local player ends its pending WaitForSpawnSeat retries. It
+            // also stops any other coroutine running on this component.
+            if (player == LocalPlayer)
+            {
+                StopAllCoroutines();
+            }
             // A negative ID is the master's refusal, sent as -1 from OnSeatRequested.
             if (seatId >= 0)
             {
@@ -668,7 +671,7 @@ namespace BRITENEX.App.Networking
                 Debug.LogWarning("[NetworkController] OnPlayerChangedHisSeat() - Master failed to retreive seat. the player will stay on his current seat");
             }
 
-            if (OnSeatChanged != null)
+            if (OnSeatChanged != null && player == LocalPlayer)
             {
                 OnSeatChanged.Invoke();
             }

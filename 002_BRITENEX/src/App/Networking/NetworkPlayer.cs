@@ -162,7 +162,7 @@ namespace BRITENEX.App.Networking
                 var positionOffSet = _seat.transform.position + _seat.CameraOffSet;
 
                 Singleton<UISceneManager>.Instance.SetReferencePosition(positionOffSet);
-                Singleton<UISceneManager>.Instance.transform.Rotate(Vector3.up, -_seat.transform.rotation.y);
+                Singleton<UISceneManager>.Instance.transform.rotation = Quaternion.Euler(0f, _seat.transform.rotation.eulerAngles.y, 0f);
                 Singleton<CameraManager>.Instance.PivotTransform.position = positionOffSet;
                 Singleton<CameraManager>.Instance.CameraFader.IsVisible = false;
             }

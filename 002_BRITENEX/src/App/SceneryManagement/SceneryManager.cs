@@ -59,6 +59,11 @@ namespace BRITENEX.App.SceneryManagement
         private bool m_sceneryLoaded = false;
 
         /// <summary>
+        /// The scene load started by the latest LoadScenery call.
+        /// </summary>
+        private AsyncOperation m_loadingOperation = null;
+
+        /// <summary>
         /// Scenery changing events.
         /// </summary>
         [HideInInspector]
@@ -97,7 +102,7 @@ namespace BRITENEX.App.SceneryManagement
                 OnStartChangingScenery.Invoke();
 
             // The old scene is only unloaded once its load completed; if a load is still in
-            // progress, its scene is left in place and the new one loads next to it.
+            // progress, that load unloads its scene itself when it completes.
             if (m_sceneryLoaded) SceneManager.UnloadSceneAsync(GetSceneryName(CurrentScenery));
             Debug.Log("[SceneryManager] Start Loading scenery ...");
             m_sceneryLoaded = false;
@@ -125,6 +130,7 @@ namespace BRITENEX.App.SceneryManagement
             // Additive loading keeps the persistent scene (managers, camera, UI) alive beneath the
             // scenery.
             AsyncOperation op = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
+            m_loadingOperation = op;
             // Holding activation lets progress be reported up to the point Unity stops at, about
             // 0.9, before the scene is switched on.
             op.allowSceneActivation = false;
@@ -146,8 +152,9 @@ namespace BRITENEX.App.SceneryManagement
                 OnProgressLoadingScenery.Invoke(1f);
 
             // Set only after the scene is fully active, so a LoadScenery call during loading will
-            // not unload a half-loaded scene.
-            m_sceneryLoaded = true;
+            // not unload a half-loaded scene. A load that a later call replaced unloads its scene.
+            if (op == m_loadingOperation) m_sceneryLoaded = true;
+            else SceneManager.UnloadSceneAsync(sceneName);
 
             if (null != OnFinishedChangingScenery)
                 OnFinishedChangingScenery.Invoke();
