@@ -14,11 +14,13 @@ using BRITENEX.App.MovieDataSource.BriteNex;
 using BRITENEX.App.MovieDataSource.Jalsavex;
 using BRITENEX.App.States;
 using BRITENEX.App.UI;
+using BRITENEX.Controls;
 using BRITENEX.DataModel;
 using BRITENEX.StateManager;
 using BRITENEX.Utils;
 using SimpleJSON;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static BriteNex.Tests.TestSupport;
@@ -103,6 +105,72 @@ namespace BriteNex.Tests
                 Assert.Equal("-------11", string.Concat(cards.Items.Select(c => c.GameObject ? "1" : "-")));
             }
             Directory.Delete(data, true);
+        }
+
+        [Fact]
+        public void APanStopsOnTheLastPageOfAListOfWholePages()
+        {
+            string data = DataWith(("sbs.json", "[" + string.Join(",", Enumerable.Range(1, 14).Select(i =>
+                "{ \"id\": " + i + ", \"title\": \"M" + i + "\", \"poster_url\": \"images/sbs-1.png\", \"video_url\": \"media/sbs.mp4\", \"display_type\": \"2d\" }")) + "]"));
+            using (new LoopbackServers(data))
+            {
+                var cards = Browse("3D", "_list3D");
+                for (int i = 0; i < 1000; i++)
+                    cards.ScrollRect.OnPanTouchPad(new TouchPadArgs(TouchPadGestureType.PAN, Vector3.zero) { direction = MoveDirection.Left, velocity = new Vector3(40, 0, 0) });
+                Assert.Equal("-------1111111", Rows(cards));
+            }
+            Directory.Delete(data, true);
+        }
+
+        class Row : UIListItem
+        {
+            public override void ReloadItem() { }
+            public override void OnBeforeDetachPrefab() { }
+            public override void OnAfterAttachPrefab() { }
+        }
+
+        // Nine rows of 100 in a vertical list of seven a page with its pager, its viewport's pivot where given.
+        static (UIList List, UIPager Pager) VerticalList(Vector2 viewportPivot)
+        {
+            var go = new GameObject("List", typeof(RectTransform));
+            go.SetActive(false);
+            var scroll = new GameObject("Scroll", typeof(RectTransform));
+            scroll.transform.SetParent(go.transform, false);
+            var list = go.AddComponent<UIList>();
+            list.ScrollRect = scroll.AddComponent<BRITENEX.UI.ScrollRect>();
+            var pager = go.AddComponent<UIPager>();
+            SetField(pager, "_uiList", list);
+            SetField(pager, "_direction", UIPager.Direction.Vertical);
+            list.ScrollDirection = UIList.UIListScrollDirection.VERTICAL;
+            list.ScrollRect.gameObject.AddComponent<Mask>();
+            list.ScrollRect.ViewportRect.pivot = viewportPivot;
+            list.ScrollRect.ContentRect.pivot = list.ScrollRect.ContentRect.anchorMin = list.ScrollRect.ContentRect.anchorMax = new Vector2(0, 1);
+            SetField(list, "_scrollArea", list.ScrollRect.ContentRect);
+            go.SetActive(true);
+            list.Items.AddRange(Enumerable.Range(0, 9).Select(i => new Row()));
+            list.Rebuild();
+            Player.Frame();
+            return (list, pager);
+        }
+
+        static string Rows(UIList list) => string.Concat(list.Items.Select(c => c.GameObject ? "1" : "-"));
+
+        [Fact]
+        public void AVerticalPagerTurnsAVerticalListAPageAtATime()
+        {
+            var (list, pager) = VerticalList(new Vector2(0, 1));
+            var label = (Text)Field<object>(pager, "_pageNumberLabel");
+            Assert.Equal(("1 <color=\"#666666\">/ 2</color>", "1111111--"), (label.text, Rows(list)));
+            ((Button)Field<object>(pager, "_nextButton")).onClick.Invoke();
+            Player.RunFor(2);
+            // The seventh row reaches a hundredth of a unit into the second page.
+            Assert.Equal(("2 <color=\"#666666\">/ 2</color>", "------111"), (label.text, Rows(list)));
+        }
+
+        [Fact]
+        public void AVerticalListLaidFromTheViewportsCentreShowsItsFirstPage()
+        {
+            Assert.Equal("1111111--", Rows(VerticalList(new Vector2(0.5f, 0.5f)).List));
         }
 
         [Theory]

@@ -258,6 +258,11 @@ namespace BriteNex.Tests
             Assert.Equal(6, cells.Select(c => (Mathf.RoundToInt(c.p.x), Mathf.RoundToInt(c.p.y))).Distinct().Count());
             Assert.NotEqual(0, cells[0].item);
             Assert.Equal(Enumerable.Range(cells[0].item, 6).Select(i => i % 20), cells.Select(c => c.item));
+
+            // An item added while the grid scrolls leaves every item interactable.
+            grid.OnScroll(new PointerEventData(null) { scrollDelta = vertical ? new Vector2(0, -3) : new Vector2(3, 0) });
+            grid.AddItemSafely(new Tile());
+            Assert.All(grid.Items, i => Assert.True(i.Interactable));
         }
 
         // ---- Helpers ----

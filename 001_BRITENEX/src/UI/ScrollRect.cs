@@ -110,11 +110,9 @@ namespace BRITENEX.UI {
         /// Activates the interactions of the child selectables
         /// </summary>
         public void Enable () {
-            // This is the same platform test that Disable and OnPanTouchPad negate. On these
-            // platforms the selectables are switched back on here, and they are never switched off
-            // elsewhere.
-            if (Application.platform == RuntimePlatform.WindowsPlayer ||
-                Application.platform == RuntimePlatform.WindowsEditor && XRSettings.enabled || Application.platform == RuntimePlatform.WSAPlayerX64) {
+            // This is the same platform test as in Disable and OnPanTouchPad: the selectables that
+            // they switch off on these platforms are switched back on here.
+            if (Application.platform != RuntimePlatform.WindowsPlayer && (Application.platform != RuntimePlatform.WindowsEditor || !XRSettings.enabled) && Application.platform != RuntimePlatform.WSAPlayerX64) {
                 foreach (var selectable in _selectables) {
                     selectable.interactable = true;
                     selectable.enabled = true;
@@ -125,9 +123,9 @@ namespace BRITENEX.UI {
             var overlay = this.transform as RectTransform;
             _startLocalPosX = _scrollArea.localPosition.x;
             // Horizontal content moves toward negative x to reveal later items. With a width of
-            // 1200 and a start of 0, the end is -1200. A positive ScrollLimitX replaces this with
-            // -ScrollLimitX.
-            _endLocalPosX = ScrollLimitX > 0 ? -ScrollLimitX : ((_scrollArea.rect.width + _startLocalPosX) * -1);
+            // 1200, a start of 0 and a viewport of 400, the end is -800. A positive ScrollLimitX
+            // replaces this with -ScrollLimitX.
+            _endLocalPosX = ScrollLimitX > 0 ? -ScrollLimitX : ((_scrollArea.rect.width - _startLocalPosX) * -1) + overlay.rect.size.x;
             _startLocalPosY = _scrollArea.localPosition.y;
             // Vertical content moves toward positive y. With a height of 1000, a start of 0 and a
             // viewport of 400, the end is 600. A positive ScrollLimitY is used as it is, without
@@ -140,7 +138,7 @@ namespace BRITENEX.UI {
             _spacingWidth = _layoutGroup != null ? _layoutGroup.spacing : 0;
          
             // The bounds allow an overshoot of _deltaBound beyond each rest position. With start
-            // 0, end -1200 and delta 50, x may range from 50 down to -1250 before it is clamped.
+            // 0, end -800 and delta 50, x may range from 50 down to -850 before it is clamped.
             _boundLeft = _startLocalPosX + _deltaBound;
             _boundRight = _endLocalPosX - _deltaBound;
             _boundTop = _startLocalPosY - _deltaBound;
@@ -227,7 +225,7 @@ namespace BRITENEX.UI {
             if (_scrollType == ScrollType.Horizontal) {
                 if (_scrollBar != null) {
                     // This maps the position onto 0 at the start and 1 at the end. With start 0
-                    // and end -1200, x = -600 gives 0.5. The value goes outside 0..1 while the
+                    // and end -800, x = -400 gives 0.5. The value goes outside 0..1 while the
                     // content is overshooting.
                     _scrollBar.value = (_scrollArea.localPosition.x - _startLocalPosX) / (_endLocalPosX - _startLocalPosX);
                 }
@@ -257,7 +255,7 @@ namespace BRITENEX.UI {
         private void HorizontalScrollBar_ValueChanged (float value) {
             var localPosition = _scrollArea.localPosition;
             // This is the inverse of UpdateScrollBarPositions. A bar value of 0.25 with start 0
-            // and end -1200 puts x at -300.
+            // and end -800 puts x at -200.
             localPosition.x = _startLocalPosX + (_endLocalPosX - _startLocalPosX) * value;
             _scrollArea.localPosition = localPosition;
             UpdateScrollBarVisibility();
@@ -413,9 +411,9 @@ namespace BRITENEX.UI {
             var y = _scrollArea.localPosition.y;
             var z = _scrollArea.localPosition.z;
 
-            // When either pair of bounds has equal magnitude, the layout is read again before
-            // clamping.
-            if (Mathf.Abs(_boundLeft) == Mathf.Abs(_boundRight) || Mathf.Abs(_boundTop) == Mathf.Abs(_boundBottom)) {
+            // When the bounds of the scrolled axis have equal magnitude, the layout is read again
+            // before clamping.
+            if (_scrollType == ScrollType.Horizontal ? Mathf.Abs(_boundLeft) == Mathf.Abs(_boundRight) : Mathf.Abs(_boundTop) == Mathf.Abs(_boundBottom)) {
                 InitVariables();
             }
 
@@ -450,7 +448,7 @@ namespace BRITENEX.UI {
                 // hidden on the left.
                 var invisibleWidthLeft = Mathf.Abs(_scrollArea.localPosition.x) - Mathf.Abs(_startLocalPosX);
 
-                if (invisibleWidthLeft > _cardWidth) {
+                if (_cardWidth + _spacingWidth > 0 && invisibleWidthLeft > _cardWidth) {
                     // This counts whole cards, with gaps between them, that fit in the hidden
                     // width. With card 100, spacing 10 and 325 hidden, the totals are 100, 210 and
                     // 320, so the count is 3; the next total of 430 stops the loop.
@@ -468,7 +466,7 @@ namespace BRITENEX.UI {
                 // This is the distance still left before the end position, measured as magnitudes.
                 var invisibleWidthRight = Mathf.Abs(_endLocalPosX) - Mathf.Abs(_scrollArea.localPosition.x);
 
-                if (invisibleWidthRight > _cardWidth) {
+                if (_cardWidth + _spacingWidth > 0 && invisibleWidthRight > _cardWidth) {
                     for (int i = 1; _cardWidth * i + _spacingWidth * (i - 1) < invisibleWidthRight; i++) {
                         if (_cardWidth * i + _spacingWidth * (i - 1) < invisibleWidthRight) {
                             itemsToCreate = i;
@@ -634,9 +632,9 @@ namespace BRITENEX.UI {
             else {
                 localArgs.velocity = new Vector3(0, _scrollVelocity, 0);
 
-                // Wheel up is treated as a Down pan, which moves the content toward its start.
-                if (eventData.scrollDelta.y > 0) localArgs.direction = MoveDirection.Down;
-                else if (eventData.scrollDelta.y < 0) localArgs.direction = MoveDirection.Up;
+                // Wheel up is treated as an Up pan, which moves the content toward its start.
+                if (eventData.scrollDelta.y > 0) localArgs.direction = MoveDirection.Up;
+                else if (eventData.scrollDelta.y < 0) localArgs.direction = MoveDirection.Down;
             }
 
             if (ScrollBegun != null) {

@@ -227,7 +227,7 @@ namespace BRITENEX.UI
 				if (Math.Abs (maxPosX) > ScrollRect.BoundaryRect.z) {
 					maxPosX = - (ScrollRect.ViewportRect.rect.width / 2.0f);
 				}
-				if( xPos <= ScrollRect.BoundaryRect.z - (maxPosX + maxPosX / 2.0f)) {
+				if( xPos <= ScrollRect.BoundaryRect.z - (maxPosX + maxPosX / 2.0f) && _currentPage < _pageCount) {
 					_currentPage++;
 				}
 			}
@@ -236,9 +236,9 @@ namespace BRITENEX.UI
 				double yPos = Math.Round(ScrollRect.ContentRect.localPosition.y) - _initialPositionY;
 				_currentPage = (int)Math.Floor(Math.Abs(yPos) / ScrollRect.ViewportRect.rect.height) + 1;
 
-				// Counts the next page once the viewport's far edge passes the vertical boundary,
-				// so a partial last page is reached.
-				if(yPos + ScrollRect.ViewportRect.rect.height > ScrollRect.BoundaryRect.w)
+				// Counts the next page, up to the last, once the viewport's far edge passes the
+				// vertical boundary, so a partial last page is reached.
+				if(yPos + ScrollRect.ViewportRect.rect.height > ScrollRect.BoundaryRect.w && _currentPage < _pageCount)
 				{
 					_currentPage++;
 				}
@@ -275,6 +275,7 @@ namespace BRITENEX.UI
 		{
 			float lerp = 0.0f;
 			float currentTime = 0;
+			if (ScrollBar == null) yield break;
 			var start = ScrollBar.value;
 
 			while(currentTime <= duration)

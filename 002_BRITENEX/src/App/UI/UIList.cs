@@ -259,9 +259,9 @@ namespace BRITENEX.App.UI
                 PageCount = Mathf.CeilToInt(_items.Count / (float)_elementsPerPage);
 
                 float estimatedWidth, estimatedHeight;
-                // The scroll limit uses the rounded-down count; 15 items at 7 per page stop
-                // scrolling after 2 full pages.
-                int pagesCount = Mathf.FloorToInt(_items.Count / (float)_elementsPerPage);
+                // The scroll limit counts the pages before the last; 15 items at 7 per page stop
+                // scrolling after 2 full pages, 14 items after 1.
+                int pagesCount = Mathf.FloorToInt((_items.Count - 1) / (float)_elementsPerPage);
 
                 if (_scrollDirection == UIListScrollDirection.HORIZONTAL)
                 {
@@ -356,7 +356,9 @@ namespace BRITENEX.App.UI
             }
             else
             {
-                visibleRect = new Rect(0, (scrollrect.Offset.y + _scrollInit.y) * -1, maskRect.width, maskRect.height);
+                // Item rects are laid by their top edge, so the window is moved down by the mask
+                // height less one item height to be compared with them the same way.
+                visibleRect = new Rect(0, (scrollrect.Offset.y - _scrollInit.y) * -1 - maskRect.height + ElementsHeight, maskRect.width, maskRect.height);
             }
 
             foreach (var item in _items)
@@ -462,8 +464,8 @@ namespace BRITENEX.App.UI
             // dirty so new children get redrawn.
             if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.OSXEditor)
             {
-                _curvedUISettings = GetComponent<CustomCurvedUISettings>() ??
-                                    GetComponentInParent<CustomCurvedUISettings>();
+                _curvedUISettings = GetComponent<CustomCurvedUISettings>();
+                if (!_curvedUISettings) _curvedUISettings = GetComponentInParent<CustomCurvedUISettings>();
                 _curvedUISettings.SetAllChildrenDirty(false);
 
                 var graphs = _curvedUISettings.GetComponentsInChildren<UnityEngine.UI.Graphic>();

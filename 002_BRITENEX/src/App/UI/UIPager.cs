@@ -142,11 +142,10 @@ namespace BRITENEX.App.UI
             else
             {
                 double contentY = System.Math.Round(this.UIList.ScrollRect.ContentRect.localPosition.y);
-                double pagerY = -(float)contentY + this.UIList.ScrollRect.ViewportRect.rect.height / 2;
+                // Vertical offsets grow positive, so the offset is taken as it is.
+                double pagerY = (float)contentY + this.UIList.ScrollRect.ViewportRect.rect.height / 2;
                 double fPageCount = pagerY / this.UIList.ScrollRect.ViewportRect.rect.height;
-                // Vertical uses Ceiling where horizontal uses Floor, so the two directions do not
-                // round the half-viewport offset the same way.
-                _currentPage = (int)System.Math.Ceiling(fPageCount);
+                _currentPage = (int)System.Math.Floor(fPageCount);
             }
         }
 

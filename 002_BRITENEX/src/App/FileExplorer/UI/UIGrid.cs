@@ -371,7 +371,7 @@ namespace BRITENEX.App.FileExplorer.UI
             _scrollPosition = Vector3.zero;
             _scrollCount = 0;
             _velocity = 0;
-            _isScrolling = false;
+            IsScrolling = false;
         }
 
         /// <summary>
