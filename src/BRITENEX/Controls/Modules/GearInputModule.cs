@@ -92,22 +92,22 @@ namespace BRITENEX.Controls.Modules
     private void ProcessInput()
     {
 			
-			GameObject IOAobj = _pointerData.pointerCurrentRaycast.gameObject;
+			GameObject currentOverGo = _pointerData.pointerCurrentRaycast.gameObject;
 			// Press
 			if (OVRInput.GetDown(OVRInput.Touch.PrimaryTouchpad))
 			{
 				_pointerData.clickTime = Time.unscaledTime;
-				_pointerData.rawPointerPress = IOAobj;
+				_pointerData.rawPointerPress = currentOverGo;
 				_pointerData.eligibleForClick = true;
 				_pointerData.pressPosition = _pointerData.position;
 				_pointerData.pointerPressRaycast = _pointerData.pointerCurrentRaycast;
-				_pointerData.pointerPress = ExecuteEvents.ExecuteHierarchy(IOAobj, _pointerData, ExecuteEvents.pointerDownHandler);
-				_pointerData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(IOAobj);
+				_pointerData.pointerPress = ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerDownHandler);
+				_pointerData.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(currentOverGo);
 
-				eventSystem.SetSelectedGameObject(IOAobj);
+				eventSystem.SetSelectedGameObject(currentOverGo);
 				if (_pointerData.pointerPress != null)
 				{
-					_pointerData.rawPointerPress = IOAobj;
+					_pointerData.rawPointerPress = currentOverGo;
 				}
 			}
 
@@ -118,16 +118,16 @@ namespace BRITENEX.Controls.Modules
 				// A click needs release within 0.33 s, a touch still Stationary and the pressed object
 				// under the gaze, so a swipe, a long hold or a look away does not also click.
 				if (_pointerData.eligibleForClick && (Time.unscaledTime - _pointerData.clickTime < SHORT_CLICK_TIME) && _currentTouchPhase == TouchPhase.Stationary
-					&& ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(IOAobj))
+					&& ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(currentOverGo))
 				{
-					ExecuteEvents.ExecuteHierarchy(IOAobj, _pointerData, ExecuteEvents.pointerClickHandler);
+					ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerClickHandler);
 				}
 
 				if (_pointerData.dragging)
 					ExecuteEvents.Execute(_pointerData.pointerDrag, _pointerData, ExecuteEvents.endDragHandler);
 
 				// Releasing over an object with a fade handler toggles the reticle fade.
-				if (_reticle && ExecuteEvents.GetEventHandler<IReticleFadeHandler>(IOAobj))
+				if (_reticle && ExecuteEvents.GetEventHandler<IReticleFadeHandler>(currentOverGo))
 				{
 					_reticle.SwitchFadeInOut();
 				}
