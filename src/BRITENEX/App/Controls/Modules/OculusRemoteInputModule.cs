@@ -40,10 +40,9 @@ namespace BRITENEX.App.Controls.Modules
                 return;
             }
 
-            Vector3 vector = Vector3.zero;
             // A new Panning argument is built every frame. Even with no d-pad held it stays
             // non-null with zero values, and Process passes it on.
-            touchpadArgs = new TouchPadArgs(TouchPadGestureType.PAN, vector);
+            touchpadArgs = new TouchPadArgs(TouchPadGestureType.PAN, Vector3.zero);
             // pressedButton keeps the held direction repeating every frame after the first press
             // until some button is released. Earlier branches win if two are held.
             if (OVRInput.GetDown(OVRInput.Button.DpadLeft, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadLeft)
@@ -83,35 +82,35 @@ namespace BRITENEX.App.Controls.Modules
             base.Process();
             // With nothing under the reticle, the whole frame is skipped, except a release of the
             // select button, which still reaches the pressed object.
-            GameObject gameObject = _pointerData.pointerCurrentRaycast.gameObject;
-            if (gameObject == null && !OVRInput.GetUp(OVRInput.Button.One, OVRInput.Controller.Active))
+            GameObject currentOverGo = _pointerData.pointerCurrentRaycast.gameObject;
+            if (currentOverGo == null && !OVRInput.GetUp(OVRInput.Button.One, OVRInput.Controller.Active))
             {
                 return;
             }
-            GameObject goCommonRoot = FindCommonRoot(_pointerData.pointerEnter, gameObject);
+            GameObject goCommonRoot = FindCommonRoot(_pointerData.pointerEnter, currentOverGo);
             // Touch pad events go to the nearest ITouchPadHandler above the shared root of the
             // previous and current targets.
-            GameObject gameObject2 = ExecuteEvents.GetEventHandler<ITouchPadHandler>(goCommonRoot);
+            GameObject touchPadHandler = ExecuteEvents.GetEventHandler<ITouchPadHandler>(goCommonRoot);
             if (OVRInput.GetDown(OVRInput.Button.One, OVRInput.Controller.Active))
             {
                 _pointerData.clickTime = Time.unscaledTime;
-                _pointerData.rawPointerPress = gameObject;
+                _pointerData.rawPointerPress = currentOverGo;
                 _pointerData.eligibleForClick = true;
                 _pointerData.pressPosition = _pointerData.position;
                 _pointerData.pointerPressRaycast = _pointerData.pointerCurrentRaycast;
-                _pointerData.pointerPress = ExecuteEvents.ExecuteHierarchy(gameObject, _pointerData, ExecuteEvents.pointerDownHandler);
+                _pointerData.pointerPress = ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerDownHandler);
                 if (_pointerData.pointerPress != null)
                 {
-                    _pointerData.rawPointerPress = gameObject;
+                    _pointerData.rawPointerPress = currentOverGo;
                 }
             }
             else if (OVRInput.GetUp(OVRInput.Button.One, OVRInput.Controller.Active))
             {
                 ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
-                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(gameObject))
+                if (_pointerData.eligibleForClick && ExecuteEvents.GetEventHandler<IPointerClickHandler>(_pointerData.pointerPressRaycast.gameObject) == ExecuteEvents.GetEventHandler<IPointerClickHandler>(currentOverGo))
                 {
                     // The click targets the current hit, only when it is the pressed object.
-                    ExecuteEvents.ExecuteHierarchy(gameObject, _pointerData, ExecuteEvents.pointerClickHandler);
+                    ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerClickHandler);
                 }
                 _pointerData.eligibleForClick = false;
                 _pointerData.pointerPress = null;
@@ -119,7 +118,7 @@ namespace BRITENEX.App.Controls.Modules
                 _pointerData.clickTime = 0f;
             }
 
-            if (gameObject2 != null)
+            if (touchPadHandler != null)
             {
                 // A d-pad press starts a Hold gesture and a d-pad release ends it, while the pan
                 // in between comes from the args built in Update.
@@ -128,7 +127,7 @@ namespace BRITENEX.App.Controls.Modules
                     || OVRInput.GetDown(OVRInput.Button.DpadRight, OVRInput.Controller.Active)
                     || OVRInput.GetDown(OVRInput.Button.DpadLeft, OVRInput.Controller.Active))
                 {
-                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) =>
+                    ExecuteEvents.Execute<ITouchPadHandler>(touchPadHandler, _pointerData, (x, y) =>
                         x.OnBeginTouchPad(new TouchPadArgs(TouchPadGestureType.Hold, Vector3.zero)
                         {
                             gestureType = TouchPadGestureType.Hold
@@ -136,14 +135,14 @@ namespace BRITENEX.App.Controls.Modules
                 }
                 if (touchpadArgs != null)
                 {
-                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) => x.OnPanTouchPad(touchpadArgs));
+                    ExecuteEvents.Execute<ITouchPadHandler>(touchPadHandler, _pointerData, (x, y) => x.OnPanTouchPad(touchpadArgs));
                 }
                 if (OVRInput.GetUp(OVRInput.Button.DpadDown, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadUp, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadRight, OVRInput.Controller.Active)
                     || OVRInput.GetUp(OVRInput.Button.DpadLeft, OVRInput.Controller.Active))
                 {
-                    ExecuteEvents.Execute<ITouchPadHandler>(gameObject2, _pointerData, (x, y) =>
+                    ExecuteEvents.Execute<ITouchPadHandler>(touchPadHandler, _pointerData, (x, y) =>
                         x.OnEndTouchPad(new TouchPadArgs(TouchPadGestureType.Hold, Vector3.zero)
                         {
                             gestureType = TouchPadGestureType.Hold
