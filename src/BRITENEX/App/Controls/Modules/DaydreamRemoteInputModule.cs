@@ -121,17 +121,16 @@ namespace BRITENEX.App.Controls.Modules
         _pointerData.position = result.screenPosition;
       }
 
-      GameObject prevRaycastGameObject = _pointerData.pointerCurrentRaycast.gameObject;
-      if (_pointerData.pointerEnter == null && prevRaycastGameObject != null)
+      GameObject currentOverGo = _pointerData.pointerCurrentRaycast.gameObject;
+      if (_pointerData.pointerEnter == null && currentOverGo != null)
       {
-        _pointerData.pointerEnter = ExecuteEvents.ExecuteHierarchy(prevRaycastGameObject, _pointerData, ExecuteEvents.pointerEnterHandler);
+        _pointerData.pointerEnter = ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerEnterHandler);
       }
-      else if (_pointerData.pointerEnter != null && prevRaycastGameObject != _pointerData.pointerEnter)
+      else if (_pointerData.pointerEnter != null && currentOverGo != _pointerData.pointerEnter)
       {
         // New enter target. We need to clear up the old objects
-        var commonRoot = FindCommonRoot(_pointerData.pointerEnter, prevRaycastGameObject);
-        var data = _pointerData;
-        var current = data.pointerEnter.transform;
+        var commonRoot = FindCommonRoot(_pointerData.pointerEnter, currentOverGo);
+        var current = _pointerData.pointerEnter.transform;
         bool commonRootFound = false;
         // Walk up our old set of objecst, calling exit on each until we hit common root
         while (current != null)
@@ -156,7 +155,7 @@ namespace BRITENEX.App.Controls.Modules
           _pointerData.pointerEnter = null;
         }
         // New enter targets. Call entry on each item.
-        _pointerData.pointerEnter = ExecuteEvents.ExecuteHierarchy(prevRaycastGameObject, _pointerData, ExecuteEvents.pointerEnterHandler);
+        _pointerData.pointerEnter = ExecuteEvents.ExecuteHierarchy(currentOverGo, _pointerData, ExecuteEvents.pointerEnterHandler);
       }
 
       // Press and release come before drag, so a drag target set on this frame's press can begin
