@@ -156,7 +156,7 @@ namespace BRITENEX.App.Controls.Modules
             var currentOverGo = _pointerData.pointerCurrentRaycast.gameObject;
             // Common ancestor of the old and new targets. Objects from it upward keep hover, and
             // only the part below it gets exit events.
-            var enterGo = FindCommonRoot(_pointerData.pointerEnter, currentOverGo);
+            var commonRoot = FindCommonRoot(_pointerData.pointerEnter, currentOverGo);
 
             if (_pointerData.pointerEnter == null && currentOverGo != null) {
                 OnPointerEnter(_pointerData.pointerCurrentRaycast.gameObject);
@@ -170,7 +170,7 @@ namespace BRITENEX.App.Controls.Modules
                         Transform t = _pointerData.pointerEnter.transform;
                         bool found = false;
                         while (t != null) {
-                            if (enterGo != null && enterGo.transform == t) {
+                            if (commonRoot != null && commonRoot.transform == t) {
                                 found = true;
                                 break;
                             }
@@ -338,12 +338,12 @@ namespace BRITENEX.App.Controls.Modules
                 case TouchPhase.Moved:
                     // Scroll goes to the nearest IScrollHandler above the hovered object. The
                     // delta is cleared afterwards so it never carries into later events.
-                    var raycastResult = ExecuteEvents.GetEventHandler<IScrollHandler>(_pointerData.pointerEnter);
+                    var scrollHandler = ExecuteEvents.GetEventHandler<IScrollHandler>(_pointerData.pointerEnter);
                     _pointerData.scrollDelta = ScrollDirection() *
                                                Vector3.Distance(_touchPadPosition.TouchPosition, _touchPadPosition.LastTouchPosition) *
                                                SCROLL_VELOCITY;
-                    if (_pointerData.scrollDelta != Vector2.zero && raycastResult) {
-                        ExecuteEvents.Execute(raycastResult, _pointerData, ExecuteEvents.scrollHandler);
+                    if (_pointerData.scrollDelta != Vector2.zero && scrollHandler) {
+                        ExecuteEvents.Execute(scrollHandler, _pointerData, ExecuteEvents.scrollHandler);
                     }
                     _touchPadPosition.LastTouchPosition = _touchPadPosition.TouchPosition;
                     _pointerData.scrollDelta = Vector2.zero;
