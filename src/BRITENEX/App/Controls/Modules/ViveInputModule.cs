@@ -375,7 +375,7 @@ namespace BRITENEX.App.Controls.Modules
                 {
                     var t = _pointerData.pointerEnter.transform;
 
-                    bool containsObject = false;
+                    bool commonRootFound = false;
 
                     // Exit is sent up the old hover chain until the shared ancestor; objects under
                     // both old and new targets stay hovered.
@@ -383,7 +383,7 @@ namespace BRITENEX.App.Controls.Modules
                     {
                         if (commonRootGo != null && commonRootGo.transform == t)
                         {
-                            containsObject = true;
+                            commonRootFound = true;
                             break;
                         }
 
@@ -395,7 +395,7 @@ namespace BRITENEX.App.Controls.Modules
 
                     // When no shared ancestor was reached the whole old chain was left, so the
                     // full exit also clears the selection.
-                    if (!containsObject)
+                    if (!commonRootFound)
                     {
                         TriggerExit();
                     }
@@ -506,7 +506,7 @@ namespace BRITENEX.App.Controls.Modules
             // do pointer enter handlers for child hovered objects
             Transform t = _pointerData.pointerEnter.transform;
             // The loop starts at pointerEnter itself and the condition is false at once, so no
-            // events are sent in this loop as written.
+            // events are sent in this loop.
             while (t != null && t.gameObject != _pointerData.pointerEnter)
             {
                 ExecuteEvents.Execute(t.gameObject, _pointerData, ExecuteEvents.pointerEnterHandler);
@@ -559,7 +559,7 @@ namespace BRITENEX.App.Controls.Modules
 
                 case TouchPhase.Moved:
 
-                    GameObject hovered = ExecuteEvents.GetEventHandler<IScrollHandler>(_pointerData.pointerEnter);
+                    GameObject scrollHandler = ExecuteEvents.GetEventHandler<IScrollHandler>(_pointerData.pointerEnter);
 
                     // A 0.1 vertical slide gives direction (0,-5) times 0.1 times 20, a delta of
                     // (0,-10).
@@ -568,9 +568,9 @@ namespace BRITENEX.App.Controls.Modules
                                                SCROLL_MULTIPLIER;
                     // Casting to bool uses Unity's object check, so a destroyed handler counts as
                     // absent.
-                    if (_pointerData.scrollDelta != Vector2.zero && (bool)hovered)
+                    if (_pointerData.scrollDelta != Vector2.zero && (bool)scrollHandler)
                     {
-                        ExecuteEvents.Execute(hovered, _pointerData, ExecuteEvents.scrollHandler);
+                        ExecuteEvents.Execute(scrollHandler, _pointerData, ExecuteEvents.scrollHandler);
                     }
 
                     _lastTouchPosition = _touchPosition;
