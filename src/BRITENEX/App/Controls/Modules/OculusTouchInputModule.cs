@@ -282,10 +282,10 @@ namespace BRITENEX.App.Controls.Modules
             ExecuteEvents.ExecuteHierarchy(_selectedGameObject, _pointerData, ExecuteEvents.pointerEnterHandler);
             _pointerData.pointerEnter = _selectedGameObject;
 
-            Selectable s = _selectedGameObject.GetComponent<Selectable>();
+            Selectable selectable = _selectedGameObject.GetComponent<Selectable>();
             // Haptics play only for an interactable Selectable on the hit object itself, not one
             // on a parent.
-            if (s == null || !s.interactable)
+            if (selectable == null || !selectable.interactable)
                 return;
 
             // Any controller that is not LTouch vibrates the right hand.

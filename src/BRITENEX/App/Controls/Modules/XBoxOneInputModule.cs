@@ -48,10 +48,10 @@ namespace BRITENEX.App.Controls.Modules
                 return false;
             }
 
-            foreach (string n in Input.GetJoystickNames())
+            foreach (string joystickName in Input.GetJoystickNames())
             {
                 // Any joystick whose name contains "xbox", in any case, enables the module.
-                if (n.ToLower().Contains("xbox"))
+                if (joystickName.ToLower().Contains("xbox"))
                 {
                     return true;
                 }
