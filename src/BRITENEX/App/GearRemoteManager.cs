@@ -27,7 +27,7 @@ namespace BRITENEX.App
         private Transform _rightRemoteTracked = null;
         
         /// <summary>
-        /// Latches true on the first frame a remote is seen and is never reset here, so the
+        /// Latches true on the first frame a remote is seen and is never reset, so the
         /// first-connection branch runs once per lifetime.
         /// </summary>
         private bool _hasRemoteConnected;
@@ -35,9 +35,6 @@ namespace BRITENEX.App
         private bool _RcontrollerConnected;
         private VRInputManager _vrInputManager;
 
-        /// <summary>
-        /// Not read or written in this class.
-        /// </summary>
         private float _deltaStoppedMoving;
         #endregion
 
