@@ -31,10 +31,10 @@ namespace BRITENEX.App.MovieNightEvents
             {
                 if (_instance == null)
                 {
-                    var popUpMessage = Instantiate(
+                    var instanceObject = Instantiate(
                         UnityEngine.Resources.Load("UI/Prefabs/UI-PR_MovieNightEventIdlingState"),
                         UISceneManager.Instance.transform);
-                    _instance = ((UnityEngine.GameObject) popUpMessage).GetComponent<MovieNightEventIdlingState>();
+                    _instance = ((UnityEngine.GameObject) instanceObject).GetComponent<MovieNightEventIdlingState>();
                     VRInputManager.CurrentInputModule.UpdateAllRaycasters(_instance.gameObject);
                 }
                 return _instance;
