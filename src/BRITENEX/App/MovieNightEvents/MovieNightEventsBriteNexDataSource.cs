@@ -82,55 +82,55 @@ namespace BRITENEX.App.MovieNightEvents
                 {
                     for (var i = 0; i < eventArray.Count; i++)
                     {
-                        MovieNightEvent mE = DeserializeEvent(eventArray[i]);
-                        if (!string.IsNullOrEmpty(mE.CardUrl))
+                        MovieNightEvent movieNightEvent = DeserializeEvent(eventArray[i]);
+                        if (!string.IsNullOrEmpty(movieNightEvent.CardUrl))
                         {
                             Singleton<App.HTTP.HttpManager>.Instance.SendRequest<Texture2D>(
                                 HTTPMethods.Get,
-                                mE.CardUrl,
+                                movieNightEvent.CardUrl,
                                 null,
                                 GetHeaders(),
                                 (texture) =>
                                 {
                                     // Pivot up + left is (-1, 1), which places the sprite's pivot
                                     // outside its own rectangle.
-                                    mE.Tile = Sprite.Create(texture,
+                                    movieNightEvent.Tile = Sprite.Create(texture,
                                         new Rect(0, 0, texture.width, texture.height), Vector2.up + Vector2.left);
                                 },
                                 null);
                         }
 
-                        if (!string.IsNullOrEmpty(mE.PosterUrl))
+                        if (!string.IsNullOrEmpty(movieNightEvent.PosterUrl))
                         {
                             Singleton<App.HTTP.HttpManager>.Instance.SendRequest<Texture2D>(
                                 HTTPMethods.Get,
-                                mE.PosterUrl,
+                                movieNightEvent.PosterUrl,
                                 null,
                                 GetHeaders(),
                                 (texture) =>
                                 {
-                                    mE.Poster = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),
+                                    movieNightEvent.Poster = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),
                                         Vector2.up + Vector2.left);
                                 },
                                 null);
                         }
 
-                        if (!string.IsNullOrEmpty(mE.BackdropUrl))
+                        if (!string.IsNullOrEmpty(movieNightEvent.BackdropUrl))
                         {
                             Singleton<App.HTTP.HttpManager>.Instance.SendRequest<Texture2D>(
                                 HTTPMethods.Get,
-                                mE.BackdropUrl,
+                                movieNightEvent.BackdropUrl,
                                 null,
                                 GetHeaders(),
                                 (texture) =>
                                 {
-                                    mE.Backdrop = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),
+                                    movieNightEvent.Backdrop = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height),
                                         Vector2.up + Vector2.left);
                                 },
                                 null);
                         }
 
-                        events.Add(mE);
+                        events.Add(movieNightEvent);
                     }
 
                     // Only the list callback is queued onto the main thread; the image callbacks
