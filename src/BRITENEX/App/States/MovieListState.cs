@@ -288,9 +288,9 @@ namespace BRITENEX.App.States
 					// screen first.
 					if (Singleton<MovieDataSourceBehaviour>.Instance.MovieSource == MovieSource.API_SOURCE_360)
 					{
-						PlayerState movieDescState = Singleton<UISceneManager>.Instance.PlayerState;
-						movieDescState.Movie = movie;
-						StateManager.StateManager.Instance.PushState(movieDescState);
+						PlayerState playerState = Singleton<UISceneManager>.Instance.PlayerState;
+						playerState.Movie = movie;
+						StateManager.StateManager.Instance.PushState(playerState);
 					}
 					else
 					{
