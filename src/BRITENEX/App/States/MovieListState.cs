@@ -266,7 +266,6 @@ namespace BRITENEX.App.States
 				Movie movie = (Movie)DataContext;
 				GameObject.name = movie.Title;
 
-				// titleText is built here but the Title text below gets the full movie.Title.
 				string movieTitle = movie.Title;
 				StringBuilder titleText = new StringBuilder();
 				if (movieTitle.Length > MaxNumberofChar)
