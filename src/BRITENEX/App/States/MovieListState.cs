@@ -266,7 +266,6 @@ namespace BRITENEX.App.States
 				Movie movie = (Movie)DataContext;
 				GameObject.name = movie.Title;
 
-				// titleText is built here but the Title text below gets the full movie.Title.
 				string movieTitle = movie.Title;
 				StringBuilder titleText = new StringBuilder();
 				if (movieTitle.Length > MaxNumberofChar)
@@ -288,9 +287,9 @@ namespace BRITENEX.App.States
 					// screen first.
 					if (Singleton<MovieDataSourceBehaviour>.Instance.MovieSource == MovieSource.API_SOURCE_360)
 					{
-						PlayerState movieDescState = Singleton<UISceneManager>.Instance.PlayerState;
-						movieDescState.Movie = movie;
-						StateManager.StateManager.Instance.PushState(movieDescState);
+						PlayerState playerState = Singleton<UISceneManager>.Instance.PlayerState;
+						playerState.Movie = movie;
+						StateManager.StateManager.Instance.PushState(playerState);
 					}
 					else
 					{
