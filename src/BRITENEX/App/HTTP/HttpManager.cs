@@ -148,8 +148,8 @@ namespace BRITENEX.App.HTTP
                 }
                 else if (typeof(T) == typeof(byte[]))
                 {
-                    var responseNode = response.Data;
-                    if (responseNode == null)
+                    var responseData = response.Data;
+                    if (responseData == null)
                         Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                         {
                             if (errorCallback != null)
@@ -157,8 +157,8 @@ namespace BRITENEX.App.HTTP
                         });
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
-                        if (successCallback != null && responseNode != null)
-                            successCallback((T)(object)responseNode);
+                        if (successCallback != null && responseData != null)
+                            successCallback((T)(object)responseData);
                     });
                 }
                 else if (typeof(T) == typeof(Texture2D))
@@ -166,8 +166,8 @@ namespace BRITENEX.App.HTTP
                     // Creating a Texture2D is a Unity call, which must run on the main thread.
                     Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                     {
-                        var responseNode = response.DataAsTexture2D;
-                        if (responseNode == null)
+                        var texture = response.DataAsTexture2D;
+                        if (texture == null)
                             Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                             {
                                 if (errorCallback != null)
@@ -175,8 +175,8 @@ namespace BRITENEX.App.HTTP
                             });
                         Singleton<ThreadActionDispatcher>.Instance.EnqueueAction(ThreadActionDispatcher.QueueType.MainThread, () =>
                         {
-                            if (successCallback != null && responseNode != null)
-                                successCallback((T)(object)responseNode);
+                            if (successCallback != null && texture != null)
+                                successCallback((T)(object)texture);
                         });
                     });
                 }
