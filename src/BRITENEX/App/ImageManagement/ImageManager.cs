@@ -60,25 +60,25 @@ namespace BRITENEX.App.ImageManagement
 
             var endWidth = 0f;
             var endHeight = 0f;
-            var inScreenWidth = Convert.ToSingle(texture.width);
-            var inScreenHeight = Convert.ToSingle(texture.height);
-            var screenWidth = Convert.ToSingle(expectedWidth);
-            var screenHeight = Convert.ToSingle(expectedHeight);
-            var aspectRatio = inScreenWidth / inScreenHeight;
-            var aspectRatio2 = screenWidth / screenHeight;
+            var textureWidth = Convert.ToSingle(texture.width);
+            var textureHeight = Convert.ToSingle(texture.height);
+            var targetWidth = Convert.ToSingle(expectedWidth);
+            var targetHeight = Convert.ToSingle(expectedHeight);
+            var textureAspectRatio = textureWidth / textureHeight;
+            var targetAspectRatio = targetWidth / targetHeight;
 
             // Scales to cover the target box while keeping proportions, so one side matches the
             // target and the other may exceed it. Example: 1920x1080 into 1000x1000 gives
             // 1778x1000.
-            if (aspectRatio2 > aspectRatio)
+            if (targetAspectRatio > textureAspectRatio)
             {
-                endWidth = screenWidth;
-                endHeight = inScreenHeight * screenWidth / inScreenWidth;
+                endWidth = targetWidth;
+                endHeight = textureHeight * targetWidth / textureWidth;
             }
             else
             {
-                endWidth = inScreenWidth * screenHeight / inScreenHeight;
-                endHeight = screenHeight;
+                endWidth = textureWidth * targetHeight / textureHeight;
+                endHeight = targetHeight;
             }
 
             #endregion
