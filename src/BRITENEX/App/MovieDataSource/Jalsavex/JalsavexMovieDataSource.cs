@@ -179,14 +179,14 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
             // Lines are joined with "\n": verb, path plus query, language, date, then the body for
             // non-GET requests only. For GET "/trailers/7" with no query, the string is
             // "GET\n/trailers/7\nen_US\n<date>\n".
-            String signature = verb + "\n" +
+            String stringToSign = verb + "\n" +
                                 endpoint +
                                 ((verb.Equals("GET") && body.Length > 0 ? "?" + body : string.Empty)) + "\n" +
                                 LANGUAGE_US + "\n" +
                                 date + "\n" +
                                 ((!verb.Equals("GET") && body.Length > 0 ? body : string.Empty));
 
-            string result = HttpUtils.HashHMacSha1(signature, _secretKey);
+            string result = HttpUtils.HashHMacSha1(stringToSign, _secretKey);
 
             return result;
         }
