@@ -186,9 +186,7 @@ namespace BRITENEX.App.MovieDataSource.Jalsavex
                                 date + "\n" +
                                 ((!verb.Equals("GET") && body.Length > 0 ? body : string.Empty));
 
-            string result = HttpUtils.HashHMacSha1(stringToSign, _secretKey);
-
-            return result;
+            return HttpUtils.HashHMacSha1(stringToSign, _secretKey);
         }
 
         private string FormatPosterURL(long id)
