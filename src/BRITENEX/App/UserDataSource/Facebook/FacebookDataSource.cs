@@ -102,11 +102,11 @@ namespace BRITENEX.App.UserDataSource.Facebook
             {
                 try
                 {
-                    // Casting to object goes through ToString, which keeps the JSON quotes;
+                    // ToString keeps the JSON quotes;
                     // CleanString strips them and any backslashes.
-                    User.ID = CleanString(((object) jsonEntry["id"]).ToString());
-                    User.FirstName = CleanString(((object) jsonEntry["first_name"]).ToString());
-                    User.LastName = CleanString(((object) jsonEntry["last_name"]).ToString());
+                    User.ID = CleanString(jsonEntry["id"].ToString());
+                    User.FirstName = CleanString(jsonEntry["first_name"].ToString());
+                    User.LastName = CleanString(jsonEntry["last_name"].ToString());
 
                     _loadState |= FacebookState.ProfileLoaded;
 
@@ -214,9 +214,9 @@ namespace BRITENEX.App.UserDataSource.Facebook
                         {
                             var friend = new Friend
                             {
-                                ID = CleanString(((object) v["id"]).ToString()),
-                                LastName = CleanString(((object) v["last_name"]).ToString()),
-                                FirstName = CleanString(((object) v["first_name"]).ToString()),
+                                ID = CleanString(v["id"].ToString()),
+                                LastName = CleanString(v["last_name"].ToString()),
+                                FirstName = CleanString(v["first_name"].ToString()),
                             };
 
                             friend.PictureURL = string.Format("{0}/{1}/picture?type=large&access_token={2}",
