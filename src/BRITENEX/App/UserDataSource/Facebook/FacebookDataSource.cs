@@ -210,13 +210,13 @@ namespace BRITENEX.App.UserDataSource.Facebook
                     User.Friends.Clear();
                     if (jArray.Count > 0)
                     {
-                        foreach (JSONNode v in jArray)
+                        foreach (JSONNode friendNode in jArray)
                         {
                             var friend = new Friend
                             {
-                                ID = CleanString(v["id"].ToString()),
-                                LastName = CleanString(v["last_name"].ToString()),
-                                FirstName = CleanString(v["first_name"].ToString()),
+                                ID = CleanString(friendNode["id"].ToString()),
+                                LastName = CleanString(friendNode["last_name"].ToString()),
+                                FirstName = CleanString(friendNode["first_name"].ToString()),
                             };
 
                             friend.PictureURL = string.Format("{0}/{1}/picture?type=large&access_token={2}",
