@@ -110,7 +110,7 @@ namespace BRITENEX.UI
         private static extern void WebView_Close();
 
         [DllImport("WebView")]
-        private static extern void WebView_SetTitle([MarshalAs(UnmanagedType.LPWStr)] string c);
+        private static extern void WebView_SetTitle([MarshalAs(UnmanagedType.LPWStr)] string title);
         
         public WindowsWebView(WebView webView)
         {
