@@ -325,8 +325,7 @@ namespace BRITENEX.UI
         {
             // Key codes are sent as a single UTF-16 character, so codes above 0xFFFF are cut short
             // by the char cast.
-            var str = new System.String((char)keyCode, 1);
-            WebView_SendChar(str);
+            WebView_SendChar(new System.String((char)keyCode, 1));
         }
 
         public void SendChar(string c)
