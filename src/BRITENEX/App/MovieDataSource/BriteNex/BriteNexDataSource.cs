@@ -140,7 +140,6 @@ namespace BRITENEX.App.MovieDataSource.BriteNex
 
             if (MovieListEndpoint.Equals(EndPoints.VIDEO360_ENDPOINT))
             {
-                // This value is overwritten a few lines later by "display_type".
                 video.VideoFormat = VideoFormat.FRR_SPHERICAL_360;
                 video.URL = movieData["video"].ToString().Replace("\"", string.Empty).Replace("\\", string.Empty);
                 movie.PosterURL = movieData["image"].ToString().Replace("\"", string.Empty).Replace("\\", string.Empty);
