@@ -3,7 +3,7 @@ using UnityEngine;
 namespace App
 {
     /// <summary>
-    /// Holds pairs of colors; nothing in this file reads them.
+    /// Holds pairs of colors.
     /// </summary>
     public class ColorDuoPalette : ScriptableObject
     {

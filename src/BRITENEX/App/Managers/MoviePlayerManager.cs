@@ -415,9 +415,6 @@ namespace BRITENEX.App.Managers
         #endregion
 
         #region Public methods
-        /// <summary>
-        /// The spelling of the name is part of the public API; renaming breaks callers.
-        /// </summary>
         public void SwtichTo360Playback(System.Action callback = null)
         {
             // Only calls back when already in 360 mode, so the fade and scene load happen once per
@@ -601,7 +598,6 @@ namespace BRITENEX.App.Managers
         /// <returns></returns>
         public bool IsAudioSpatializationSupported()
         {
-            // Unlike the other wrappers this has no null check on the behaviour.
             return _moviePlayerBhv.IsAudioSpatializationSupported();
         }
 

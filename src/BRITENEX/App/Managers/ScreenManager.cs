@@ -12,8 +12,7 @@ namespace BRITENEX.App.Managers {
   [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider))]
   public sealed class ScreenManager : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler {
     /// <summary>
-    /// Stereo is used for both top-down and side-by-side layouts; None is never assigned in the
-    /// code shown.
+    /// Stereo is used for both top-down and side-by-side layouts.
     /// </summary>
     public enum ScreenState {
       None,

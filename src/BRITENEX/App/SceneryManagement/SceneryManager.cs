@@ -73,9 +73,6 @@ namespace BRITENEX.App.SceneryManagement
         [HideInInspector]
         public LoadingProgressEvent OnProgressLoadingScenery = new LoadingProgressEvent();
 
-        /// <summary>
-        /// Neither field is read or written by the code in this class.
-        /// </summary>
         private float m_progress = 0F;
 
         private static object m_progressObject = new object();
@@ -200,7 +197,7 @@ namespace BRITENEX.App.SceneryManagement
                 case Scenery.VOID:
                     return VOID_LEVEL_NAME;
 
-                // An unknown value yields "None", which matches no scene name in this class.
+                // An unknown value yields "None", which matches no scene name.
                 default:
                     return "None";
             }
