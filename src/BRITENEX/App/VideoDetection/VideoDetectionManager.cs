@@ -20,7 +20,7 @@ namespace BRITENEX.App.VideoDetection
 			else
 			{
 				_videoDetectorImpl = null;
-				// Off Android this component is disabled, and DetectVideoFormat reports UNFORMATED
+				// Off Android this component is disabled, and DetectVideoFormat reports NONE
 				// immediately.
 				enabled = false;
 			}
