@@ -13,9 +13,7 @@ namespace BRITENEX.App.VideoDetection
 		{
 			base.Awake();
 			
-			var runtimePlatform = Application.platform;
-
-			if (runtimePlatform == RuntimePlatform.Android)
+			if (Application.platform == RuntimePlatform.Android)
 				_videoDetectorImpl = new AndroidVideoDetector();
 			else
 			{
