@@ -483,13 +483,13 @@ namespace BRITENEX.App.FileExplorer.UI
                     itemIndex -= _items.Count;
                 }
 
-                int detachItemIndex = _items.Count + itemIndex;
-                int attachItemIndex = itemIndex + _visibleItems.Count;
-                attachItemIndex = (attachItemIndex < 0) ? _items.Count + attachItemIndex : attachItemIndex;
+                int attachItemIndex = _items.Count + itemIndex;
+                int detachItemIndex = itemIndex + _visibleItems.Count;
+                detachItemIndex = (detachItemIndex < 0) ? _items.Count + detachItemIndex : detachItemIndex;
 
                 // Switch item
-                DetachPrefab(_items[attachItemIndex]);
-                AttachPrefab(_items[detachItemIndex], true);
+                DetachPrefab(_items[detachItemIndex]);
+                AttachPrefab(_items[attachItemIndex], true);
             }
 
             // Keeps only the part of a cell not yet crossed, so the tile offset stays within one
