@@ -543,34 +543,34 @@ namespace BRITENEX.App.FileExplorer.UI
             }
 
             // When every item fits in the tiles there is no recycling, so only a single nudge of
-            // at most half a cell is allowed; max and min are the half pitches in x and y.
+            // at most half a cell is allowed.
             if (_items.Count < _totalElements)
             {
                 _scrollPosition += dir * _velocity;
 
-                float max = _elementSizeWithSpacing.x / 2f;
-                float min = _elementSizeWithSpacing.y / 2f;
+                float halfPitchX = _elementSizeWithSpacing.x / 2f;
+                float halfPitchY = _elementSizeWithSpacing.y / 2f;
 
                 switch (ScrollDirection)
                 {
                     case UIListScrollDirection.VERTICAL:
-                        if (_scrollPosition.y > min)
+                        if (_scrollPosition.y > halfPitchY)
                         {
-                            _scrollPosition.y = min;
+                            _scrollPosition.y = halfPitchY;
                         }
-                        else if (_scrollPosition.y < -min)
+                        else if (_scrollPosition.y < -halfPitchY)
                         {
-                            _scrollPosition.y = -min;
+                            _scrollPosition.y = -halfPitchY;
                         }
                         break;
                     case UIListScrollDirection.HORIZONTAL:
-                        if (_scrollPosition.x > max)
+                        if (_scrollPosition.x > halfPitchX)
                         {
-                            _scrollPosition.x = max;
+                            _scrollPosition.x = halfPitchX;
                         }
-                        else if (_scrollPosition.x < -max)
+                        else if (_scrollPosition.x < -halfPitchX)
                         {
-                            _scrollPosition.x = -max;
+                            _scrollPosition.x = -halfPitchX;
                         }
                         break;
                     default:
