@@ -117,17 +117,17 @@ namespace BRITENEX.App.Managers {
     }
 
     /// <summary>
-    /// _Blend is 1 for lights on and 0 for lights off. d is 1/duration, so timer*d runs from 0 to
-    /// 1; with duration 2, d is 0.5.
+    /// _Blend is 1 for lights on and 0 for lights off. inverseDuration is 1/duration, so
+    /// timer*inverseDuration runs from 0 to 1; with duration 2, inverseDuration is 0.5.
     /// </summary>
     IEnumerator LerpLight(float endValue, float duration) {
-      float d = 1 / duration;
+      float inverseDuration = 1 / duration;
       float timer = 0f;
       float startValue = Shader.GetGlobalFloat(GLOBAL_SHADER_NAME_BLEND_VALUE);
       // The value is written after the yield, so the first change appears one frame later.
       while (timer < duration) {
         yield return null;
-        Shader.SetGlobalFloat(GLOBAL_SHADER_NAME_BLEND_VALUE, Mathf.SmoothStep(startValue, endValue, timer * d));
+        Shader.SetGlobalFloat(GLOBAL_SHADER_NAME_BLEND_VALUE, Mathf.SmoothStep(startValue, endValue, timer * inverseDuration));
         timer += Time.deltaTime;
       }
       // The final write makes sure _Blend lands exactly on endValue, because the last eased step
