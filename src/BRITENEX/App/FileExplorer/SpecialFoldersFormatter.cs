@@ -29,13 +29,13 @@ namespace BRITENEX.App.FileExplorer
         #endregion
 
         #region public methods
-        public void PopulateDriveContentData(FileExplorerManager.DriveContent directoryInfo)
+        public void PopulateDriveContentData(FileExplorerManager.DriveContent driveContent)
         {
-            _pathText.text = directoryInfo.Name;
+            _pathText.text = driveContent.Name;
             // The folder icon is set before the switch, so it is the fallback until a case
             // replaces it.
             _icon.sprite = _directorySprite;
-            switch (directoryInfo.Type)
+            switch (driveContent.Type)
             {
                 case FileExplorerManager.DriveContent.DriveType.CDROM:
                     _icon.sprite = _cdRomSprite;
