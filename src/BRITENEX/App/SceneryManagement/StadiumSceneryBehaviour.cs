@@ -53,15 +53,15 @@ namespace BRITENEX.App.SceneryManagement
             Movie movie = new Movie();
 
             // Fake data
-            Video subtitle = new Video()
+            Video video = new Video()
             {
                 ID = 125487,
                 Text = "VF",
                 LanguageCode = "VF",
                 URL = "https://media.example/stadium/match.mp4"
             };
-            movie.Videos.Add(subtitle);
-            movie.CurrentTrackID = (int)subtitle.ID;
+            movie.Videos.Add(video);
+            movie.CurrentTrackID = (int)video.ID;
 
             // Play the video
             UISceneManager.Instance.PlayerState.Movie = movie;
