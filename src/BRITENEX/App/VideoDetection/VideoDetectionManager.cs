@@ -13,14 +13,12 @@ namespace BRITENEX.App.VideoDetection
 		{
 			base.Awake();
 			
-			var runtimePlatform = Application.platform;
-
-			if (runtimePlatform == RuntimePlatform.Android)
+			if (Application.platform == RuntimePlatform.Android)
 				_videoDetectorImpl = new AndroidVideoDetector();
 			else
 			{
 				_videoDetectorImpl = null;
-				// Off Android this component is disabled, and DetectVideoFormat reports UNFORMATED
+				// Off Android this component is disabled, and DetectVideoFormat reports NONE
 				// immediately.
 				enabled = false;
 			}
