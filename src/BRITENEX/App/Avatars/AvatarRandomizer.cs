@@ -55,12 +55,12 @@ public class AvatarRandomizer : MonoBehaviour
         {
             skMesh = RandomizeMesh(NODE_NAME_TORSO, _meshesSet.TorsoMeshes);
             var propertyBlock = RandomizeColor(skMesh, _colorPaletteCloth);
-            var tEarRings = transform.Find(NODE_NAME_TORSO);
-            if (tEarRings)
+            var tTorso = transform.Find(NODE_NAME_TORSO);
+            if (tTorso)
             {
                 // The torso colour is copied to every skinned mesh under the torso's parent so the
                 // whole outfit matches.
-                var skinMeshes = tEarRings.parent.GetComponentsInChildren<SkinnedMeshRenderer>();
+                var skinMeshes = tTorso.parent.GetComponentsInChildren<SkinnedMeshRenderer>();
                 foreach (SkinnedMeshRenderer toApply in skinMeshes)
                 {
                     toApply.SetPropertyBlock(propertyBlock);
