@@ -27,13 +27,13 @@ namespace BRITENEX.App.Avatars
         {
             // New random divisor each frame; at 60 fps and 0.75 the step is about 2% of the
             // remaining distance.
-            var position = UnityEngine.Random.Range(0.65f, 0.85f);
+            var lerpDivisor = UnityEngine.Random.Range(0.65f, 0.85f);
             var lerpPos = _target.localPosition;
             // Within 2 cm the goal counts as reached and a new one is picked around the start
             // point.
             if (Vector3.Distance(lerpPos, _targetPos) > 0.02f)
             {
-                _target.localPosition = Vector3.Lerp(lerpPos, _targetPos, Time.deltaTime / position);
+                _target.localPosition = Vector3.Lerp(lerpPos, _targetPos, Time.deltaTime / lerpDivisor);
             }
             else
             {
