@@ -43,12 +43,12 @@ namespace BRITENEX.App.Avatars
 
             if (_faceSkinnedMeshRenderer == null)
             {
-                var sensibility = _loudnessValue * 25;
+                var jawAngle = _loudnessValue * 25;
                 // Jaw angle is loudness times 25 degrees, e.g. RMS 0.02 gives 7.5; at 15 or more
                 // the last angle is held.
-                if (sensibility < 15)
+                if (jawAngle < 15)
                 {
-                    _jaw.localRotation = Quaternion.Euler(0, sensibility, 0);
+                    _jaw.localRotation = Quaternion.Euler(0, jawAngle, 0);
                 }
             }
             else
