@@ -28,25 +28,25 @@ public class LookAt : MonoBehaviour
         _graph = PlayableGraph.Create("LookAt");
         _graph.SetTimeUpdateMode(DirectorUpdateMode.GameTime);
 
-        var animations = AnimationPlayableOutput.Create(_graph, "ouput", GetComponent<Animator>());
+        var output = AnimationPlayableOutput.Create(_graph, "ouput", GetComponent<Animator>());
 
-        Animator _animator = GetComponent<Animator>();
-        _animator.fireEvents = false;
+        Animator animator = GetComponent<Animator>();
+        animator.fireEvents = false;
         // Start time 5 to 10 s into the clip so avatars are not in step.
-        _animator.Play("Take 001", -1, UnityEngine.Random.Range(5f, 10f));
+        animator.Play("Take 001", -1, UnityEngine.Random.Range(5f, 10f));
 
         var lookAtJob = new LookAtJob
         {
-            Head = _animator.BindStreamTransform(_head),
-            Body = _animator.BindStreamTransform(_body),
+            Head = animator.BindStreamTransform(_head),
+            Body = animator.BindStreamTransform(_body),
             MinAngle = Mathf.Min(_minAngle, _maxAngle),
             MaxAngle = Mathf.Max(_minAngle, _maxAngle),
-            Target = _animator.BindSceneTransform(_target.transform),
+            Target = animator.BindSceneTransform(_target.transform),
             Axis = Vector3.forward
         };
 
         _lookAtPlayable = AnimationScriptPlayable.Create(_graph, lookAtJob);
-        animations.SetSourcePlayable(_lookAtPlayable);
+        output.SetSourcePlayable(_lookAtPlayable);
         _graph.Play();
     }
 
