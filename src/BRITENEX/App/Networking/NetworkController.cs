@@ -558,9 +558,9 @@ namespace BRITENEX.App.Networking
 
         #region Movie Player Network Action Functions
 
-        private void OnStateChanged(Type T)
+        private void OnStateChanged(Type stateType)
         {
-            if (T == typeof(PlayerState))
+            if (stateType == typeof(PlayerState))
             {
                 UIStandardMoviePlayer player = FindObjectOfType<UIStandardMoviePlayer>();
                 if (player == null)
@@ -687,10 +687,10 @@ namespace BRITENEX.App.Networking
 
             // Availability is judged from the master's own AuthorizedSeat flags. The seat ID must
             // exist in this scene.
-            bool respond = _availableSeats.Find(x => x.ID == seatId).AuthorizedSeat;
+            bool isSeatFree = _availableSeats.Find(x => x.ID == seatId).AuthorizedSeat;
             Debug.Log(string.Format("[NetworkController] OnSeatRequested(). - The seat {0} was found for player {1}", seatId, player.ID));
 
-            if (respond)
+            if (isSeatFree)
             {
                 Dictionary<int, int> playerList = PhotonNetwork.room.CustomProperties[CUSTOM_PROPERTY_PLAYERS_MAP] as Dictionary<int, int> ?? new Dictionary<int, int>();
 
@@ -735,10 +735,10 @@ namespace BRITENEX.App.Networking
             }
         }
 
-        private void OnNetworkStartMovie(Movie movie, uint tstp)
+        private void OnNetworkStartMovie(Movie movie, uint startTimeStamp)
         {
             Debug.Log("[NetworkController] OnNetworkStartMovie(): " + movie);
-            MoviePlayerManager.Instance.LoadMovie(movie, tstp);
+            MoviePlayerManager.Instance.LoadMovie(movie, startTimeStamp);
         }
 
         public void SendChangeName()
