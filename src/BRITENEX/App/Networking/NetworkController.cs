@@ -231,7 +231,7 @@ namespace BRITENEX.App.Networking
                         sb.Append(RESOURCE_AVATARS_COMMON_FOLDER);
                         sb.Append(RESOURCE_PREFAB_NAMING);
                         sb.Append(bot.Value == 0 ? BOT_MAN_NAME : BOT_WOMAN_NAME);
-                        GameObject go = (GameObject)Instantiate(Resources.Load<GameObject>(sb.ToString()));
+                        GameObject go = Instantiate(Resources.Load<GameObject>(sb.ToString()));
                         go.transform.SetParent(seat.transform);
                         _botList.Add(go);
                         go.transform.localPosition = seat.FootOffSet;
