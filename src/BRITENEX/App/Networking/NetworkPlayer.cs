@@ -101,8 +101,7 @@ namespace BRITENEX.App.Networking
                 }
                 else
                 {
-                    var transmit = value & DeviceUtils.Instance.IsWiredHeadsetOn();
-                    _voiceRecorder.Transmit = transmit;
+                    _voiceRecorder.Transmit = value & DeviceUtils.Instance.IsWiredHeadsetOn();
                 }
             }
         }
@@ -183,8 +182,7 @@ namespace BRITENEX.App.Networking
             this.name = photonView.owner.NickName;
             ID = photonView.ownerId;
 
-            object[] _instantiationData = photonView.instantiationData;
-            GetComponent<AvatarRandomizer>().Randomize((int)_instantiationData[0]);
+            GetComponent<AvatarRandomizer>().Randomize((int)photonView.instantiationData[0]);
 
             IsTransmittingVoice = DeviceUtils.Instance.IsWiredHeadsetOn();
             _voiceRecorder.enabled = true;

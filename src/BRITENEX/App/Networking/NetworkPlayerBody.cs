@@ -172,8 +172,7 @@ namespace BRITENEX.App.Networking
                 {
                     // Stored in this body's local space so the receiver can map it back onto its
                     // own copy with TransformPoint.
-                    Vector3 newPos = transform.InverseTransformPoint(_leftHandController.position);
-                    np.LeftPos = newPos;
+                    np.LeftPos = transform.InverseTransformPoint(_leftHandController.position);
                     np.LeftRot = _leftHandController.rotation;
                 }
                 else if (_leftHandPosManager != null)
@@ -183,9 +182,7 @@ namespace BRITENEX.App.Networking
 
                 if (_rightHandController != null && _rightHandController.localPosition != Vector3.zero)
                 {
-                    Vector3 newPos = transform.InverseTransformPoint(_rightHandController.position);
-
-                    np.RightPos = newPos;
+                    np.RightPos = transform.InverseTransformPoint(_rightHandController.position);
                     np.RightRot = _rightHandController.rotation;
                 }
                 else
