@@ -388,9 +388,9 @@ namespace BRITENEX.App.Networking
             }
             else if (AppManager.EditorPlatformUtil.platform == RuntimePlatform.WindowsPlayer && XRSettings.loadedDeviceName.ToLower().Contains("oculus"))
             {
-                bool isGearVrControllerConnected = OVRInput.IsControllerConnected(OVRInput.Controller.Touch) || OVRInput.IsControllerConnected(OVRInput.Controller.LTouch) || OVRInput.IsControllerConnected(OVRInput.Controller.RTouch);
+                bool isTouchControllerConnected = OVRInput.IsControllerConnected(OVRInput.Controller.Touch) || OVRInput.IsControllerConnected(OVRInput.Controller.LTouch) || OVRInput.IsControllerConnected(OVRInput.Controller.RTouch);
 
-                if (!isGearVrControllerConnected)
+                if (!isTouchControllerConnected)
                 {
                     return false;
                 }
