@@ -27,9 +27,9 @@ namespace BRITENEX.App.Networking
         const int FLOAT_FLOAT = 4;
         const int OTHER_BOOL = 1;
 
-        static SerializeMethod mp;
+        static SerializeMethod serializeMethod;
 
-        static DeserializeMethod mq;
+        static DeserializeMethod deserializeMethod;
 
         public static void Register()
         {
@@ -46,47 +46,47 @@ namespace BRITENEX.App.Networking
 
             // The array length comes from bodyPlayerSerializerInfo, so the entries after the
             // written fields stay null.
-            object[] obj = new object[bodyPlayerSerializerInfo.Length];
+            object[] fields = new object[bodyPlayerSerializerInfo.Length];
 
             int i = 0;
 
             // A field count is written first; deserialization reads it and fills the object only
             // when the array holds that many further entries.
-            obj[i++] = 7;
-            obj[i++] = np.HeadRot;
-            obj[i++] = np.AnimationDuration;
-            obj[i++] = np.HasHand;
-            obj[i++] = np.LeftPos;
-            obj[i++] = np.LeftRot;
-            obj[i++] = np.RightPos;
-            obj[i++] = np.RightRot;
+            fields[i++] = 7;
+            fields[i++] = np.HeadRot;
+            fields[i++] = np.AnimationDuration;
+            fields[i++] = np.HasHand;
+            fields[i++] = np.LeftPos;
+            fields[i++] = np.LeftRot;
+            fields[i++] = np.RightPos;
+            fields[i++] = np.RightRot;
             // The field order here must match the read order in DeserializePhotonBodyPlayer
             // exactly.
-            obj[i++] = np.HandsAnimationMask;
+            fields[i++] = np.HandsAnimationMask;
 
-            return ExitGames.Client.Photon.Protocol.Serialize(obj);
+            return ExitGames.Client.Photon.Protocol.Serialize(fields);
         }
 
         static object DeserializePhotonBodyPlayer(byte[] bytes)
         {
             NetworkPlayerPositions np = new NetworkPlayerPositions();
 
-            object[] obj = (object[])ExitGames.Client.Photon.Protocol.Deserialize(bytes);
+            object[] fields = (object[])ExitGames.Client.Photon.Protocol.Deserialize(bytes);
 
             int i = 0;
 
 
-            int size = (int)obj[i++];
-            if (obj.Length > i + size - 1)
+            int size = (int)fields[i++];
+            if (fields.Length > i + size - 1)
             {
-                np.HeadRot = (Quaternion)obj[i++];
-                np.AnimationDuration = (float)obj[i++];
-                np.HasHand = (bool)obj[i++];
-                np.LeftPos = (Vector3)obj[i++];
-                np.LeftRot = (Quaternion)obj[i++];
-                np.RightPos = (Vector3)obj[i++];
-                np.RightRot = (Quaternion)obj[i++];
-                np.HandsAnimationMask = (long)obj[i++];
+                np.HeadRot = (Quaternion)fields[i++];
+                np.AnimationDuration = (float)fields[i++];
+                np.HasHand = (bool)fields[i++];
+                np.LeftPos = (Vector3)fields[i++];
+                np.LeftRot = (Quaternion)fields[i++];
+                np.RightPos = (Vector3)fields[i++];
+                np.RightRot = (Quaternion)fields[i++];
+                np.HandsAnimationMask = (long)fields[i++];
             }
 
             return np;
