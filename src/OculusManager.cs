@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// An empty component with no fields or behaviour here.
+/// An empty component with no fields or behaviour.
 /// </summary>
 public class OculusManager : MonoBehaviour {
   public OculusManager() {}
