@@ -437,27 +437,27 @@ namespace BRITENEX.App.UI
             // Attach GO to the scrollArea
             itemgo.transform.SetParent(_scrollArea.transform);
 
-            var ratrans = itemgo.GetComponent<RectTransform>();
+            var rectTransform = itemgo.GetComponent<RectTransform>();
 
             // Reset GO scale and rotation
-            ratrans.localScale = Vector3.one;
-            ratrans.localRotation = Quaternion.identity;
+            rectTransform.localScale = Vector3.one;
+            rectTransform.localRotation = Quaternion.identity;
 
             // Set GO's size
-            ratrans.sizeDelta = new Vector2(ElementsWidth, ElementsHeight);
+            rectTransform.sizeDelta = new Vector2(ElementsWidth, ElementsHeight);
 
             // Position GO accordingly (only the first time, we got rect position at last)
             if (_scrollDirection == UIListScrollDirection.HORIZONTAL)
             {
-                ratrans.anchoredPosition = new Vector2(item.RectArea.x, 0);
+                rectTransform.anchoredPosition = new Vector2(item.RectArea.x, 0);
                 // The horizontal y centres the item in the mask; with mask height 120 and item
                 // height 100 it is -10.
-                ratrans.localPosition = new Vector3(item.RectArea.x, (_maskHeight - ElementsHeight) * -0.5f, 0);
+                rectTransform.localPosition = new Vector3(item.RectArea.x, (_maskHeight - ElementsHeight) * -0.5f, 0);
             }
             else
             {
-                ratrans.anchoredPosition = new Vector2(0, item.RectArea.y);
-                ratrans.localPosition = new Vector3(0, item.RectArea.y, 0);
+                rectTransform.anchoredPosition = new Vector2(0, item.RectArea.y);
+                rectTransform.localPosition = new Vector3(0, item.RectArea.y, 0);
             }
 
             // On these platforms the curved UI settings and all graphics under them are marked
