@@ -136,16 +136,16 @@ namespace BRITENEX.App.UI
                 // Adding half a viewport makes the page change at the midpoint: with width 400 and
                 // content at x = -250, pagerX = 450, so 450 / 400 floors to page 1.
                 float pagerX = -(float)contentX + this.UIList.ScrollRect.ViewportRect.rect.width / 2;
-                float fPageCount = pagerX / this.UIList.ScrollRect.ViewportRect.rect.width;
-                _currentPage = (int)System.Math.Floor(fPageCount);
+                float fractionalPage = pagerX / this.UIList.ScrollRect.ViewportRect.rect.width;
+                _currentPage = (int)System.Math.Floor(fractionalPage);
             }
             else
             {
                 double contentY = System.Math.Round(this.UIList.ScrollRect.ContentRect.localPosition.y);
                 // Vertical offsets grow positive, so the offset is taken as it is.
                 double pagerY = (float)contentY + this.UIList.ScrollRect.ViewportRect.rect.height / 2;
-                double fPageCount = pagerY / this.UIList.ScrollRect.ViewportRect.rect.height;
-                _currentPage = (int)System.Math.Floor(fPageCount);
+                double fractionalPage = pagerY / this.UIList.ScrollRect.ViewportRect.rect.height;
+                _currentPage = (int)System.Math.Floor(fractionalPage);
             }
         }
 
