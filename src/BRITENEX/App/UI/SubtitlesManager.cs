@@ -85,9 +85,9 @@ namespace BRITENEX.App.UI
         /// </summary>
         public void PopulateSubtitles()
         {
-            Movie m = Singleton<MoviePlayerManager>.Instance.GetCurrentMovie();
-            if (m == null) return;
-            Debug.LogFormat("[SubtitleManager] Sub Count : {0}", m.Subtitles.Count);
+            Movie movie = Singleton<MoviePlayerManager>.Instance.GetCurrentMovie();
+            if (movie == null) return;
+            Debug.LogFormat("[SubtitleManager] Sub Count : {0}", movie.Subtitles.Count);
             // The "none" entry always comes first, even when the movie has no subtitles.
             _subList.Items.Add(new SubtitleItem()
             {
@@ -95,13 +95,13 @@ namespace BRITENEX.App.UI
                 ToggleGroup = _toggleGroup,
                 ID = -1
             });
-            foreach (var sub in m.Subtitles)
+            foreach (var sub in movie.Subtitles)
             {
                 _subList.Items.Add(new SubtitleItem()
                 {
                     Subtitle = sub,
                     ToggleGroup = _toggleGroup,
-                    ID = m.Subtitles.IndexOf(sub)
+                    ID = movie.Subtitles.IndexOf(sub)
                 });
             }
             _subList.Rebuild();
