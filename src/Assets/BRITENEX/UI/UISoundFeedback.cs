@@ -47,7 +47,7 @@ namespace Assets.BRITENEX.UI
             // Only a clip already assigned to the source is replayed on enable; widgets whose
             // source has no clip stay silent here.
             if (_audioSource.clip != null) {
-                _audioSource.volume = AudioListener.volume * 0.2f;
+                _audioSource.volume = AudioListener.volume * ONENABLE_SOUND_VOLUME;
                 _audioSource.Play();
             }
         }
