@@ -10,9 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.XR;
 
 namespace Assets.BRITENEX {
-	/// <summary>
-	/// Holds no members; nothing in this class runs at startup.
-	/// </summary>
 	public class Startup {
 	}
 }
