@@ -264,11 +264,11 @@ namespace BRITENEX.App.UI
 
 		}
 
-		private void OnStateChanged(Type T)
+		private void OnStateChanged(Type stateType)
 		{
 			// Movie source and guest states are the root screens, so the button shows the home
 			// icon and is disabled. Every other state shows a back arrow.
-			if(T == typeof(MovieSourceState) || T == typeof(GuestState)) HomeButtonStyle = HomeButtonStyle.Home;
+			if(stateType == typeof(MovieSourceState) || stateType == typeof(GuestState)) HomeButtonStyle = HomeButtonStyle.Home;
 			else HomeButtonStyle = HomeButtonStyle.Back;
 		}
 
@@ -358,14 +358,14 @@ namespace BRITENEX.App.UI
 		private IEnumerator EmojiLife(GameObject emojiObj)
 		{
 			float lerp = 0;
-			// This is a target point, not a direction: 0.5 world units straight above the start.
-			Vector3 direction = emojiObj.transform.position + Vector3.up * 0.5f;
+			// 0.5 world units straight above the start.
+			Vector3 targetPosition = emojiObj.transform.position + Vector3.up * 0.5f;
 			SpriteRenderer renderer = emojiObj.GetComponent<SpriteRenderer>();
 			Vector3 startPosition = emojiObj.transform.position;
 
 			while (lerp < 1)
 			{
-				emojiObj.transform.position = Vector3.Lerp(startPosition, direction, lerp);
+				emojiObj.transform.position = Vector3.Lerp(startPosition, targetPosition, lerp);
 				renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, 1 - lerp);
 				// The step uses fixedDeltaTime per rendered frame, not frame time. With the
 				// default 0.02 s step, lerp gains 0.004 per frame, so the rise and fade take 250
@@ -514,9 +514,9 @@ namespace BRITENEX.App.UI
 			});
 		}
 
-		private void UpdateToggleVr(bool b)
+		private void UpdateToggleVr(bool vrEnabled)
         {
-			_iconSwitchToggle.sprite = b ? _iconCardboardEnabled : _iconCarboardDisabled;
+			_iconSwitchToggle.sprite = vrEnabled ? _iconCardboardEnabled : _iconCarboardDisabled;
         }
 
         #endregion
