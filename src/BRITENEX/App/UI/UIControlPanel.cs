@@ -187,8 +187,6 @@ namespace BRITENEX.App.UI
 
 		private void OnDisable()
 		{
-			// StateManager.Instance is used without a null check here, unlike the other singletons
-			// below.
 			StateManager.StateManager.Instance.OnStateEventChanged -= OnStateChanged;
 
 			if (SceneryManager.Instance != null)
