@@ -18,9 +18,6 @@ namespace BRITENEX.App.UI
         private const string LABEL_4G = "4G";
         private const string LABEL_WIFI = "Wifi";
         private const string LABEL_NO_SIGNAL = "x";
-        /// <summary>
-        /// The day name and date formats are never used in this class.
-        /// </summary>
         private const string DATE_FORMAT = "{0} {1:dd}/{1:MM}";
         private const string DAY_NAME_FORMAT = "{0:ddd}";
         private const string HOUR_FORMAT = "{0:HH:mm}";
@@ -249,7 +246,6 @@ namespace BRITENEX.App.UI
 
         void OnLeftRoom()
         {
-            // The room name is cleared here but never set in this class.
             _livePlayersText.text = string.Empty;
             _roomNameText.text = string.Empty;
         }
