@@ -178,9 +178,8 @@ namespace BRITENEX.App.UI
         {
             while (true)
             {
-                var dt = DateTime.Now;
                 // "HH" is the 24-hour clock, so 14:05 shows as "14:05".
-                _hour.text = string.Format(_cultureInfo, HOUR_FORMAT, dt);
+                _hour.text = string.Format(_cultureInfo, HOUR_FORMAT, DateTime.Now);
                 yield return wait;
             }
         }
