@@ -264,11 +264,11 @@ namespace BRITENEX.Controls {
 
       Vector3 cameraPos = pointerEvent.pressEventCamera.transform.position;
 
-      Vector3 pressPos = (pointerEvent.pointerPressRaycast.worldPosition - cameraPos).normalized;
+      Vector3 pressDir = (pointerEvent.pointerPressRaycast.worldPosition - cameraPos).normalized;
 
-      Vector3 currentPos = (pointerEvent.pointerCurrentRaycast.worldPosition - cameraPos).normalized;
+      Vector3 currentDir = (pointerEvent.pointerCurrentRaycast.worldPosition - cameraPos).normalized;
 
-      return Vector3.Dot(pressPos, currentPos) < Mathf.Cos(Mathf.Deg2Rad * _angleDragThreshold);
+      return Vector3.Dot(pressDir, currentDir) < Mathf.Cos(Mathf.Deg2Rad * _angleDragThreshold);
     }
 
     protected void ProcessDrag(PointerEventData pointerEvent) {
