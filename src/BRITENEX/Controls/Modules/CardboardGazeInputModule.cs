@@ -55,18 +55,18 @@ namespace BRITENEX.Controls.Modules
 
             GameObject gazeObject = _pointerData.pointerCurrentRaycast.gameObject;
 
-            GameObject eventDataCurrentPointer = ExecuteEvents.GetEventHandler<IPointerUpHandler>(gazeObject);
+            GameObject upHandler = ExecuteEvents.GetEventHandler<IPointerUpHandler>(gazeObject);
             // Gaze left the pressed object, so release it before pressing anything new.
-            if (_pointerData.pointerPress != null && _pointerData.pointerPress != eventDataCurrentPointer) {
+            if (_pointerData.pointerPress != null && _pointerData.pointerPress != upHandler) {
                 ExecuteEvents.Execute(_pointerData.pointerPress, _pointerData, ExecuteEvents.pointerUpHandler);
                 _pointerData.pointerPress = null;
                 _pointerData.rawPointerPress = null;
             }
 
-            GameObject _eventHandler = ExecuteEvents.GetEventHandler<IPointerDownHandler>(gazeObject);
+            GameObject downHandler = ExecuteEvents.GetEventHandler<IPointerDownHandler>(gazeObject);
             // Looking at a new pressable object presses it and makes it clickable.
-            if (_eventHandler != null && _eventHandler != _pointerData.pointerPress) {
-                _pointerData.pointerPress = _eventHandler;
+            if (downHandler != null && downHandler != _pointerData.pointerPress) {
+                _pointerData.pointerPress = downHandler;
                 _pointerData.rawPointerPress = gazeObject;
                 _pointerData.pointerPressRaycast = _pointerData.pointerCurrentRaycast;
                 _pointerData.eligibleForClick = true;
