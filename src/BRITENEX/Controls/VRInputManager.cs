@@ -69,13 +69,13 @@ namespace BRITENEX.Controls {
             CustomDebug.Trace("[VRInputManager] Loaded vr device name: " + XRSettings.loadedDeviceName, CustomDebug.DebugFormat.LOG);
 
             // Attempt to instantiate each type, and ask which should be used
-            foreach (var module in _availableInputModules)
+            foreach (var moduleType in _availableInputModules)
             {
                 // Uses EventSystem.current, not the cached _eventSystem; a type that is not a
                 // BaseVRInputModule gives null here and throws on the next call.
-                var inputModule = EventSystem.current.gameObject.AddComponent(module) as BaseVRInputModule;
+                var inputModule = EventSystem.current.gameObject.AddComponent(moduleType) as BaseVRInputModule;
 
-                CustomDebug.Trace("[VRInputManager] Testing module " + module, CustomDebug.DebugFormat.LOG);
+                CustomDebug.Trace("[VRInputManager] Testing module " + moduleType, CustomDebug.DebugFormat.LOG);
                 CustomDebug.Trace("[VRInputManager] Instantiated object = " + inputModule, CustomDebug.DebugFormat.LOG);
 
                 bool canEnable = inputModule.CanEnableModule();
@@ -85,7 +85,7 @@ namespace BRITENEX.Controls {
                 if (canEnable)
                 {
                     // The module is a match. Remember it and exit.
-                    selectedModuleType = module;
+                    selectedModuleType = moduleType;
                     break;
                 }
             }
