@@ -364,10 +364,10 @@ namespace BRITENEX.UI
 			_externalCursor.fillAmount = finalFillValue;
 		}
 
-		private IEnumerator LerpRoundCursor(float finalFillValue, float speed)
+		private IEnumerator LerpRoundCursor(float finalScale, float speed)
 		{
 			float lerp = 0.0f;
-			Vector3 endScale = new Vector3(finalFillValue, finalFillValue, finalFillValue);
+			Vector3 endScale = new Vector3(finalScale, finalScale, finalScale);
 
 			while (lerp < 1.0f)
 			{
