@@ -124,8 +124,8 @@ namespace BRITENEX.UI
             }
         }
 
-        public void SetInteractable (bool f) {
-            interactable = f;
+        public void SetInteractable (bool isInteractable) {
+            interactable = isInteractable;
         }
         
         #region Methods
