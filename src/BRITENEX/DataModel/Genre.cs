@@ -9,9 +9,6 @@ namespace BRITENEX.DataModel
     [System.Serializable]
     public class Genre
     {
-        /// <summary>
-        /// Plain genre record; Movie.GenresAsString reads only Name.
-        /// </summary>
         public long ID { get; set; }
         public string Name { get; set; }
 

@@ -89,7 +89,7 @@ namespace BRITENEX.DataModel
         {
             get
             {
-                // Skips the search on an empty list; the result is the same null either way.
+                // Skips the search on an empty list.
                 if (Videos.Count == 0) return null;
                 return Videos.FirstOrDefault(x => x.ID == CurrentTrackID);
             }

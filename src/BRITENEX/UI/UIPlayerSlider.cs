@@ -118,8 +118,7 @@ namespace BRITENEX.UI
             this.OnPointerUp(eventData);
 
             if (interactable) {
-                // The value is truncated to whole units; it is passed to TimeSpan.FromMilliseconds
-                // below, so milliseconds.
+                // The value is truncated to whole milliseconds.
                 OnClicked?.Invoke((uint) _currentSeekValue);
             }
         }
