@@ -558,15 +558,13 @@ namespace BRITENEX.UI {
                     }
 
                     if (localArgs.direction == MoveDirection.Left) {
-                        var newPos = _scrollArea.localPosition + _lastFrameVelocity * Vector3.left;
-                        _scrollArea.localPosition = newPos;
+                        _scrollArea.localPosition += _lastFrameVelocity * Vector3.left;
 
                         _lastDirection = Direction.Left;
                     }
 
                     if (localArgs.direction == MoveDirection.Right) {
-                        var newPos = _scrollArea.localPosition - _lastFrameVelocity * Vector3.left;
-                        _scrollArea.localPosition = newPos;
+                        _scrollArea.localPosition -= _lastFrameVelocity * Vector3.left;
 
                         _lastDirection = Direction.Right;
                     }
@@ -579,15 +577,13 @@ namespace BRITENEX.UI {
                     }
 
                     if (localArgs.direction == MoveDirection.Up) {
-                        var newPos = _scrollArea.localPosition - _lastFrameVelocity * Vector3.up;
-                        _scrollArea.localPosition = newPos;
+                        _scrollArea.localPosition -= _lastFrameVelocity * Vector3.up;
 
                         _lastDirection = Direction.Up;
                     }
 
                     if (localArgs.direction == MoveDirection.Down) {
-                        var newPos = _scrollArea.localPosition + _lastFrameVelocity * Vector3.up;
-                        _scrollArea.localPosition = newPos;
+                        _scrollArea.localPosition += _lastFrameVelocity * Vector3.up;
 
                         _lastDirection = Direction.Down;
                     }
