@@ -387,10 +387,10 @@ namespace BRITENEX.MoviePlayer
 			// video after CurrentTrackID is reset to 0.
 			VideoFormat saveFormat = _currentMovie.CurrentVideo.VideoFormat;
 			
-			int textureCount = _mediaPlayer.Call<int>("getTextTrackCount");
+			int textTrackCount = _mediaPlayer.Call<int>("getTextTrackCount");
 			_currentMovie.Subtitles.Clear();
 			_currentMovie.Videos.Clear();
-			for (int i = 0; i < textureCount; i++)
+			for (int i = 0; i < textTrackCount; i++)
 			{
 				// Subtitle entries take their label from the track's language info, indexed in the
 				// same order the player reports them.
