@@ -246,7 +246,7 @@ namespace BRITENEX.MoviePlayer
                         // VideoSizeChanged.
                         if (_events[i] is IOSSizeEvent)
                         {
-                            IOSSizeEvent e = (IOSSizeEvent)(object)_events[i];
+                            IOSSizeEvent e = (IOSSizeEvent)_events[i];
                             VideoSizeChanged(e.videoSize[0], e.videoSize[1]);
                         }
                         else if (_events[i] != null)

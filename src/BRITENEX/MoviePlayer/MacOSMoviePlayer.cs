@@ -264,7 +264,7 @@ namespace BRITENEX.MoviePlayer
                         // action, so they go to VideoSizeChanged instead.
                         if (_events[i] is MacOSSizeEvent)
                         {
-                            MacOSSizeEvent e = (MacOSSizeEvent)(object)_events[i];
+                            MacOSSizeEvent e = (MacOSSizeEvent)_events[i];
                             VideoSizeChanged(e.videoSize[0], e.videoSize[1]);
                         }
                         else if (_events[i] != null)
