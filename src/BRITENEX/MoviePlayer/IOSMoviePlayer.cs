@@ -216,13 +216,13 @@ namespace BRITENEX.MoviePlayer
         /// </summary>
         public IntPtr GetExternalTexturePtr()
         {
-            IntPtr temp = IntPtr.Zero;
-            GetNativeTexture(ref temp); // Native call
+            IntPtr texturePtr = IntPtr.Zero;
+            GetNativeTexture(ref texturePtr); // Native call
 
             // Dimensions
             GetVideoDimensions(ref _width, ref _height);
 
-            return temp;
+            return texturePtr;
         }
 
         /// <summary>
