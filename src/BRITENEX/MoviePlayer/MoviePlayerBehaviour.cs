@@ -360,23 +360,23 @@ namespace BRITENEX.MoviePlayer {
             }
             else if (Application.platform.Equals(RuntimePlatform.OSXPlayer) || Application.platform.Equals(RuntimePlatform.OSXEditor))
             {
-                IntPtr externalMetalTextureLuma = (_movieplayerImpl as MacOSMoviePlayer).GetExternalTexturePtr();
-                if (externalMetalTextureLuma != IntPtr.Zero)
+                IntPtr externalOpenGLTexture = (_movieplayerImpl as MacOSMoviePlayer).GetExternalTexturePtr();
+                if (externalOpenGLTexture != IntPtr.Zero)
                 {
-                    CustomDebug.Trace("[Movie Player Behaviour] Create OpenGL texture from external pointer: " + externalMetalTextureLuma, CustomDebug.DebugFormat.LOG);
-                    MoviePlayerTexture = Texture2D.CreateExternalTexture((int)width, (int)height, TextureFormat.RGBA32, true, false, externalMetalTextureLuma);
+                    CustomDebug.Trace("[Movie Player Behaviour] Create OpenGL texture from external pointer: " + externalOpenGLTexture, CustomDebug.DebugFormat.LOG);
+                    MoviePlayerTexture = Texture2D.CreateExternalTexture((int)width, (int)height, TextureFormat.RGBA32, true, false, externalOpenGLTexture);
 					MoviePlayerTexture.wrapMode = TextureWrapMode.Clamp;
 				}
 
             }
             else if (Application.platform.Equals(RuntimePlatform.Android))
             {
-                IntPtr externalD3DTexture = (_movieplayerImpl as ExoAndroidMoviePlayer).GetExternalTexturePtr();
-                if (externalD3DTexture != IntPtr.Zero)
+                IntPtr externalTexture = (_movieplayerImpl as ExoAndroidMoviePlayer).GetExternalTexturePtr();
+                if (externalTexture != IntPtr.Zero)
                 {
 
-                    CustomDebug.Trace("[MoviePlayerBehaviour] Create Direct3D texture from external pointer: " + externalD3DTexture, CustomDebug.DebugFormat.LOG);
-                    MoviePlayerTexture = Texture2D.CreateExternalTexture((int)width, (int)height, TextureFormat.RGBA32, true, false, externalD3DTexture);
+                    CustomDebug.Trace("[MoviePlayerBehaviour] Create Direct3D texture from external pointer: " + externalTexture, CustomDebug.DebugFormat.LOG);
+                    MoviePlayerTexture = Texture2D.CreateExternalTexture((int)width, (int)height, TextureFormat.RGBA32, true, false, externalTexture);
 					MoviePlayerTexture.wrapMode = TextureWrapMode.Clamp;
 				}
             }
