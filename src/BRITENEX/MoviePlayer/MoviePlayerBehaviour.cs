@@ -509,7 +509,6 @@ namespace BRITENEX.MoviePlayer {
 
 		public void SetAudioVolume(float gain) {
 			// Both channels get the same gain, so this only scales overall volume and never pans.
-			// Unlike the other public methods there is no null check on the player here.
 			_movieplayerImpl.SetAudio2DMix(gain, gain);
 		}
 
