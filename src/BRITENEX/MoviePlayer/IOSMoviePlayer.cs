@@ -216,13 +216,13 @@ namespace BRITENEX.MoviePlayer
         /// </summary>
         public IntPtr GetExternalTexturePtr()
         {
-            IntPtr temp = IntPtr.Zero;
-            GetNativeTexture(ref temp); // Native call
+            IntPtr texturePtr = IntPtr.Zero;
+            GetNativeTexture(ref texturePtr); // Native call
 
             // Dimensions
             GetVideoDimensions(ref _width, ref _height);
 
-            return temp;
+            return texturePtr;
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace BRITENEX.MoviePlayer
                         // VideoSizeChanged.
                         if (_events[i] is IOSSizeEvent)
                         {
-                            IOSSizeEvent e = (IOSSizeEvent)(object)_events[i];
+                            IOSSizeEvent e = (IOSSizeEvent)_events[i];
                             VideoSizeChanged(e.videoSize[0], e.videoSize[1]);
                         }
                         else if (_events[i] != null)

@@ -236,11 +236,11 @@ namespace BRITENEX.MoviePlayer
         /// </summary>
         public IntPtr GetExternalTexturePtr()
         {
-            IntPtr temp = IntPtr.Zero;
-            GetNativeTexture(ref temp); // Native call
+            IntPtr texturePtr = IntPtr.Zero;
+            GetNativeTexture(ref texturePtr); // Native call
             // Dimensions
             GetVideoDimensions(ref _width, ref _height);
-            return temp;
+            return texturePtr;
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace BRITENEX.MoviePlayer
                         // action, so they go to VideoSizeChanged instead.
                         if (_events[i] is MacOSSizeEvent)
                         {
-                            MacOSSizeEvent e = (MacOSSizeEvent)(object)_events[i];
+                            MacOSSizeEvent e = (MacOSSizeEvent)_events[i];
                             VideoSizeChanged(e.videoSize[0], e.videoSize[1]);
                         }
                         else if (_events[i] != null)
