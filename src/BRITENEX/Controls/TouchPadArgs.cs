@@ -13,7 +13,7 @@ namespace BRITENEX.Controls
         public TouchPadGestureType gestureType;
         public UnityEngine.EventSystems.MoveDirection direction;
         public Vector3 velocity;
-        public float getAxis;
+        public float axisValue;
         /// <summary>
         /// Set only through the constructor, so the touch position cannot change after the event is
         /// made.
@@ -26,7 +26,7 @@ namespace BRITENEX.Controls
             this.currentPosition = currentPos;
             this.velocity = Vector3.zero;
             this.direction = MoveDirection.None;
-            this.getAxis = 0.0f;
+            this.axisValue = 0.0f;
         }
     }
 }

@@ -47,7 +47,7 @@ namespace BRITENEX.App.Controls.Modules
             // until some button is released. Earlier branches win if two are held.
             if (OVRInput.GetDown(OVRInput.Button.DpadLeft, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadLeft)
             {
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
                 // Horizontal d-pad presses pan on the y component at 200, with the direction set
                 // opposite to the key. Vertical presses use x at 50.
                 touchpadArgs.velocity = new Vector3(0f, 200f, 0f);
@@ -56,21 +56,21 @@ namespace BRITENEX.App.Controls.Modules
             }
             else if (OVRInput.GetDown(OVRInput.Button.DpadRight, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadRight)
             {
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
                 touchpadArgs.velocity = new Vector3(0f, 200f, 0f);
                 touchpadArgs.direction = MoveDirection.Left;
                 pressedButton = OVRInput.Button.DpadRight;
             }
             else if (OVRInput.GetDown(OVRInput.Button.DpadUp, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadUp)
             {
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_VERTICAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_VERTICAL);
                 touchpadArgs.velocity = new Vector3(50f, 0f, 0f);
                 touchpadArgs.direction = MoveDirection.Up;
                 pressedButton = OVRInput.Button.DpadUp;
             }
             else if (OVRInput.GetDown(OVRInput.Button.DpadDown, OVRInput.Controller.Active) || pressedButton == OVRInput.Button.DpadDown)
             {
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_VERTICAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_VERTICAL);
                 touchpadArgs.velocity = new Vector3(50f, 0f, 0f);
                 touchpadArgs.direction = MoveDirection.Down;
                 pressedButton = OVRInput.Button.DpadDown;

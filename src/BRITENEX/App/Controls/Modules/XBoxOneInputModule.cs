@@ -100,7 +100,7 @@ namespace BRITENEX.App.Controls.Modules
                 // Vertical velocity is 100 per unit of stick, so a full tilt gives 100; horizontal
                 // below uses 150.
                 touchpadArgs.velocity = new Vector3(0f, Mathf.Abs(y) * 100f, 0);
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_VERTICAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_VERTICAL);
                 if (y > 0f)
                 {
                     touchpadArgs.direction = MoveDirection.Up;
@@ -115,7 +115,7 @@ namespace BRITENEX.App.Controls.Modules
                 panningVector.x = x;
                 touchpadArgs = new TouchPadArgs(TouchPadGestureType.LeftStick, panningVector);
                 touchpadArgs.velocity = new Vector3(Mathf.Abs(x) * 150f, 0, 0);
-                touchpadArgs.getAxis = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
+                touchpadArgs.axisValue = Input.GetAxis(INPUT_AXIS_HORIZONTAL);
                 if (x < 0f)
                 {
                     // Left stick gives Right and right stick gives Left, mirroring the content
